@@ -1,0 +1,55 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace FENRATEC
+{
+    internal struct ChannelSettingsB
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal ChannelSettingsB(BinaryReader reader)
+        {
+            // Runs before any field is read, so a failing check consumes no bytes.
+            ChannelSettingsB.RunCheck();
+            // Field order matches the byte layout: five signed 16-bit values, then the mode, 12
+            // bytes in all. A short stream throws EndOfStreamException partway through.
+            this.Value1 = ChannelSettingsB.ReadInt16(reader);
+            this.Value2 = ChannelSettingsB.ReadInt16(reader);
+            this.Value3 = ChannelSettingsB.ReadInt16(reader);
+            this.Value4 = ChannelSettingsB.ReadInt16(reader);
+            this.Value5 = ChannelSettingsB.ReadInt16(reader);
+            // The raw word is read unsigned and then cast to short, so 0xFFFF becomes -1 before it
+            // turns into the enum. Values outside the enum are kept as they are.
+            this.Mode = (IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK)(short)ChannelSettingsB.ReadUInt16(reader);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void RunCheck()
+        {
+            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static short ReadInt16(object reader)
+        {
+            return ((BinaryReader)reader).ReadInt16();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static ushort ReadUInt16(object reader)
+        {
+            return ((BinaryReader)reader).ReadUInt16();
+        }
+
+        public short Value1;
+
+        public short Value2;
+
+        public short Value3;
+
+        public short Value4;
+
+        public short Value5;
+
+        public IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK Mode;
+    }
+}

@@ -1,0 +1,33 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace FENRATEC
+{
+    internal struct ChannelSettingsTable
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal ChannelSettingsTable(BinaryReader reader)
+        {
+            // Runs before the header is read, so a failing check consumes nothing.
+            ChannelSettingsTable.RunCheck();
+            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Entries = new ChannelSettings[24];
+            // 24 settings entries of 12 bytes each follow the header, which is 288 bytes after the
+            // header.
+            for (int i = 0; i < 24; i++)
+            {
+                this.Entries[i] = new ChannelSettings(reader);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void RunCheck()
+        {
+            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+        }
+
+        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+
+        public ChannelSettings[] Entries;
+    }
+}

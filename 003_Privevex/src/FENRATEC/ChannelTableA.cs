@@ -1,0 +1,34 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace FENRATEC
+{
+    internal struct ChannelTableA
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal ChannelTableA(BinaryReader reader)
+        {
+            // Runs before any byte is read, so if the check throws, the reader's position is left
+            // unchanged.
+            ChannelTableA.RunCheck();
+            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Entries = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[24];
+            // Entries follow the header back to back with no count field, so the stream must hold
+            // exactly 24 of them.
+            for (int i = 0; i < 24; i++)
+            {
+                this.Entries[i] = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN(reader);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void RunCheck()
+        {
+            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+        }
+
+        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+
+        public EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[] Entries;
+    }
+}

@@ -1,0 +1,34 @@
+namespace FENRATEC
+{
+    using System.IO;
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// One header followed by exactly one item, read back to back from the same reader; no count is
+    /// read from the stream.
+    /// </summary>
+    internal struct EntryRecord
+    {
+        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+        public JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ[] Items;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal EntryRecord(BinaryReader reader)
+        {
+            // Runs before any bytes are consumed, so it cannot shift the read position.
+            InvokeRuntimeHook();
+            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Items = new JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ[1];
+            for (int i = 0; i < 1; i++)
+            {
+                this.Items[i] = new JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ(reader);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void InvokeRuntimeHook()
+        {
+            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+        }
+    }
+}

@@ -1,0 +1,432 @@
+namespace Privevex.Noah.Modules
+{
+    using System.Linq;
+
+    /// <summary>
+    /// Public usable module API
+    /// </summary>
+    public sealed partial class ModuleAPI : System.MarshalByRefObject, System.IDisposable
+    {
+        /// <summary>
+        /// Current set Patient
+        /// </summary>
+        public Patient CurrentPatient
+        {
+            // NoInlining keeps the JIT from folding this accessor into its callers, so it stays a
+            // distinct method at run time. The same applies to every accessor in this class.
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(19868)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // The check, the construction and the assignment of the cached Patient all
+                    // happen under one lock. Two threads reading at once therefore cannot each
+                    // build their own Patient and overwrite each other.
+                    lock (FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO)
+                    {
+                        // The Patient is built at most once and then reused. If the source yields
+                        // null, the cache stays null and the next read tries again. The source is
+                        // queried twice, once for the test and once for the construction.
+                        if (LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ == null && AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())) != null)
+                        {
+                            // The cast requires the source object to implement IPatient. Any other
+                            // object throws InvalidCastException, which is logged and rethrown
+                            // below.
+                            LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ = new Patient((Privevex.Noah.ClientIF.IPatient)AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
+                            if (jf((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                            {
+                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(19908), (object)kf((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(19942), kg((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(19984), kh((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20032), ki((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20082), kj((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                            }
+                        }
+                        // The return happens inside the lock, so the cached field is read before
+                        // another thread can replace it through the setter.
+                        return LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ;
+                    }
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    // A bare throw keeps the original stack trace after the exception has been
+                    // handed on for logging.
+                    throw;
+                }
+                finally
+                {
+                    // The finally block runs on a normal return and on an exception alike, so this
+                    // step is always paired with the one at the start of the getter.
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20128)));
+                    }
+                }
+            }
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            private set
+            {
+                // The setter takes the same lock as the getter, so an assignment cannot interleave
+                // with the lazy construction.
+                lock (FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO)
+                {
+                    LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Current set Session
+        /// </summary>
+        public Session CurrentSession
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20168)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // CurrentPatient is read twice here, and each read goes through that getter's
+                    // full path, including its lazy construction. Without a patient there is no
+                    // session, and null is returned.
+                    if (CurrentPatient == null)
+                    {
+                        return null;
+                    }
+
+                    // The cast requires the returned object to be a Session. Anything else throws,
+                    // and the exception is logged and rethrown.
+                    return (Session)kk((object)CurrentPatient);
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20208)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Current set User
+        /// </summary>
+        public User CurrentUser
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20248)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // The User is cached in the same way as the Patient: it is built only while
+                    // the field is null and the source returns something, and the source is
+                    // queried twice.
+                    if (MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO == null && md(jq(iw()), jr(iw())) != null)
+                    {
+                        // The cast requires the source object to implement IUser.
+                        MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO = new User((Privevex.Noah.ClientIF.IUser)md(jq(iw()), jr(iw())));
+                        if (jf((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                        {
+                            lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20282), kl((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
+                            lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20322), km((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
+                        }
+                    }
+                    return MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO;
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20354)));
+                    }
+                }
+            }
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            private set
+            {
+                MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO = value;
+            }
+        }
+
+        /// <summary>
+        /// This option allows editing old scans, episodes, etc.
+        /// </summary>
+        public bool EditOldActionsAllowed
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20388)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // The value is fetched again on every read. Nothing is cached, so a change in
+                    // the source shows up immediately.
+                    return kn(iw());
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20442)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Currently not in use, for future eTONA support
+        /// </summary>
+        public bool eTONAInstalled
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20496)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // This getter always returns false, whatever the host state is. The preceding
+                    // call still runs, so any exception it throws still surfaces.
+                    return false;
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20536)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Current set Language id.
+        /// </summary>
+        public int LanguageId
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20576)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // The language id is not cached. Each read queries the source anew with the
+                    // same pair of arguments used for the patient and the user.
+                    return me(jq(iw()), jr(iw()));
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20608)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the current set Region.
+        /// </summary>
+        public int RegionId
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20640)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // The region id is read on every call, in the same way as the language id.
+                    return mf(jq(iw()), jr(iw()));
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20668)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the currently selected manufacturer
+        /// </summary>
+        public Manufacturer Manufacturer
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20696)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // Takes the upper 16 bits of the value as the manufacturer id, since the shift
+                    // runs before the mask. For example, 0x00050003 gives 5. The mask keeps the
+                    // result in 0..65535 even when the source value is negative.
+                    int manufacturerId = BHFDCDGCPPDCCHBJKKKIANPDHCBJCFHLKJBN() >> 16 & 0xFFFF;
+                    // This is a linear scan that returns the first manufacturer whose id matches.
+                    // If several entries share the id, only the earliest one is ever returned.
+                    foreach (Manufacturer manufacturer in (NoahObjectCollection<Manufacturer>)ko(ix()))
+                    {
+                        if (kp((object)manufacturer) == manufacturerId)
+                        {
+                            return manufacturer;
+                        }
+                    }
+
+                    // When no manufacturer matches the id, the caller gets null rather than an
+                    // exception.
+                    return null;
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20732)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the collection of currently used manufacturers
+        /// </summary>
+        public Manufacturers Manufacturers
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                try
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20768)));
+                    }
+                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    // This returns the same collection that the Manufacturer getter scans, cast to
+                    // Manufacturers. A different runtime type would throw InvalidCastException.
+                    return (Manufacturers)ko(ix());
+                }
+                catch (System.Exception exception)
+                {
+                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    throw;
+                }
+                finally
+                {
+                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    {
+                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(20806)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Checks whether the requested module alias may replace the current manufacturer module.
+        /// </summary>
+        /// <param name="requestedAliasId">Id of the requested module alias.</param>
+        /// <returns>True, if the alias may replace the current manufacturer module.</returns>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private bool CanReplaceManufacturer(int requestedAliasId)
+        {
+            // The context object carries the values that the predicates below read. All of its
+            // fields must be set before Find and Any are called.
+            i context = new i();
+            context.requestedAliasId = requestedAliasId;
+            context.ag = this;
+            // The instance id is read once and reused for the alias lookup and both replaceable-id
+            // queries, so all three see the same value.
+            context.instanceId = jr(iw());
+            System.Collections.Generic.List<Privevex.Noah.ClientIF.IModuleAlias> aliases = ((Privevex.Noah.ClientIF.ISettings)jq(iw())).GetModuleAliases(context.instanceId);
+            // A null alias list is treated as "cannot replace" and is not an error.
+            if (aliases == null)
+            {
+                return false;
+            }
+
+            // Find returns the first alias that matches, or null if none does.
+            Privevex.Noah.ClientIF.IModuleAlias alias = aliases.Find(context.ah);
+            // A missing alias, or one with no replaceable-id list, means the alias cannot replace
+            // the current module.
+            if (alias == null || alias.CanReplaceManModIds(context.instanceId) == null)
+            {
+                return false;
+            }
+
+            // The id list is fetched a second time here. An empty list makes Any return false, so
+            // an alias without ids never replaces anything.
+            return System.Linq.Enumerable.Any(alias.CanReplaceManModIds(context.instanceId), context.ai);
+        }
+    }
+}

@@ -1,0 +1,263 @@
+using CoreUtil;
+using System;
+using NoahSystemCS_SharedLib;
+using System.Text;
+using System.Reflection;
+
+namespace NoahDatabaseCommon
+{
+	// Patient client entity.
+	public class ClientMigrate : INOAH3Patient, IPatientMigrate
+	{
+		ClientFieldMappingConvertersConverterField[] m_Strings = null;
+		string m_Spare1; string m_Address1; string m_Alpha2Extra; string m_Address2; string m_Alpha3Extra; string m_Address3; string m_Alpha4Extra; string m_Alpha5Part1; string m_Alpha5Part2; string m_Alpha6Part1; string m_Alpha6Part2; string m_EMail; string m_Alpha7Extra; string m_City; string m_Alpha8Extra; string m_Salutation; string m_Alpha9Extra; string m_FirstName; DateTime m_BirthDate; string m_LastName; string m_Zip; string m_State; int m_Title; DateTime m_CreateDate; string m_MiddleName; string m_ClientNo; int m_CountryCode; int m_Spare2; string m_SSNumber; string m_ClientGroup; string m_Alpha15Part1; string m_PhoneHome; string m_PhoneWork; string m_PhoneFax; int m_Spare3; string m_Spare4; string m_Spare5; string m_Alpha13Part1; int m_Alpha13Number = 0; string m_Alpha14Part1;
+
+		public ClientMigrate(ClientFieldMappingConvertersConverterField[] strings)
+		{
+			m_Strings = strings;
+		}
+
+		public string			Alpha1 			{get {return m_MiddleName;}set {m_MiddleName=value;}}
+		/// <summary>
+		/// Setters write the same value to both backing fields, so reading back returns it twice,
+		/// e.g. setting "A" gives "AA".
+		/// </summary>
+		public string			Alpha2 			{get {return Concat(m_Address1, m_Alpha2Extra);}set {m_Address1=value;m_Alpha2Extra=value;}}
+		public string			Alpha3 			{get {return Concat(m_Address2, m_Alpha3Extra);}set {m_Address2=value;m_Alpha3Extra=value;}}
+		public string			Alpha4 			{get {return Concat(m_Address3, m_Alpha4Extra);}set {m_Address3=value;m_Alpha4Extra=value;}}
+		public string			Alpha5 			{get {return Concat(m_Alpha5Part1, m_Alpha5Part2);}set {m_Alpha5Part1=value;m_Alpha5Part2=value;}}
+		public string			Alpha6 			{get {return Concat(m_Alpha6Part1, m_Alpha6Part2);}set {m_Alpha6Part1=value;m_Alpha6Part2=value;}}
+		public string			Alpha7 			{get {return Concat(m_EMail, m_Alpha7Extra);}set {m_EMail=value;m_Alpha7Extra=value;}}
+		public string			Alpha8 			{get {return Concat(m_City, m_Alpha8Extra);}set {m_City=value;m_Alpha8Extra=value;}}
+		public string			Alpha9 			{get {return Concat(m_Salutation, m_Alpha9Extra);}set {m_Salutation=value;m_Alpha9Extra=value;}}
+		/// <summary>
+		/// Shares m_Zip with Alpha11 and Zip, so writing any of them changes the others' reads;
+		/// this setter bypasses the 10-character limit Zip applies.
+		/// </summary>
+		public string			Alpha10 		{get {return Concat(m_FirstName, m_Zip);}set {m_FirstName=value;m_Zip=value;}}
+		public string			Alpha11 		{get {return Concat(m_Zip, m_State);}set {m_Zip=value;m_State=value;}}
+		public string			Alpha12 		{get {return Concat(m_ClientNo, m_SSNumber);}set {m_ClientNo=value;m_SSNumber=value;}}
+		/// <summary>
+		/// The same text is parsed as a number, so a non-numeric value throws and leaves the first
+		/// part already assigned.
+		/// </summary>
+		public string			Alpha13 		{get {return Concat(m_Alpha13Part1, m_Alpha13Number.ToString());}set {m_Alpha13Part1=value;m_Alpha13Number=int.Parse(value);}}
+		public string			Alpha14 		{get {return Concat(m_Alpha14Part1, m_ClientGroup);}set {m_Alpha14Part1=value;m_ClientGroup=value;}}
+		public string			Alpha15 		{get {return Concat(m_Alpha15Part1, m_PhoneHome);}set {m_Alpha15Part1=value;m_PhoneHome=value;}}
+		public string			Address1 		{get {return m_Address1;}set {m_Address1=value;}}
+		public string			Address2 		{get {return m_Address2;}set {m_Address2=value;}}
+		public string			Address3 		{get {return m_Address3;}set {m_Address3=value;}}
+		public string			EMail 			{get {return m_EMail;}set {m_EMail=value;}}
+		public string			City 			{get {return m_City;}set {m_City=value;}}
+		public string			Salutation		{get {return m_Salutation;}set {m_Salutation=value;}}
+		/// <summary>
+		/// Placeholder members returning fixed values and ignoring writes, so they carry nothing
+		/// across migration.
+		/// </summary>
+		public int				Sex				{get {return 0;}set {}}
+		public string			FirstName		{get {return m_FirstName;}set {m_FirstName=value;}}
+		public string			LastName		{get {return m_LastName;}set {m_LastName=value;}}
+		/// <summary>
+		/// Title is stored as an int, so the text must parse; an empty value throws.
+		/// </summary>
+		public string			Title			{get {return m_Title.ToString();}set {m_Title=int.Parse(value);}}
+		public string			State			{get {return m_State;}set {m_State=value;}}
+		/// <summary>
+		/// Longer codes are cut to the first 10 characters; null passes through.
+		/// </summary>
+		public string			Zip				{get {return m_Zip;}set {m_Zip=Truncate(value, 10);}}
+		/// <summary>
+		/// Setter is ignored, so CountryCode always reads the default 0.
+		/// </summary>
+		public int				CountryCode		{get {return m_CountryCode;}set {}}
+		public string			MiddleName		{get {return m_MiddleName;}set {m_MiddleName=value;}}
+		public string			ClientNo		{get {return m_ClientNo;}set {m_ClientNo=value;}}
+		public string			SSNumber		{get {return m_SSNumber;}set {m_SSNumber=value;}}
+		public DateTime			BirthDate		{get {return m_BirthDate;}set {m_BirthDate=value;}}
+		public int				LanguageCode	{get {return 0;}set{}}
+		public int				ID				{get {return 0;}set {}}
+		/// <summary>
+		/// Setter is ignored, so this reads DateTime.MinValue unless the field is set elsewhere in
+		/// this class.
+		/// </summary>
+		public DateTime			CreateDate		{get {return m_CreateDate;}set {}}
+		public int				UserID			{get {return 0;}set {}}
+		public string			ClientGroup		{get {return m_ClientGroup;}set {m_ClientGroup=value;}}
+		public string			PhoneHome		{get {return m_PhoneHome;}set {m_PhoneHome=value;}}
+		public string			PhoneWork		{get {return m_PhoneWork;}set {m_PhoneWork=value;}}
+		/// <summary>
+		/// Fax numbers are cut to 15 characters.
+		/// </summary>
+		public string			PhoneFax		{get {return m_PhoneFax;}set {m_PhoneFax=Truncate(value, 15);}}
+
+		/// <summary>
+		/// Returns the input unchanged when it is null or already short enough.
+		/// </summary>
+		private string Truncate(string s, int toLenght)
+		{
+			if (s != null && s.Length > toLenght)
+			{
+				return s.Substring(0, toLenght);
+			}
+			return s;
+		}
+
+
+		private void PutNoah4PatientProperty(string name, string value)
+		{
+			string name_noah3 = null;
+			// No break: when several fields share a Destination, the last one in the file wins.
+			foreach(ClientFieldMappingConvertersConverterField field in m_Strings) 
+			{
+				if (field.Destination == name)
+				{
+					name_noah3 = field.Source;
+				}
+			}
+			if (name_noah3 == null)
+			{
+				return;
+			}
+
+			// Source must name a public property of this class, or GetProperty returns null and
+			// SetValue throws; value is passed as a string, so only string-typed targets accept
+			// it.
+			typeof(ClientMigrate).GetProperty(name_noah3).SetValue(this, value.ToString(), null);
+		}
+		private string GetNoah3Property(string name)
+		{
+			string properyValue;
+
+			foreach(ClientFieldMappingConvertersConverterField field in m_Strings) 
+			{
+				if (field.Destination == name)
+				{
+					// Unlike the setter path, a Source with no matching property is skipped
+					// silently.
+					foreach(PropertyInfo info in typeof(ClientMigrate).GetProperties()) 
+					{
+						if (info.Name == field.Source)
+						{
+							// Throws on a null property value, so every mapped source must be
+							// non-null before migration; for example, an unset address string
+							// fails here.
+							properyValue = (info.GetValue(this, null)).ToString();
+							// A value of exactly "1" is treated as unset and the search moves on
+							// to later fields with the same Destination, falling back to null if
+							// none remain.
+							if (properyValue == "1")
+							{
+								continue;
+							}
+							// Result has the form "Destination=value", e.g. "City=Bern" when City
+							// maps from a property holding "Bern".
+							return field.Destination + @"=" + properyValue;
+						}
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// StringBuilder turns a null part into nothing, so two nulls give an empty string, not
+		/// null.
+		/// </summary>
+		private string Concat(string s1, string s2)
+		{
+			StringBuilder sb = new StringBuilder();
+			sb.Append(s1);
+			sb.Append(s2);
+			return sb.ToString();
+		}
+
+		public Noah4Patient GetMigratedPatient()
+		{
+			Noah4Patient p = new Noah4Patient();
+			// The shared per-locale table replaces whatever was passed to the constructor, so the
+			// constructor argument only matters for code run before this call.
+			m_Strings = ObvevelLib.Miscellaneous.Singleton<ClientFields>.Singleton.GetStrings(Noah3Settings.Country);
+
+			// No mapping for the configured country means no patient is produced at all.
+			if (m_Strings == null)
+			{
+				return null;
+			}
+			p.RecType = "Patient";
+			p.CompanyID = ObvevelLib.Miscellaneous.Singleton<ObvevelLib.FiveTier>.Singleton.Core.Client_CompanyID;
+			// ID always reads 0 in this class.
+			p.PatientID = ID;
+			//Alpha1
+			p.PutPatientProperty(PropTable.Phone1.ToString(), GetNoah3Property(PropTable.Phone1.ToString()));
+			//Alpha2
+			p.PutPatientProperty(PropTable.Phone2.ToString(), GetNoah3Property(PropTable.Phone2.ToString()));
+			//Alpha3
+			p.PutPatientProperty(PropTable.Phone3.ToString(), GetNoah3Property(PropTable.Phone3.ToString()));
+			//Alpha4
+			p.PutPatientProperty(PropTable.Phone4.ToString(), GetNoah3Property(PropTable.Phone4.ToString()));
+			//Alpha5
+			p.PutPatientProperty(PropTable.Phone5.ToString(), GetNoah3Property(PropTable.Phone5.ToString()));
+			//Alpha6
+			p.PutPatientProperty(PropTable.Phone6.ToString(), GetNoah3Property(PropTable.Phone6.ToString()));
+			//Alpha7
+			p.PutPatientProperty(PropTable.Phone7.ToString(), GetNoah3Property(PropTable.Phone7.ToString()));
+			//Alpha8
+			p.PutPatientProperty(PropTable.Phone8.ToString(), GetNoah3Property(PropTable.Phone8.ToString()));
+			//Alpha9
+			p.PutPatientProperty(PropTable.Phone9.ToString(), GetNoah3Property(PropTable.Phone9.ToString()));
+			//Alpha10
+			p.PutPatientProperty(PropTable.Phone10.ToString(), GetNoah3Property(PropTable.Phone10.ToString()));
+			//Alpha11
+			p.PutPatientProperty(PropTable.BilTo.ToString(), GetNoah3Property(PropTable.BilTo.ToString()));
+			//Alpha12
+			p.PutPatientProperty(PropTable.Ins.ToString(), GetNoah3Property(PropTable.Ins.ToString()));
+			//Alpha13
+			p.PutPatientProperty(PropTable.InvQry.ToString(), GetNoah3Property(PropTable.InvQry.ToString()));
+			//Alpha14
+			p.PutPatientProperty(PropTable.PtID.ToString(), GetNoah3Property(PropTable.PtID.ToString()));
+			//Alpha15
+			p.PutPatientProperty(PropTable.AcctClass.ToString(), GetNoah3Property(PropTable.AcctClass.ToString()));
+			//Address1
+			p.PutPatientProperty(PropTable.Addr1.ToString(), GetNoah3Property(PropTable.Addr1.ToString()));
+			//Address2
+			p.PutPatientProperty(PropTable.Addr2.ToString(), GetNoah3Property(PropTable.Addr2.ToString()));
+			//Address3
+			p.PutPatientProperty(PropTable.Addr3.ToString(), GetNoah3Property(PropTable.Addr3.ToString()));
+			//EMail
+			p.PutPatientProperty(PropTable.EMail.ToString(), GetNoah3Property(PropTable.EMail.ToString()));
+			//City
+			p.PutPatientProperty(PropTable.City.ToString(), GetNoah3Property(PropTable.City.ToString()));
+			//Date1
+			p.PutPatientProperty(PropTable.Date1.ToString(), GetNoah3Property(PropTable.Date1.ToString()));
+			//Date2
+			p.PutPatientProperty(PropTable.Date2.ToString(), GetNoah3Property(PropTable.Date2.ToString()));
+			//FirstName
+			p.PutPatientProperty(PropTable.FirstName.ToString(), GetNoah3Property(PropTable.FirstName.ToString()));
+			//LastName
+			p.PutPatientProperty(PropTable.LastName.ToString(), GetNoah3Property(PropTable.LastName.ToString()));
+			//Title
+			p.PutPatientProperty(PropTable.Title.ToString(), GetNoah3Property(PropTable.Title.ToString()));
+			//State
+			p.PutPatientProperty(PropTable.State.ToString(), GetNoah3Property(PropTable.State.ToString()));
+			//Zip
+			p.PutPatientProperty(PropTable.Zip.ToString(), GetNoah3Property(PropTable.Zip.ToString()));
+			//MiddleName
+			p.PutPatientProperty(PropTable.MiddleName.ToString(), GetNoah3Property(PropTable.MiddleName.ToString()));
+			//ClientNo
+			p.PutPatientProperty(PropTable.AccountNo.ToString(), GetNoah3Property(PropTable.AccountNo.ToString()));
+			//SSNumber
+			p.PutPatientProperty(PropTable.SSN.ToString(), GetNoah3Property(PropTable.SSN.ToString()));
+			//BirthDate
+			p.PutPatientProperty(PropTable.DOB.ToString(), GetNoah3Property(PropTable.DOB.ToString()));
+			//ClientGroup
+			p.PutPatientProperty(PropTable.Alt.ToString(), GetNoah3Property(PropTable.Alt.ToString()));
+			//PhoneHome
+			p.PutPatientProperty(PropTable.HomePhone.ToString(), GetNoah3Property(PropTable.HomePhone.ToString()));
+			//PhoneWork
+			p.PutPatientProperty(PropTable.BusinessPhone.ToString(), GetNoah3Property(PropTable.BusinessPhone.ToString()));
+			//PhoneFax
+			p.PutPatientProperty(PropTable.FaxPhone.ToString(), GetNoah3Property(PropTable.FaxPhone.ToString()));
+			return p;
+		}
+	}
+}
