@@ -138,7 +138,7 @@ namespace NoahWSISetup
 			object obj = null;
 			XmlSerializer serializer = GetSerializer(ref obj);
 
-			XmlTextReader reader = new XmlTextReader(new FileStream(filename, FileMode.Open));
+			XmlTextReader reader = new XmlTextReader(new FileStream(filename, FileMode.Open, FileAccess.Read));
 			// With no resolver, external DTDs and entities referenced by the file are not fetched
 			// while reading.
 			reader.XmlResolver = null;
