@@ -17,5 +17,28 @@ namespace PRIVEVEX.Noah.CommonUtil {
 			int i = info == null ? -1 : info.InformationalVersion.IndexOf('-');
 			VersionStatus = i == -1 ? "" : info.InformationalVersion.Substring(i + 1);
 		}
+
+		/// <summary>
+		/// The argument string that starts a module with this command line; CmdLineModuleAPI.GetInstance
+		/// reads it back.
+		/// </summary>
+		public static string MakeCmdLineModuleAPI(CmdLineModuleAPI cmdLine) {
+			System.Text.StringBuilder arguments = new System.Text.StringBuilder();
+			AppendArgument(arguments, CmdLineModuleAPI.ModuleIDName, cmdLine.ModuleID);
+			AppendArgument(arguments, CmdLineModuleAPI.ActionIDName, cmdLine.ActionID);
+			AppendArgument(arguments, CmdLineModuleAPI.ArchivedActionIDName, cmdLine.ArchivedActionID);
+			AppendArgument(arguments, CmdLineModuleAPI.UnboundActionIDName, cmdLine.UnboundActionID);
+			AppendArgument(arguments, CmdLineModuleAPI.ActionGroupName, cmdLine.ActionGroup == null ? null : cmdLine.ActionGroup.Value.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
+			AppendArgument(arguments, CmdLineModuleAPI.PrintName, cmdLine.Print);
+			return arguments.ToString();
+		}
+
+		static void AppendArgument(System.Text.StringBuilder arguments, string name, object value) {
+			if (value == null)
+				return;
+			if (arguments.Length > 0)
+				arguments.Append(' ');
+			arguments.Append('/').Append(name).Append(':').Append(System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+		}
 	}
 }

@@ -10,7 +10,7 @@ namespace FENRATEC
         {
             // Runs before the header is read, so a failing check consumes nothing.
             ChannelSettingsTable.RunCheck();
-            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Header = new RecordHeader(reader);
             this.Entries = new ChannelSettings[24];
             // 24 settings entries of 12 bytes each follow the header, which is 288 bytes after the
             // header.
@@ -26,7 +26,7 @@ namespace FENRATEC
             LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
         }
 
-        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+        public RecordHeader Header;
 
         public ChannelSettings[] Entries;
     }

@@ -10,7 +10,7 @@ namespace FENRATEC
         {
             // Runs before the header is read, so a failing check consumes nothing.
             ChannelSettingsTableB.RunCheck();
-            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Header = new RecordHeader(reader);
             this.Entries = new ChannelSettingsB[24];
             // 24 entries of 12 bytes each follow the header, which is 288 bytes after the header.
             for (int i = 0; i < 24; i++)
@@ -25,7 +25,7 @@ namespace FENRATEC
             LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
         }
 
-        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+        public RecordHeader Header;
 
         public ChannelSettingsB[] Entries;
     }

@@ -11,7 +11,7 @@ namespace FENRATEC
             // Runs before any byte is read, so if the check throws, the reader's position is left
             // unchanged.
             ChannelTableB.RunCheck();
-            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Header = new RecordHeader(reader);
             this.Entries = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[24];
             // Entries follow the header back to back with no count field, so the stream must hold
             // exactly 24 of them.
@@ -27,7 +27,7 @@ namespace FENRATEC
             LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
         }
 
-        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+        public RecordHeader Header;
 
         public EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[] Entries;
     }

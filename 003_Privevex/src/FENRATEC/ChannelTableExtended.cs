@@ -10,7 +10,7 @@ namespace FENRATEC
         {
             // Runs before any byte is read, so a failing check leaves the stream where it was.
             ChannelTableExtended.RunCheck();
-            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Header = new RecordHeader(reader);
             this.Entries = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[192];
             // This layout holds 192 entries, eight times the 24 of the other tables, and the count
             // is fixed rather than read from the stream.
@@ -26,7 +26,7 @@ namespace FENRATEC
             LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
         }
 
-        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+        public RecordHeader Header;
 
         public EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[] Entries;
     }

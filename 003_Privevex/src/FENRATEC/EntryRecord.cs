@@ -9,7 +9,7 @@ namespace FENRATEC
     /// </summary>
     internal struct EntryRecord
     {
-        public HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP Header;
+        public RecordHeader Header;
         public JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ[] Items;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -17,7 +17,7 @@ namespace FENRATEC
         {
             // Runs before any bytes are consumed, so it cannot shift the read position.
             InvokeRuntimeHook();
-            this.Header = new HLDEPNJFJMEOMHEDCJCMDCFHDPHDCKJPIAHP(reader);
+            this.Header = new RecordHeader(reader);
             this.Items = new JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ[1];
             for (int i = 0; i < 1; i++)
             {

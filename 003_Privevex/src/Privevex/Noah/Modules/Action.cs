@@ -325,7 +325,7 @@ namespace Privevex.Noah.Modules
 				return 0;
 			}
 
-            Internals.ModuleContext context = Internals.ContextProvider.GetContext();
+            ModuleContext context = Internals.ContextProvider.GetContext();
             return ((IClientCore)context.GetClientCore()).GetArchivedActionsCount(context.InstanceId, this.Id, false);
 		}
 
@@ -341,7 +341,7 @@ namespace Privevex.Noah.Modules
                 return null;
             }
 
-            Internals.ModuleContext context = Internals.ContextProvider.GetContext();
+            ModuleContext context = Internals.ContextProvider.GetContext();
             List<IAction> innerActions = ((IClientCore)context.GetClientCore()).GetArchivedActions(context.InstanceId, this.Id);
             if (innerActions != null)
             {
@@ -419,7 +419,7 @@ namespace Privevex.Noah.Modules
                 {
                     if (this.Parent == null)
                     {
-                        Internals.ModuleContext context = Internals.ContextProvider.GetContext();
+                        ModuleContext context = Internals.ContextProvider.GetContext();
                         if (context == null || context.GetClientCore() == null)
                         {
                             throw new InvalidOperationException("No noah context and no noah environment set");
@@ -503,7 +503,7 @@ namespace Privevex.Noah.Modules
                     logger.DebugFormat(ProtectedText.Strings.Get(1584), this.Id, this.dataType.Code, this.dataType.Format);
                 }
 
-                Internals.ModuleContext context = Internals.ContextProvider.GetContext();
+                ModuleContext context = Internals.ContextProvider.GetContext();
                 if (context == null || context.GetClientCore() == null)
                 {
                     throw new InvalidOperationException(ProtectedText.Strings.Get(1684));
@@ -1224,7 +1224,7 @@ namespace Privevex.Noah.Modules
             int currentModuleId;
             List<IModuleAlias> manufacturerAliasList;
 
-            Internals.ModuleContext context = Internals.ContextProvider.GetContext();
+            ModuleContext context = Internals.ContextProvider.GetContext();
             currentModuleId = context.ModuleId;
             manufacturerAliasList = ((ISettings)context.GetClientCore()).GetModuleAliases(context.InstanceId);
             if (manufacturerAliasList == null)
@@ -1465,7 +1465,7 @@ namespace Privevex.Noah.Modules
                 return true;
             }
 
-            Internals.ModuleContext context = Internals.ContextProvider.GetContext();
+            ModuleContext context = Internals.ContextProvider.GetContext();
             currentCreateDate = this.CreateDate;
 
             // Only the date parts are compared, against the server clock rather than the local

@@ -2,7 +2,20 @@ using Privevex.Noah.ClientIF;
 
 namespace Privevex.Noah.Modules
 {
-    public abstract class IChain
+    /// <summary>
+    /// A handler of server events; Action, Session, Patient and the module's own handlers each
+    /// answer whether they handled the event.
+    /// </summary>
+    public interface IChain
+    {
+        bool HandleRequest(INCEventArgs request);
+    }
+
+    /// <summary>
+    /// One link of a chain of units of work: the first link that accepts a request and has a unit
+    /// of work handles it, else the request goes down the chain.
+    /// </summary>
+    public abstract class UnitOfWorkChain : IChain
     {
         private IUnitOfWork unitOfWork;
         private IChain nextChain;

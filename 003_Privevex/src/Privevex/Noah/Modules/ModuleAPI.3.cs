@@ -139,7 +139,7 @@ namespace Privevex.Noah.Modules
 
                 // Unlike CloseAndLaunchWithUnboundAction, an id of 0 is passed on unchanged and
                 // the connection stays open.
-                LaunchModule(action == null ? null : (Int32?)action.UnboundActionId, "Action", module);
+                LaunchModule(action == null ? null : (Int32?)action.ActionId, "Action", module);
             }
             catch (Exception aexpt)
             {

@@ -26,7 +26,7 @@ namespace Privevex.Noah.Modules
                 // NullReferenceException is logged and rethrown like any other failure.
                 returnSetup = (Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientsSetup(UserId, CurrentPatient.PatientId, NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG, true);
 
-                return ConvertPatientSetups(returnSetup);
+                return ConvertPatientSetup(returnSetup);
 			}
             catch (Exception ex)
 			{
@@ -60,7 +60,7 @@ namespace Privevex.Noah.Modules
                 Privevex.Noah.ClientIF.PatientSetup[] returnSetup = (Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientSetupForCompanyModules(UserId,
                                                                                                              NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG, true);
 
-                return ConvertPatientSetups(returnSetup);
+                return ConvertPatientSetup(returnSetup);
 
             }
             catch (Exception ex)

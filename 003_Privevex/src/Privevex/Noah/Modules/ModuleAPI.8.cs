@@ -30,9 +30,9 @@ namespace Privevex.Noah.Modules
 
 
         /// <summary>
-        /// This is the default constructor for the ModuleAPI class. Throws an exception if Noah is not found to be running.
+        /// The part of the default constructor for the ModuleAPI class that reaches Noah. Throws an exception if Noah is not found to be running.
         /// </summary>
-        public ModuleAPI()
+        private void AttachToNoah()
         {
             // Unloading the app domain runs Dispose, which disconnects the module so Noah is not
             // left waiting for it.
@@ -89,9 +89,9 @@ namespace Privevex.Noah.Modules
         }
 
         /// <summary>
-        /// Destroys the ModuleAPI class. Should be called when all communications are finsihed with the Noah Server (Noah won't shutdown until this method is called or the app domain where the ModuleAPI class was instantiated stops running).
+        /// The part of Dispose that releases this module on the Noah Server (Noah won't shutdown until this runs or the app domain where the ModuleAPI class was instantiated stops running).
         /// </summary>
-        public void Dispose()
+        private void DetachFromNoah()
         {
             GC.Collect();
             GC.SuppressFinalize(this);

@@ -203,6 +203,8 @@ namespace Privevex.Noah.Modules
                 {
                     Trace.Error("Exception in Constructor of ModuleAPI", e);
                 }
+
+                AttachToNoah();
             }
             catch (Exception e)
             {

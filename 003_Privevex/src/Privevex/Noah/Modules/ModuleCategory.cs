@@ -13,6 +13,14 @@ namespace Privevex.Noah.Modules
 		{
 		}
 		/// <summary>
+		/// Copies Code and Name; the copy belongs to no collection.
+		/// </summary>
+		public ModuleCategory(ModuleCategory other)
+		{
+			_code = other._code;
+			_name = other._name;
+		}
+		/// <summary>
 		/// Modules are matched against a filter by this value, so two category objects with equal
 		/// Code count as the same category.
 		/// </summary>

@@ -30,8 +30,8 @@ namespace Privevex.Noah.Modules
 		public ModuleFilter Copy()
 		{
 			ModuleFilter moduleFilter = new ModuleFilter();
-			moduleFilter._protocol = new Protocol(_protocol);
-			moduleFilter._category = new ModuleCategory(_category);
+			moduleFilter._protocol = _protocol == null ? null : new Protocol(_protocol);
+			moduleFilter._category = _category == null ? null : new ModuleCategory(_category);
 			return moduleFilter;
 		}
 		public ModuleCategory Category

@@ -10,6 +10,10 @@ namespace Privevex.Noah.Modules
     {
         #region Properties
         /// <summary>
+        /// Holds the setup id
+        /// </summary>
+        public int ID { get; set; }
+        /// <summary>
         /// Holds the setup data buffer.
         /// </summary>
         public byte[] Setup { get; set; }

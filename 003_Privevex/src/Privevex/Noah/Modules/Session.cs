@@ -31,6 +31,16 @@ namespace Privevex.Noah.Modules
         Actions actions_;
 
         /// <summary>
+        /// Mirrors a server session; its Actions are filled by the caller.
+        /// </summary>
+        internal Session(ISession job, Sessions parent)
+        {
+            job_ = job;
+            parent_ = parent;
+            Id = job.ID(ClientContext.GetCurrent().InstanceId);
+        }
+
+        /// <summary>
         /// Records which lazily loaded properties have already been fetched, keyed by property
         /// name.
         /// </summary>
@@ -199,7 +209,7 @@ namespace Privevex.Noah.Modules
                             actions_ = new Actions(this);
                         }
 
-                        actions_.Add(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
+                        actions_.AddLocal(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
                         break;
                     }
                 case NCEventType.EVENT_TYPE_ACTION_UPDATED:
@@ -220,7 +230,7 @@ namespace Privevex.Noah.Modules
                         // order.
                         for (i = 0; i < actionIds.Length; i++)
                         {
-                            actions_.Add(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, actionIds[i]), actions_));
+                            actions_.AddLocal(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, actionIds[i]), actions_));
                         }
                         break;
                     }
@@ -290,7 +300,7 @@ namespace Privevex.Noah.Modules
 
                         // An arriving item value loads the action from the host and adds it, the
                         // same as EVENT_TYPE_ACTION_ADDED.
-                        actions_.Add(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
+                        actions_.AddLocal(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
                         break;
                     }
                 case NCEventType.EVENT_TYPE_REMOVED:

@@ -34,7 +34,12 @@ namespace Privevex.Noah.Modules
         public SessionFilter Copy()
         {
             SessionFilter filter = new SessionFilter();
-            filter.module = new Module(this.module);
+            filter.module = this.module == null ? null : new Module(this.module);
+            if (this.dataTypes == null)
+            {
+                return filter;
+            }
+            filter.dataTypes = new DataTypes();
             foreach (DataType type in this.dataTypes)
             {
                 filter.dataTypes.Add(new DataType(type));

@@ -89,7 +89,7 @@ namespace Privevex.Noah.Modules
 
                             // Each session's predicate is bound to the filter just stored, so
                             // later changes to that filter object affect all sessions.
-                            session.Actions.FilterPredicate = new Predicate<Action>(Filter.JDEMMKGBONFCKABBABBNFDMDICOPFHECABPC);
+                            session.Actions.FilterPredicate = new Predicate<Action>(Filter.IsMatch);
                         }
                         else
                         {
@@ -139,7 +139,7 @@ namespace Privevex.Noah.Modules
 
                     // The back-reference is set before applying, so it is in place when the
                     // predicates first run.
-                    value.Session = this;
+                    value.Sessions = this;
                     filter = value;
 
                     ApplyFilter(value);

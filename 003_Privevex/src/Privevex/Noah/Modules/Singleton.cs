@@ -15,5 +15,7 @@ namespace Privevex.Noah.Modules
         }
 
         internal static T Instance { get { return Nested.Value; } }
+
+        internal static T GetInstance() { return Instance; }
     }
 }

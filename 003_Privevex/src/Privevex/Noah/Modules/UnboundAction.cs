@@ -722,7 +722,7 @@ namespace Privevex.Noah.Modules
 
         internal bool CanReplaceModId()
         {
-            return ModuleId == ((Core)Core.Instance).ModuleId || CanReplaceManModId();
+            return ModuleId == Core.Instance.ModuleId || CanReplaceManModId();
         }
 
         /// <summary>
@@ -731,7 +731,7 @@ namespace Privevex.Noah.Modules
         /// </summary>
         private bool CanReplaceManModId()
         {
-            int checksum = ((Core)Core.Instance).ModuleId;
+            int checksum = Core.Instance.ModuleId;
             List<Privevex.Noah.ClientIF.IModuleAlias> moduleAliases =
                 ((Privevex.Noah.ClientIF.ISettings)Core.Instance.GetClientCore()).GetModuleAliases(Core.Instance.InstanceId);
             if (moduleAliases != null)
@@ -821,7 +821,7 @@ namespace Privevex.Noah.Modules
             }
             // Editable when it belongs to the running module, or to a module that an alias lets
             // the running module replace.
-            if (ModuleId == ((Core)Core.Instance).ModuleId)
+            if (ModuleId == Core.Instance.ModuleId)
             {
                 return true;
             }

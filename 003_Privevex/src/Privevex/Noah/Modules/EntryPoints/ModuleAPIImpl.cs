@@ -29,6 +29,13 @@ namespace Privevex.Noah.Modules.EntryPoints
             }
         }
 
+        /// <summary>Builds the list of unbound actions from the server (= AddUnBoundAction).</summary>
+        public void BuildUnboundActions() { AddUnBoundAction(); }
+
+        public UnboundActions GetUnboundActions() { return UnBoundActionMap; }
+
+        public UnboundActions UnboundActions { get { return UnBoundActionMap; } }
+
         /// <summary>
         /// Removes references to an UnboundAction from all UnboundActions.
         /// </summary>
@@ -132,7 +139,7 @@ namespace Privevex.Noah.Modules.EntryPoints
 
                 // Each UnboundAction gets the list it belongs to. The remove and delete cases
                 // clear that link by setting Parent to null.
-                this.m_UAList.Add(new UnboundAction(ub, this.m_UAList));
+                this.m_UAList.ForceAdd(new UnboundAction(ub, this.m_UAList));
             }
         }
 
@@ -158,7 +165,7 @@ namespace Privevex.Noah.Modules.EntryPoints
 
                     // Create and Add are handled the same way. Nothing checks whether ActionId is
                     // already in the list, so a repeated event adds a second entry.
-                    this.m_UAList.Add(new UnboundAction(CoreClientContext.Instance.ClientCore.GetUnBoundAction(CoreClientContext.Instance.InstanceId, args.ActionId), this.m_UAList));
+                    this.m_UAList.ForceAdd(new UnboundAction(CoreClientContext.Instance.ClientCore.GetUnBoundAction(CoreClientContext.Instance.InstanceId, args.ActionId), this.m_UAList));
                     break;
 
                 // Refreshes an existing UnboundAction.
@@ -214,7 +221,7 @@ namespace Privevex.Noah.Modules.EntryPoints
                         logger.InfoFormat("{0} for [{2}]:[{1}] action.", args.EventType, args.ActionId, args.SessionId);
                     }
 
-                    this.m_UAList.Add(new UnboundAction(CoreClientContext.Instance.ClientCore.GetUnBoundAction(CoreClientContext.Instance.InstanceId, args.ActionId), this.m_UAList));
+                    this.m_UAList.ForceAdd(new UnboundAction(CoreClientContext.Instance.ClientCore.GetUnBoundAction(CoreClientContext.Instance.InstanceId, args.ActionId), this.m_UAList));
                     break;
 
                 // Deletes UnboundAction.

@@ -1,0 +1,11 @@
+// Stand-in for the runtime-start hook of the protection runtime, which is not part of this code.
+// It does nothing: no check runs, so it never throws and never touches a reader or stream.
+namespace LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC
+{
+	internal static class ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ
+	{
+		internal static void FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC()
+		{
+		}
+	}
+}

@@ -1,0 +1,430 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Privevex.Noah.ClientIF;
+using Privevex.Noah.Modules.EntryPoints;
+using log4net;
+
+namespace Privevex.Noah.Modules
+{
+    /// <summary>
+    /// The names under which the other parts of ModuleAPI reach its fields, its connection and its
+    /// helpers: each one is an alias of the readable member or a one-line wrapper of the call it
+    /// stands for.
+    /// </summary>
+    public sealed partial class ModuleAPI
+    {
+        #region Fields and their other names
+
+        /// <summary>The class logger (Trace), used from static and instance members.</summary>
+        private static ILog DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF { get { return Trace; } }
+
+        private static ILog log { get { return Trace; } }
+
+        /// <summary>Entry and exit log prefixes.</summary>
+        private string FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ { get { return PluginAssembliesSectionName; } }
+
+        private string FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB { get { return ModuleAPIEventPublisherPropertyName; } }
+
+        /// <summary>The same prefixes for static members, which cannot read the instance fields.</summary>
+        private static readonly string LHKLLHFGLJPFJNNDIFONBFLHANJPLMDHBKMP = "PluginAssemblies";
+
+        private static readonly string GECAJDIOOAJEBFGDOFKINJAJHMPPNDHPBDJG = "EventPublisher";
+
+        private object FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO { get { return m_SyncLock; } }
+
+        private Patient LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ { get { return m_patient; } set { m_patient = value; } }
+
+        private User MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO { get { return _user; } set { _user = value; } }
+
+        private Module OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE { get { return _module; } set { _module = value; } }
+
+        private int? FDKJMPEECOLIJAKKMKNBKNNBJDFHHLDJJJLB { get { return m_actionId; } }
+
+        private int? MINGEOEFKLMOIDHAIGLPHOPFJBAPBNLCENPO { get { return m_unboundActionId; } }
+
+        private LaunchInfo DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD { get { return m_launchInfo; } }
+
+        /// <summary>True once Connect succeeded, until Dispose.</summary>
+        private bool GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC { get { return _initialized; } set { _initialized = value; } }
+
+        /// <summary>Set by the short Connect overloads: a failed connect throws instead of returning a ConnectRes.</summary>
+        private bool LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN;
+
+        /// <summary>The key ConnectModule gave for this module; RemoveUser hands it back.</summary>
+        private int KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO;
+
+        /// <summary>Keeps the unbound actions and handles their server events.</summary>
+        private readonly ModuleAPIImpl MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO = new ModuleAPIImpl();
+
+        private ModuleAPIImpl moduleEventHandler { get { return MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO; } }
+
+        /// <summary>The module alias; 0 when none is set.</summary>
+        private int AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP;
+
+        /// <summary>The connected module's id, or the alias once one is set (see SetModule).</summary>
+        private int NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG;
+
+        /// <summary>True once disposed.</summary>
+        private bool BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC;
+
+        /// <summary>The client connection this module registered its callbacks on; null before Connect and after Dispose.</summary>
+        private ModuleContext clientConnection;
+
+        /// <summary>Where handled server events go on to the EventPublisher; null until EventPublisher is read.</summary>
+        private Internal.Subscriber eventSink { get { return _subscriber; } }
+
+        private readonly int processId = Process.GetCurrentProcess().Id;
+
+        /// <summary>The id this module acts under (the alias when one is set).</summary>
+        private int ModuleId { get { return GetModuleId(); } }
+
+        #endregion
+
+        #region The connection
+
+        private ModuleContext ModuleClient { get { return ClientConnection.Instance; } }
+
+        /// <summary>The server's client object of the connection; null while not connected.</summary>
+        private object ClientBase { get { return ClientConnection.Instance.GetNoahClient(); } }
+
+        private IClientCore ModuleConnection { get { return ClientConnection.Instance.GetNoahClient(); } }
+
+        /// <summary>The server calls of a module name the client by the connection's instance id.</summary>
+        private int UserId { get { return ClientConnection.Instance.InstanceId; } }
+
+        /// <summary>True while this module holds callbacks on the client connection.</summary>
+        private bool IsConnected { get { return clientConnection != null; } }
+
+        private INoah GetNoah()
+        {
+            return Common.GetNoah();
+        }
+
+        private ModuleRegistration ModuleRegistration { get { return ModuleRegistration.Current; } }
+
+        /// <summary>
+        /// Attaches this module's event handler and callback handler to the process's client
+        /// connection, opening it when it is not open yet.
+        /// </summary>
+        private void RegisterCallback(int moduleId, ICallbackHandler callback)
+        {
+            FENRATEC.NoahClientSession.NCEventHandler handler = new FENRATEC.NoahClientSession.NCEventHandler(HandleEvent);
+            ModuleContext connection = ClientConnection.Instance;
+            // An open connection keeps the handler it was opened with, so it is set here too.
+            connection.SetCallbackHandler(handler, callback);
+            connection.Open(handler, moduleId, callback);
+            clientConnection = connection;
+        }
+
+        private void ConnectEvents(int moduleId)
+        {
+            SetModule(moduleId);
+        }
+
+        /// <summary>
+        /// Releases what connecting took: this module's events on the server and the client connection.
+        /// </summary>
+        private void RemoteObjects_Dispose()
+        {
+            clientConnection = null;
+            DetachFromNoah();
+        }
+
+        /// <summary>
+        /// Throws ObjectDisposedException after Dispose and InvalidOperationException before a
+        /// successful Connect.
+        /// </summary>
+        private void EnsureConnected()
+        {
+            if (BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC)
+            {
+                throw new ObjectDisposedException(GetType().Name);
+            }
+            if (!GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC)
+            {
+                throw new InvalidOperationException("Module is not connected");
+            }
+        }
+
+        private void CheckConnection() { EnsureConnected(); }
+
+        private void CheckDisposed() { EnsureConnected(); }
+
+        private void MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF() { EnsureConnected(); }
+
+        /// <summary>Records in the log which API call ran.</summary>
+        private void AddBreadCrumbItem([CallerMemberName] string caller = null)
+        {
+            if (Trace.IsDebugEnabled)
+            {
+                Trace.DebugFormat("Breadcrumb: {0}", caller);
+            }
+        }
+
+        private void OnActionCallback(int action, ICallbackHandler caller)
+        {
+            if (Trace.IsDebugEnabled)
+            {
+                Trace.DebugFormat("Action callback {0}", action);
+            }
+        }
+
+        #endregion
+
+        #region Launching
+
+        private static void CloseAndLaunch(int? actionId, string mode, Module module)
+        {
+            LaunchModule(actionId, mode, module);
+        }
+
+        /// <summary>
+        /// The shared launcher of version 3 and 4 modules, in the PRIVEVEX folder under the common
+        /// program files.
+        /// </summary>
+        private static string GetLauncherPath()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "PRIVEVEX", "ModuleLauncher.exe");
+        }
+
+        #endregion
+
+        #region Actions and unbound actions
+
+        private object GetActionCategoriesValue()
+        {
+            return new ActionCategories(NoahConstDef.ConstData.GetDataTypes());
+        }
+
+        /// <summary>The data type codes of the action categories.</summary>
+        private short[] GetCurrentActionCategories()
+        {
+            return ((ActionCategories)GetActionCategoriesValue()).Select(dataType => dataType.Code).Distinct().ToArray();
+        }
+
+        private UnboundAction[] GetAllActions()
+        {
+            return MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO.GetUnboundActions().ToArray();
+        }
+
+        #endregion
+
+        #region Module alias
+
+        private bool IsAliasAllowed(int aliasId)
+        {
+            return CanReplaceManufacturer(aliasId);
+        }
+
+        /// <summary>
+        /// The values the predicates of CanReplaceManufacturer read.
+        /// </summary>
+        private sealed class i
+        {
+            internal int requestedAliasId;
+            internal ModuleAPI ag;
+            internal int instanceId;
+
+            /// <summary>True for the alias whose own module is the requested one.</summary>
+            internal bool ah(IModuleAlias alias)
+            {
+                return Key(alias.ManModIds(instanceId)) == requestedAliasId;
+            }
+
+            /// <summary>True for a replaceable module that is the current one.</summary>
+            internal bool ai(IManufacModulIds ids)
+            {
+                return Key(ids) == ag.GetModuleId();
+            }
+
+            private int Key(IManufacModulIds ids)
+            {
+                return (ids.ManufactureID(instanceId) << 16) + ids.ManufactureModuleID(instanceId);
+            }
+        }
+
+        #endregion
+
+        #region Wrappers of ModuleAPI.4
+
+        private static bool jd(object logger) { return ((ILog)logger).IsDebugEnabled; }
+
+        private static bool jf(object logger) { return ((ILog)logger).IsInfoEnabled; }
+
+        private static void lr(object logger, object message) { ((ILog)logger).Debug(message); }
+
+        private static void lh(object logger, object format, object arg) { ((ILog)logger).InfoFormat((string)format, arg); }
+
+        private static void ls(object logger, object exception) { ((ILog)logger).Error(exception); }
+
+        private static object AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object a, object b) { return string.Concat(a, b); }
+
+        private static object AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object client, int instanceId) { return ((IClientCore)client).CurrentPatient(instanceId); }
+
+        private static object md(object client, int instanceId) { return ((IClientCore)client).CurrentUser(instanceId); }
+
+        private static int me(object client, int instanceId) { return ((IClientCore)client).LanguageId(instanceId); }
+
+        private static int mf(object client, int instanceId) { return ((IClientCore)client).RegionId(instanceId); }
+
+        private static object iw() { return ClientConnection.Instance; }
+
+        private static object jq(object context) { return ((ModuleContext)context).GetNoahClient(); }
+
+        private static int jr(object context) { return ((ModuleContext)context).InstanceId; }
+
+        private static bool kn(object context) { return ((ModuleContext)context).EditOldActions; }
+
+        private static int kf(object patient) { return ((Patient)patient).ID; }
+
+        private static object kg(object patient) { return ((Patient)patient).PatientId; }
+
+        private static object kh(object patient) { return ((Patient)patient).Sessions; }
+
+        private static object ki(object patient) { return ((Patient)patient).CurrentSession; }
+
+        private static object kj(object patient) { return ((Patient)patient).Id; }
+
+        private static object kk(object patient) { return ((Patient)patient).CurrentSession; }
+
+        private static object kl(object user) { return ((User)user).Id; }
+
+        private static object km(object user) { return ((User)user).Id; }
+
+        private int BHFDCDGCPPDCCHBJKKKIANPDHCBJCFHLKJBN() { return GetModuleId(); }
+
+        private object ix() { return ModuleRegistration; }
+
+        private static object ko(object registration) { return ((ModuleRegistration)registration).Manufacturers; }
+
+        private static int kp(object manufacturer) { return ((Manufacturer)manufacturer).ID; }
+
+        #endregion
+
+        #region Wrappers of ModuleAPI.5
+
+        private static class ApiClient
+        {
+            internal static void UpdateModuleContext(object client, int moduleId, int patientId, int manufacturerCode, string identification)
+            {
+                ((IClientCore)client).UpdateModuleContext(moduleId, patientId, manufacturerCode, identification);
+            }
+
+            internal static void DeleteModuleContext(object client, int moduleId, int patientId, int manufacturerCode, string identification)
+            {
+                ((IClientCore)client).DeleteModuleContext(moduleId, patientId, manufacturerCode, identification);
+            }
+
+            internal static bool StartNoahGUI(object client, int moduleId)
+            {
+                return ((IClientCore)client).StartNoahGUI(moduleId);
+            }
+        }
+
+        #endregion
+
+        #region Helpers of HandleEvent (ModuleAPI.7)
+
+        private static NCEventType GetEventType(INCEventArgs args) { return args.EventType; }
+
+        private static bool IsDebugEnabled(object logger) { return jd(logger); }
+
+        private static void LogDebugFormat(object logger, string format, params object[] args) { ((ILog)logger).DebugFormat(format, args); }
+
+        private static void LogDebugFormatArgs(object logger, string format, object[] args) { LogDebugFormat(logger, format, args); }
+
+        private static void LogMessage(object logger, string message) { ((ILog)logger).Info(message); }
+
+        private static object GetEventParam1(INCEventArgs args) { return args.ActionId; }
+
+        private static object GetEventParam2(INCEventArgs args) { return args.SessionId; }
+
+        private static object GetEventData(INCEventArgs args) { return args.ActionIds; }
+
+        private static object GetPatientId(Patient patient) { return patient.ID; }
+
+        private static object GetServer() { return iw(); }
+
+        private static object GetServerHost(object server) { return jq(server); }
+
+        private static object GetServerContext(object server) { return jr(server); }
+
+        private object GetSessionToken() { return KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO; }
+
+        private static object GetUserKey(object host, object context) { return host; }
+
+        private static object GetPatientKey(object host, object context) { return host; }
+
+        /// <summary>The server's current user of the connection.</summary>
+        private static object CreateUserData(object key, object context, object token) { return md(key, (int)context); }
+
+        /// <summary>The server's current patient of the connection.</summary>
+        private static object CreatePatientData(object key, object context, object token) { return AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(key, (int)context); }
+
+        /// <summary>
+        /// Reads the user again from userData, or from the server when it is null. When the server
+        /// has no user any more, the cached user is dropped.
+        /// </summary>
+        private void RefreshUser(User user, object userData, bool force)
+        {
+            IUser source = (IUser)(userData ?? md(jq(iw()), jr(iw())));
+            if (source == null)
+            {
+                CurrentUser = null;
+                return;
+            }
+            user.Id = source.ID(jr(iw()));
+        }
+
+        /// <summary>
+        /// Loads the patient again from patientData, or from the server when it is null. When the
+        /// server has no current patient any more, the cached patient is dropped.
+        /// </summary>
+        private void RefreshPatient(Patient patient, object patientData, bool force)
+        {
+            IPatient source = (IPatient)(patientData ?? AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
+            if (source == null)
+            {
+                CurrentPatient = null;
+                return;
+            }
+            patient.Load(source);
+        }
+
+        /// <summary>The module's data on the server: the current patient with its sessions and actions.</summary>
+        private object GetModuleData()
+        {
+            return AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw()));
+        }
+
+        private void ReloadModuleData(object data)
+        {
+            Patient patient = m_patient;
+            if (patient != null)
+            {
+                RefreshPatient(patient, data, true);
+            }
+        }
+
+        /// <summary>
+        /// After the server connection came back: unless keepCache is set, the connection's cached
+        /// server properties are dropped, so the next read asks the server again.
+        /// </summary>
+        private static void UpdateServerState(object server, bool keepCache)
+        {
+            if (!keepCache)
+            {
+                ((ModuleContext)server).SetNoahProperties(null);
+            }
+        }
+
+        private static bool DispatchEvent(object handler, INCEventArgs args) { return ((IChain)handler).HandleRequest(args); }
+
+        private static void ForwardEvent(object sink, INCEventArgs args) { ((FENRATEC.EventDispatcher)sink).Post(args); }
+
+        #endregion
+    }
+}

@@ -1,0 +1,28 @@
+namespace Privevex.Noah.Modules
+{
+	/// <summary>
+	/// The module's name for its one client session. All of the session's work is in
+	/// FENRATEC.NoahClientSession; the process-wide instance is Singleton&lt;ModuleContext&gt;.Instance,
+	/// which every context accessor (ModuleContextProvider, ClientContext, ClientConnection,
+	/// CoreClientContext, Core, Internals.ContextProvider) returns.
+	/// </summary>
+	internal sealed class ModuleContext : FENRATEC.NoahClientSession
+	{
+		internal sealed class SessionManager
+		{
+			static readonly SessionManager instance = new SessionManager();
+
+			internal static SessionManager GetInstance()
+			{
+				return instance;
+			}
+
+			/// <summary>The client session while it is open, else null.</summary>
+			internal ModuleContext GetCurrentSession()
+			{
+				ModuleContext context = ModuleContextProvider.GetCurrent();
+				return context.GetIsOpen() ? context : null;
+			}
+		}
+	}
+}
