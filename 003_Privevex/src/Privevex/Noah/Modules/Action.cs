@@ -163,7 +163,7 @@ namespace Privevex.Noah.Modules
             oldIds = this.referencedActionIds != null ? (int[])this.referencedActionIds.Clone() : null;
             oldActionGroup = this.actionGroup;
             oldDeviceType = this.deviceType;
-            oldDataType = this.dataType;
+            oldDataType = this.dataType == null ? null : this.dataType.Copy();
             oldHidden = this.hidden;
 
             try
@@ -290,9 +290,9 @@ namespace Privevex.Noah.Modules
                 }
                 if (rolbackpropertys.Contains("DataCode"))
                 {
-                    this.deviceType = oldDeviceType;
+                    this.dataType = oldDataType;
                 }
-                if (rolbackpropertys.Contains("DataType"))
+                if (rolbackpropertys.Contains("DataFormat") || rolbackpropertys.Contains("DataFormatExt"))
                 {
                     this.dataType = oldDataType;
                 }

@@ -109,6 +109,7 @@ namespace Privevex.Noah.Modules
 
             result.ActionId       = ((INCEventArgs)o).ActionId;
             result.SessionId      = ((INCEventArgs)o).SessionId;
+            result.ModuleId       = ((INCEventArgs)o).ModuleId;
             result.ManufacturerId = ((INCEventArgs)o).ManufacturerID;
             // Preset to None so the group of types that only break keeps this value.
             result.Notification   = NotificationType.None;

@@ -116,7 +116,7 @@ namespace Privevex.Noah.Modules
             int[] oldReferencedActions = _referencedActions == null ? null : (int[])_referencedActions.Clone();
             DateTime oldActionGroup = _actionGroup;
             short oldDeviceType = _deviceType;
-            DataType oldDataType = _dataType;
+            DataType oldDataType = _dataType == null ? null : _dataType.Copy();
             bool oldHidden = _hidden;
 
             string newDescription = null;
