@@ -233,6 +233,27 @@ namespace Privevex.Noah.ClientIF
 			Raise(0, NCEventType.USERCHANGED, 0, 0, 0, 0);
 		}
 
+		/// <summary>Brings a removed unbound action back and tells every client it was created.</summary>
+		public void RestoreUnboundAction(int actionId)
+		{
+			ActionRecord action;
+			lock (Sync)
+			{
+				action = FindAction(actionId, true);
+				action.Removed = false;
+			}
+			Raise(0, NCEventType.UnboundActionCreateRequest, action);
+		}
+
+		/// <summary>Tells every client that the unbound action was activated or deactivated.</summary>
+		public void ActivateUnboundAction(int actionId, bool active)
+		{
+			ActionRecord action;
+			lock (Sync)
+				action = FindAction(actionId, true);
+			Raise(0, active ? NCEventType.UnboundActionActivateRequest : NCEventType.UnboundActionDeactivateRequest, action);
+		}
+
 		#endregion
 
 		#region Context and settings

@@ -95,5 +95,18 @@ namespace Privevex.Noah.Modules
 		{
 			return this.FrameworkAction;
 		}
+
+		/// <summary>
+		/// Sets the cached referenced ids only, with no checks and no server write: the clean-up
+		/// after the server announced that a referenced action was removed.
+		/// </summary>
+		internal int[] CachedReferencedActions
+		{
+			set
+			{
+				this.referencedActionIds = value;
+				this.loadedProperties["ReferencedActionIDs"] = true;
+			}
+		}
 	}
 }

@@ -166,8 +166,8 @@ namespace Privevex.Noah.Modules
 
                 EnsureConnected();
 
-                // Same launch path as LaunchWithAction. Only the caller's action type differs.
-                LaunchModule(action == null ? null : (Int32?)action.UnboundActionId, "Action", module);
+                // An unbound action is passed in Controller mode, as CloseAndLaunchWithUnboundAction does.
+                LaunchModule(action == null ? null : (Int32?)action.UnboundActionId, "Controller", module);
             }
             catch (Exception aexpt)
             {

@@ -17,11 +17,14 @@ namespace Privevex.Noah.Modules
 				return instance;
 			}
 
-			/// <summary>The client session while it is open, else null.</summary>
+			/// <summary>
+			/// The client session while a module is connected on it, else null: a refused
+			/// ConnectModule clears the session's callbacks.
+			/// </summary>
 			internal ModuleContext GetCurrentSession()
 			{
 				ModuleContext context = ModuleContextProvider.GetCurrent();
-				return context.GetIsOpen() ? context : null;
+				return context.GetIsOpen() && context.eventCallback != null ? context : null;
 			}
 		}
 	}

@@ -15,6 +15,7 @@ namespace Privevex.Noah.Modules
         private static ModuleRegistration current;
 
         private readonly int instanceId;
+        private readonly IClientCore client;
 
         private ModuleRegistration(ModuleContext context)
         {
@@ -24,6 +25,7 @@ namespace Privevex.Noah.Modules
                 throw new InvalidOperationException("The client connection is not open.");
             }
             instanceId = context.InstanceId;
+            this.client = client;
 
             Manufacturers = new Manufacturers();
             foreach (IManufacturer manufacturer in client.GetManufacturers(instanceId))
@@ -79,7 +81,8 @@ namespace Privevex.Noah.Modules
                 ModuleContext context = ClientConnection.Instance;
                 lock (sync)
                 {
-                    if (current == null || current.instanceId != context.InstanceId)
+                    // Instance ids start again on a restarted server: the client object tells the connections apart.
+                    if (current == null || current.instanceId != context.InstanceId || current.client != context.GetNoahClient())
                     {
                         current = new ModuleRegistration(context);
                     }

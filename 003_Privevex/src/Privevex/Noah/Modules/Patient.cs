@@ -121,6 +121,17 @@ namespace Privevex.Noah.Modules
                         }
                     }
                     return true;
+                case NCEventType.EVENT_TYPE_ACTION_ADDED:
+                case NCEventType.EVENT_TYPE_ACTION_UPDATED:
+                    // A patient first read while this event is handled was loaded with the new
+                    // actions already: they are in step, and adding them again would double them.
+                    Session target = this.sessions.Get(request.SessionId, false);
+                    int[] added = request.EventType == NCEventType.EVENT_TYPE_ACTION_ADDED ? new[] { request.ActionId } : request.ActionIds;
+                    if (target != null && target.Actions != null && System.Array.TrueForAll(added, id => target.Actions.Get(id, false) != null))
+                    {
+                        return true;
+                    }
+                    return this.sessions.HandleRequest(request);
                 default:
                     return this.sessions.HandleRequest(request);
             }

@@ -154,11 +154,11 @@ namespace Privevex.Noah.Modules
                         {
                             if (ids != null && ids.Count != 0)
                             {
-                                parent_[i].Actions[j].ReferencedActions = ids.ToArray();
+                                parent_[i].Actions[j].CachedReferencedActions = ids.ToArray();
                             }
                             else
                             {
-                                parent_[i].Actions[j].ReferencedActions = null;
+                                parent_[i].Actions[j].CachedReferencedActions = null;
                             }
                         }
                     }

@@ -110,5 +110,18 @@ namespace Privevex.Noah.Modules
         {
             _state = state;
         }
+
+        /// <summary>
+        /// Sets the cached referenced ids only, with no checks and no server write: the clean-up
+        /// after the server announced that a referenced unbound action was removed.
+        /// </summary>
+        internal int[] CachedReferencedActions
+        {
+            set
+            {
+                _referencedActions = value;
+                changedPropertyNames["ReferencedActions"] = true;
+            }
+        }
     }
 }

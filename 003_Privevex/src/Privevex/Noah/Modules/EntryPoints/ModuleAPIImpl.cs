@@ -107,12 +107,12 @@ namespace Privevex.Noah.Modules.EntryPoints
                 if ((actions == null) || (actions.Count == 0))
                 {
                     // No other referenced action left.
-                    this.m_UAList[i].ReferencedActions = null;
+                    this.m_UAList[i].CachedReferencedActions = null;
                 }
                 else
                 {
                     // Save removed new array for UnboundAction.
-                    this.m_UAList[i].ReferencedActions = actions.ToArray();
+                    this.m_UAList[i].CachedReferencedActions = actions.ToArray();
                 }
             }
         }
