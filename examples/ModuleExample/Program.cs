@@ -114,6 +114,30 @@ namespace ModuleExample {
 
 		/// <summary>Jobs 16-19 (launches, patient identification, setups, module registry): LAUNCH fills this.</summary>
 		static void LaunchJobs(ModuleAPI api) {
+			foreach ( Module module in api.Modules )
+				Console.WriteLine("Module {0} '{1}': category {2}, {3}", module.ModuleId, module.Name, module.Category.Code, module.GetNoahVersion());
+			Console.WriteLine("{0} module categories, {1} action converter(s)", api.ModuleCategories.Count, api.ActionConverters.Count);
+			api.Modules.Filter = new ModuleFilter { Category = api.ModuleCategories[0], Protocol = new Protocol { Number = 1 } };
+			Console.WriteLine("Modules of category {0} with protocol 1: {1}", api.ModuleCategories[0].Name, api.Modules.Count);
+			api.Modules.Filter = null;
+
+			int[] patientIds;
+			api.PutInfoByPatientID("4712");
+			api.GetPatientIDsByInfo("4712", out patientIds);
+			Console.WriteLine("Patients identified by 4712: {0}", string.Join(",", patientIds));
+			api.DeleteInfoByPatientID("4712");
+			Console.WriteLine("Patient setups: {0}; manufacturer setup keys: {1}", api.GetPatientsSetupEx().Length, string.Join(",", api.GetManufacturerSetupKeys(1)));
+			api.PutManufacturerSetup(new[] { new ManufacturerSetup(1, "Example", new byte[] { 1, 2 }) });
+			Console.WriteLine("After put: {0}", string.Join(",", api.GetManufacturerSetupKeys(1)));
+			api.DeleteManufacturerSetup(1, "Example");
+			Console.WriteLine("Start Noah GUI: {0}", api.StartNoahGUI());
+
+			// Version 4 goes through the shared launcher (PRIVEVEX/ModuleLauncher.exe here), version 5 runs the
+			// module's program (LaunchedModule.exe) with /ModuleID and /ActionID: both print what they got.
+			api.LaunchWithUnboundAction(api.Modules.Get(65538, false), api.UnboundActionCollection[0]);
+			api.LaunchWithAction(api.Modules.Get(65539, false), api.CurrentPatient.Sessions[0].Actions[0]);
+			api.ModuleAlias = 65538;
+			Console.WriteLine("Module alias: {0}", api.ModuleAlias);
 		}
 	}
 }
