@@ -38,7 +38,7 @@ namespace PRIVEVEX.Noah.CommonUtil {
 		/// </summary>
 		public static CmdLineModuleAPI GetInstance(string[] args) {
 			CmdLineModuleAPI cmdLine = new CmdLineModuleAPI(null, null, null, null, null, null);
-			foreach (string arg in args ?? new string[0]) {
+			foreach (string arg in args) {
 				int colon = arg.IndexOf(':');
 				if (!arg.StartsWith("/") || colon < 0)
 					continue;

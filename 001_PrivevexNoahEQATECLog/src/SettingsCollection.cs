@@ -82,13 +82,11 @@ namespace Privevex.Utility {
 
 		void Locked(Action action) {
 			using ( Mutex m = new Mutex(false, MutexName) ) {
-				bool owned = false;
+				m.WaitOne();
 				try {
-					try { owned = m.WaitOne(10000); } catch ( AbandonedMutexException ) { owned = true; }
-					if ( !owned ) throw new TimeoutException("Settings mutex " + MutexName + " not acquired");
 					action();
 				} finally {
-					if ( owned ) m.ReleaseMutex();
+					m.ReleaseMutex();
 				}
 			}
 		}

@@ -9,7 +9,6 @@ namespace EQATEC.Analytics.Monitor {
 		bool Started;
 
 		public AnalyticsMonitor(IAnalyticsMonitorSettings settings) {
-			if ( settings == null || settings.StorageInterface == null ) throw new ArgumentException("settings with a StorageInterface are needed");
 			Settings = settings;
 		}
 
@@ -47,7 +46,6 @@ namespace EQATEC.Analytics.Monitor {
 		public void TrackException(Exception exception, string contextMessage) { TrackException(exception, contextMessage, null); }
 
 		void Write(string kind, string text) {
-			if ( !Started ) throw new InvalidOperationException("The monitor is not started");
 			Settings.StorageInterface.Append(string.Format("{0:yyyy-MM-dd HH:mm:ss}\t{1}\t{2}\t{3}", DateTime.Now, InstallationId, kind, text));
 		}
 	}

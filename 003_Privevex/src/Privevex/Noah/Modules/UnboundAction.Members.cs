@@ -77,14 +77,6 @@ namespace Privevex.Noah.Modules
             get { return CreateDate; }
         }
 
-        /// <summary>
-        /// "ACTIVE" or "INACTIVE" as the server last announced it; null before any announcement.
-        /// </summary>
-        internal string State
-        {
-            get { return _state; }
-        }
-
         internal IUnBoundAction NoahObject
         {
             get { return _clientInterface; }
@@ -106,6 +98,9 @@ namespace Privevex.Noah.Modules
             LoadFromBackingStore();
         }
 
+        /// <summary>
+        /// Keeps "ACTIVE" or "INACTIVE" as the server last announced it.
+        /// </summary>
         internal void SetState(string state)
         {
             _state = state;
