@@ -10,7 +10,7 @@ using Action = Privevex.Noah.Modules.Action;
 
 namespace Tests.Part003
 {
-	// Jobs 12-14: a patient's sessions and actions, the action collection and categories, unbound
+	// A patient's sessions and actions, the action collection and categories, unbound
 	// actions; then the rules they rest on. Sample data: session 1 of 2024 holds action 1 (module
 	// 65539, audiogram) and action 2 (module 65537, refers to 1); unbound action 10 (module 65537).
 	public class DataTests : ModuleApiTest
@@ -72,7 +72,12 @@ namespace Tests.Part003
 			audiogram.ValidateData();
 			Assert.Throws<FormatException>(() => first.Get(2, false).ValidateData());
 			Assert.Equal(500, audiogram.ConvertData(500).DataType.Format);
-			Assert.Null(audiogram.ConvertData(501));
+			foreach (Action converted in new[] { audiogram.ConvertData(501), audiogram.Copy().ConvertData(501) })
+			{
+				Assert.Equal(501, converted.DataType.Format);
+				Assert.Equal(audiogram.GetPublicData(), converted.GetPublicData());
+			}
+			Assert.Null(audiogram.ConvertData(502));
 
 			int id = first.Add(NewAction("Fitting today"));
 			Session today = Api.CurrentPatient.CurrentSession;

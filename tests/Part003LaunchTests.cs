@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Part003
 {
-	// Jobs 16-19: launching modules, patient identification, setups and the module registry.
+	// Launching modules, patient identification, setups and the module registry.
 	// Launches start the example's LaunchedModule.exe (module 65539, version 5) and
 	// PRIVEVEX/ModuleLauncher.exe (module 65538, version 4) from the test folder; both append what
 	// they print to the file NOAH_EXAMPLE_LOG names.
@@ -189,7 +189,7 @@ namespace Tests.Part003
 			Assert.Equal(NoahVersionType.NOAH4, ModuleOf(LauncherModule).GetNoahVersion());
 			Assert.Equal(new[] { "Fitting", "Measurement" }, Api.ModuleCategories.Select(c => c.Name));
 			ActionConverter converter = Assert.Single(Api.ActionConverters);
-			Assert.Equal(new short[] { 1, 500, 500 }, new[] { converter.DataTypeCode, converter.FromFormat, converter.ToFormat });
+			Assert.Equal(new short[] { 1, 500, 501 }, new[] { converter.DataTypeCode, converter.FromFormat, converter.ToFormat });
 
 			Api.ModuleAlias = LauncherModule;
 

@@ -76,6 +76,7 @@ namespace NoahWSISetup
 			{
 				if (MessageBox.Show(this, String.Format("You did not save {0} settings to the database continue?", _ConfigType), "Information", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.Cancel)
 				{
+					DialogResult = DialogResult.None;
 					return;
 				}
 			}

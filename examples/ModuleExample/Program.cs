@@ -90,7 +90,7 @@ namespace ModuleExample {
 				Thread.Sleep(50);
 		}
 
-		/// <summary>Jobs 12-14 (sessions and actions, action categories, unbound actions): DATA-JOBS fills this.</summary>
+		/// <summary>Sessions and actions, action categories, unbound actions.</summary>
 		static void DataJobs(ModuleAPI api) {
 			Patient patient = api.CurrentPatient;
 			foreach ( Session session in patient.Sessions )
@@ -112,7 +112,7 @@ namespace ModuleExample {
 			Console.WriteLine("Removed unbound action {0}; {1} left", pending.Id, unbound.Count);
 		}
 
-		/// <summary>Jobs 16-19 (launches, patient identification, setups, module registry): LAUNCH fills this.</summary>
+		/// <summary>Launches, patient identification, setups, module registry.</summary>
 		static void LaunchJobs(ModuleAPI api) {
 			foreach ( Module module in api.Modules )
 				Console.WriteLine("Module {0} '{1}': category {2}, {3}", module.ModuleId, module.Name, module.Category.Code, module.GetNoahVersion());

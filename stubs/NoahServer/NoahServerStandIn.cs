@@ -514,11 +514,19 @@ namespace Privevex.Noah.ClientIF
 			}
 		}
 
-		/// <summary>The stand-in has no format converters: data already in the wanted format comes back as a copy, anything else as null.</summary>
+		/// <summary>
+		/// The host's converter modules are not rebuilt: data already in the wanted format, or with an
+		/// ActionConverter for its type and the two formats in the data file, comes back as an unchanged
+		/// copy (the caller gives it the target format); anything else as null.
+		/// </summary>
 		public object ConvertPublicData(int instanceId, short dataTypeCode, short fromFormat, short toFormat, byte[] data)
 		{
-			CheckClient(instanceId);
-			return data == null || fromFormat != toFormat ? null : data.Clone();
+			lock (Sync)
+			{
+				CheckClient(instanceId);
+				bool registered = this.data.ActionConverters.Exists(c => c.Type == dataTypeCode && c.From == fromFormat && c.To == toFormat);
+				return data == null || (fromFormat != toFormat && !registered) ? null : data.Clone();
+			}
 		}
 
 		public bool ValidateXMLAudiogramFormat(int instanceId, byte[] data, ref string errorText)
