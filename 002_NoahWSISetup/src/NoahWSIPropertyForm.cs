@@ -76,7 +76,6 @@ namespace NoahWSISetup
 			{
 				if (MessageBox.Show(this, String.Format("You did not save {0} settings to the database continue?", _ConfigType), "Information", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.Cancel)
 				{
-					DialogResult = DialogResult.None;
 					return;
 				}
 			}
@@ -313,7 +312,6 @@ namespace NoahWSISetup
 			// bntCancel
 			// 
 			this.bntCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.bntCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.bntCancel.Location = new System.Drawing.Point(784, 480);
 			this.bntCancel.Name = "bntCancel";
 			this.bntCancel.Size = new System.Drawing.Size(75, 23);
