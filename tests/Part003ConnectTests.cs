@@ -77,6 +77,9 @@ namespace Tests.Part003
 			Assert.False(launch.Print);
 			Assert.Null(launch.Action);
 			Assert.Null(launch.UnboundAction);
+
+			Server.ShutDown();
+			Assert.True(Api.IsNoahShuttingDown());
 		}
 
 		[Fact]

@@ -67,6 +67,8 @@ namespace Tests.Part003
 			Action audiogram = first.Get(1, false);
 			Assert.Equal("Audiogram", audiogram.Description);
 			Assert.Equal("Audiometer", audiogram.Module.Name);
+			// Validation reads the stored data itself.
+			audiogram.ValidateData();
 			Assert.StartsWith("<Audiogram>", Encoding.UTF8.GetString(audiogram.GetPublicData()));
 			Assert.Equal(new[] { 1 }, first.Get(2, false).ReferencedActions);
 			audiogram.ValidateData();
@@ -98,6 +100,12 @@ namespace Tests.Part003
 			Assert.Equal(new byte[] { 7 }, stored.PrivateData(otherId));
 			Assert.Equal(2, fitting.GetArchivedActionsCount());
 			Assert.Equal("Fitting today", fitting.GetArchivedActions()[0].Description);
+			// An action of no session only keeps the changes.
+			Action local = NewAction("Local");
+			Action localChanges = local.Copy();
+			localChanges.Description = "Local changed";
+			local.Update(localChanges);
+			Assert.Equal("Local changed", local.Description);
 
 			today.Actions.Remove(id);
 			Assert.DoesNotContain(id, today.Actions.Select(a => a.Id));
@@ -138,6 +146,13 @@ namespace Tests.Part003
 
 			list.Remove(added.Id);
 			Assert.Equal(new[] { 10 }, list.Select(u => u.Id));
+
+			// An unbound action of no list only keeps the changes.
+			UnboundAction local = new UnboundAction { Description = "Local", DataType = new DataType(2, 1, 0) };
+			UnboundAction localChanges = local.Copy();
+			localChanges.Description = "Local changed";
+			local.Update(localChanges);
+			Assert.Equal("Local changed", local.Description);
 			Assert.True(Other.GetUnBoundAction(otherId, added.Id).IsRemoved(otherId));
 		}
 
@@ -226,6 +241,17 @@ namespace Tests.Part003
 			Assert.Throws<InvalidOperationException>(() => first.Remove(2));
 			Assert.Equal("Fitting", ServerAction(2).Description(otherId));
 			Assert.False(ServerAction(2).IsRemoved(otherId));
+
+			// A change of the data type alone is refused too.
+			Action changes = first.Get(2, false).Copy();
+			changes.DataType = new DataType(2, 2, 0);
+			Assert.Throws<InvalidOperationException>(() => first.Get(2, false).Update(changes));
+			Assert.Equal(1, ServerAction(2).DataFmtStd(otherId));
+			UnboundAction pending = Api.UnboundActionCollection.Get(10, false);
+			UnboundAction pendingChanges = pending.Copy();
+			pendingChanges.DataType = new DataType(2, 2, 0);
+			Assert.Throws<InvalidOperationException>(() => pending.Update(pendingChanges));
+			Assert.Equal(1, Other.GetUnBoundAction(otherId, 10).DataFmtStd(otherId));
 		}
 
 		[Fact]

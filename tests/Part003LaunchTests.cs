@@ -194,6 +194,9 @@ namespace Tests.Part003
 			Api.ModuleAlias = LauncherModule;
 
 			Assert.Equal(LauncherModule, Api.ModuleAlias);
+			// Cleared, the alias gives way to the module itself again.
+			Api.ModuleAlias = 0;
+			Assert.Single(Api.GetPatientsSetupEx());
 		}
 
 		[Fact]
@@ -222,6 +225,9 @@ namespace Tests.Part003
 			Assert.Equal(new[] { 65538 }, modules.Select(m => m.ModuleId));
 
 			filter.Reset();
+			Assert.Equal(4, modules.Count);
+			// Without a category nothing is filtered.
+			modules.Filter = new ModuleFilter { Protocol = new Protocol { Number = 2 } };
 			Assert.Equal(4, modules.Count);
 		}
 	}

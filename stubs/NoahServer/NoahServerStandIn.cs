@@ -233,6 +233,12 @@ namespace Privevex.Noah.ClientIF
 			Raise(0, NCEventType.USERCHANGED, 0, 0, 0, 0);
 		}
 
+		/// <summary>Tells every client that Noah shuts down.</summary>
+		public void ShutDown()
+		{
+			Raise(0, NCEventType.MUSTDISCONNECT, 0, 0, 0, 0);
+		}
+
 		/// <summary>Brings a removed unbound action back and tells every client it was created.</summary>
 		public void RestoreUnboundAction(int actionId)
 		{

@@ -123,8 +123,8 @@ namespace Privevex.Noah.Modules
 
 	    /// <summary>
 	    /// Copies into this action only those properties that item has loaded and that differ, then
-	    /// writes all of them in one SaveOnServer call. An item with no flag dictionary is ignored
-	    /// without error.
+	    /// writes all of them in one SaveOnServer call, or only keeps them when this action has no
+	    /// parent. An item with no flag dictionary is ignored without error.
 	    /// </summary>
 	    public void Update(Action item)
 	    {
@@ -210,11 +210,12 @@ namespace Privevex.Noah.Modules
 
                 // Same instance means nothing to compare. The three parts are written straight
                 // into the existing dataType object rather than through the DataType setter, so
-                // the setter's IsValid check does not run for them. Each changed part is sent as
-                // its own nullable value.
+                // the setter's IsValid check does not run for them; its CanSave check runs here.
+                // Each changed part is sent as its own nullable value.
                 if (!object.ReferenceEquals(this.dataType, item.dataType) && item.loadedProperties.TryGetValue("DataType", out flagValue)
                     && item.dataType != null)
                 {
+                    CanSave();
                     if (this.dataType.Code != item.dataType.Code)
                     {
                         newDataCode = item.dataType.Code;
@@ -253,9 +254,13 @@ namespace Privevex.Noah.Modules
                 // here as well and the collected changes would never be written.
                 this.isUpdating = false;
                 // Unchanged values are passed as null, the same way the single-property setters
-                // pass null for every property they do not set. moduleId is always passed.
-                this.SaveOnServer(newDesc, newDeviceType, this.moduleId, newPublic,
-                    newPrivate, newIds, newDataCode, newDataFormat, newDataFormatExt, newHidden, newActionGroup);
+                // pass null for every property they do not set. moduleId is always passed. A
+                // parentless action only caches them, as its setters do.
+                if (this.Parent != null)
+                {
+                    this.SaveOnServer(newDesc, newDeviceType, this.moduleId, newPublic,
+                        newPrivate, newIds, newDataCode, newDataFormat, newDataFormatExt, newHidden, newActionGroup);
+                }
             }
             catch (Exception ex)
             {
@@ -510,11 +515,11 @@ namespace Privevex.Noah.Modules
                 }
 
                 isValid = false;
-                // Format 500 with code 1 goes to the audiogram validator, which reads the
-                // publicData field as it stands. The other branch loads it through GetPublicData
-                // first.
+                // Format 500 with code 1 goes to the audiogram validator, the rest to the format
+                // validator. Both load the data through GetPublicData first.
                 if (this.DataType.Format == 500 && this.DataType.Code == 1)
                 {
+                    this.GetPublicData();
                     isValid = ((IClientCore)context.GetClientCore()).ValidateXMLAudiogramFormat(context.InstanceId, this.publicData, ref errorText);
                 }
                 else
@@ -1294,7 +1299,7 @@ namespace Privevex.Noah.Modules
             {
                 if (session.Actions == null)
                 {
-                    return false;
+                    continue;
                 }
                 foreach (Action action in session.Actions)
                 {

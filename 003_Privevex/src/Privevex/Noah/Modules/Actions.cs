@@ -653,6 +653,10 @@ namespace Privevex.Noah.Modules
                 lock (context.GetSyncRoot())
                 {
                     actionObject = this.Get(actionId, false);
+                    if (actionObject == null)
+                    {
+                        throw new ArgumentException(string.Format("No action {0} in this collection.", actionId), "actionId");
+                    }
                     currentModuleId = context.ModuleId;
                     moduleId = actionObject.ModuleId;
 

@@ -76,10 +76,14 @@ namespace Privevex.Noah.Modules
                             eventArgs.ActionId,
                             eventArgs.SessionId);
                     // EventHandlerList returns null when nothing has subscribed under this key.
-                    // The combined delegate calls subscribers in subscription order, and an
-                    // exception from one stops the rest from running.
-                    if (_eventHandlerList[_NotifyEventKey] != null)
-                        ((EventHandler)_eventHandlerList[(_NotifyEventKey)])(this, eventArgs);
+                    // It is read once, under the lock that subscribing takes. The combined
+                    // delegate calls subscribers in subscription order, and an exception from one
+                    // stops the rest from running.
+                    EventHandler handler;
+                    lock (_sync)
+                        handler = (EventHandler)_eventHandlerList[_NotifyEventKey];
+                    if (handler != null)
+                        handler(this, eventArgs);
                 }
                 else
                     if (Logger.IsInfoEnabled)

@@ -21,9 +21,17 @@ namespace Privevex.Noah.Modules
         {
             // The flag set here makes a non-success code from the client throw
             // InvalidOperationException instead of being turned into a ConnectRes, so callers of
-            // this void overload cannot miss a failed connection.
+            // this void overload cannot miss a failed connection. It is cleared again afterwards,
+            // so it holds only for this call.
             LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = true;
-            this.Connect(moduleId, callback, false, false);
+            try
+            {
+                this.Connect(moduleId, callback, false, false);
+            }
+            finally
+            {
+                LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = false;
+            }
         }
 
         /// <summary>
@@ -36,7 +44,14 @@ namespace Privevex.Noah.Modules
             // Same as above: setting the flag before delegating makes any non-success code throw,
             // since this overload has no return value to report it.
             LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = true;
-            this.Connect(moduleId, callback, ConnectAsPrintHandler, false);
+            try
+            {
+                this.Connect(moduleId, callback, ConnectAsPrintHandler, false);
+            }
+            finally
+            {
+                LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = false;
+            }
         }
 
         /// <summary>
@@ -78,8 +93,7 @@ namespace Privevex.Noah.Modules
                 // the session that ConnectModule establishes.
                 DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.LaunchData = launchData;
                 DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.Action = getActionId(FDKJMPEECOLIJAKKMKNBKNNBJDFHHLDJJJLB);
-                // This lookup throws if the id is set but no unbound action matches, because it
-                // uses First.
+                // This lookup gives null if the id is set but no unbound action matches.
                 DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.UnboundAction = getUnboundActionById(MINGEOEFKLMOIDHAIGLPHOPFJBAPBNLCENPO);
             }
             catch (Exception exp)
@@ -165,9 +179,8 @@ namespace Privevex.Noah.Modules
                     // connection.
                     ClientConnection.Instance.SetCallbackHandler(null, null);
 
-                    // Whether a failure throws or is returned depends on this flag, not on which
-                    // Connect overload the caller used. The flag is set only by the short
-                    // overloads.
+                    // Whether a failure throws or is returned depends on this flag, which the short
+                    // overloads set for their own call only.
                     if (LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN)
                     {
                         throw new InvalidOperationException("Connect failed: " + nRet);
@@ -246,9 +259,8 @@ namespace Privevex.Noah.Modules
         {
             if (actionId != null && ModuleContext.SessionManager.GetInstance().GetCurrentSession() != null)
             {
-                // First throws InvalidOperationException when no unbound action has this id; it
-                // does not return null.
-                return this.UnboundActionCollection.First(u => u.ActionId == actionId);
+                // Null when no unbound action has this id.
+                return this.UnboundActionCollection.FirstOrDefault(u => u.ActionId == actionId);
             }
             return null;
         }

@@ -95,6 +95,7 @@ namespace Privevex.Noah.Modules
                     // failures are not seen here.
                     bool started = process.Start();
                     if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("Process.Start={0}", started); }
+                    process.Dispose();
 
                     break;
                 default: throw new InvalidOperationException();
@@ -121,6 +122,7 @@ namespace Privevex.Noah.Modules
             DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments);
             bool started = process.Start();
             DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("Process.Start={0}", started);
+            process.Dispose();
         }
 
         /// <summary>

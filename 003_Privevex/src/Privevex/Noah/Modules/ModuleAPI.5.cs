@@ -97,9 +97,9 @@ namespace Privevex.Noah.Modules
                     }
 
                     this.AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP = value;
-                    // SetModule also stores the alias as the module ID and resolves its Module
-                    // object, so a later alias is checked against this module's manufacturer.
-                    SetModule(AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP);
+                    // Only the Module object is resolved for the alias; the module ID is kept, so
+                    // clearing the alias returns to this module.
+                    this.OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE = GetModule(AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP);
                 }
                 catch (Exception e)
                 {

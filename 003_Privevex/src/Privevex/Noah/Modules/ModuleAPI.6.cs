@@ -397,6 +397,8 @@ namespace Privevex.Noah.Modules
                 // throws, the flag stays as it was and the finalizer is not suppressed.
                 LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = false;
                 GC.SuppressFinalize(this);
+                // Once disposed, unloading the app domain has nothing left to dispose.
+                AppDomain.CurrentDomain.DomainUnload -= new EventHandler(ModuleAPI_DomainUnload);
             }
             catch (Exception ex)
             {

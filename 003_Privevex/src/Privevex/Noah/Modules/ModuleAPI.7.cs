@@ -300,6 +300,7 @@ namespace Privevex.Noah.Modules
                     {
                         LogDebugFormat(log, StringResources.Get(23644), noahEvent, GetEventParam1(args), GetEventParam2(args));
                     }
+                    noahShuttingDown = true;
                     break;
                 case NCEventType.ModuleStarted:
                     if (IsDebugEnabled(log))

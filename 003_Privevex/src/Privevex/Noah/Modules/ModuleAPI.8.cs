@@ -107,13 +107,16 @@ namespace Privevex.Noah.Modules
             ModuleClient.Dispose();
         }
 
+        /// <summary>Set once Noah has announced that it shuts down.</summary>
+        private volatile bool noahShuttingDown;
+
         /// <summary>
         /// Returns a True/False value which tells if Noah currently happens to be shutting down.
         /// </summary>
         /// <returns>Returns a boolean representing if Noah is currently shutting down.</returns>
         public bool IsNoahShuttingDown()
         {
-            return Environment.HasShutdownStarted;
+            return Environment.HasShutdownStarted || noahShuttingDown;
         }
         /// <summary>
         /// 

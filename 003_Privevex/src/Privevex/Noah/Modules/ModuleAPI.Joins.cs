@@ -64,7 +64,7 @@ namespace Privevex.Noah.Modules
         /// <summary>The module alias; 0 when none is set.</summary>
         private int AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP;
 
-        /// <summary>The connected module's id, or the alias once one is set (see SetModule).</summary>
+        /// <summary>The connected module's id.</summary>
         private int NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG;
 
         /// <summary>True once disposed.</summary>

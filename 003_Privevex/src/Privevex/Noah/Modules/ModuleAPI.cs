@@ -92,12 +92,14 @@ namespace Privevex.Noah.Modules
                         Trace.Debug(PluginAssembliesSectionName + " EventPublisher");
 
                     // The publisher and its subscriber are created together on first read and then
-                    // reused; this check is not guarded by m_SyncLock, so concurrent first reads
-                    // can each create a pair.
-                    if (_eventPublisher == null)
+                    // reused; m_SyncLock makes concurrent first reads create one pair.
+                    lock (m_SyncLock)
                     {
-                        _eventPublisher = new EventPublisher();
-                        _subscriber = new Subscriber(_eventPublisher);
+                        if (_eventPublisher == null)
+                        {
+                            _eventPublisher = new EventPublisher();
+                            _subscriber = new Subscriber(_eventPublisher);
+                        }
                     }
 
                     return _eventPublisher;

@@ -63,6 +63,11 @@ namespace Privevex.Noah.Modules
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal bool Matches(Module a)
 		{
+			// Without a category nothing is filtered, as in Reset.
+			if (_category == null)
+			{
+				return true;
+			}
 			// Categories are compared by Code, so a copied category object still matches.
 			if (a.Category.Code != _category.Code)
 			{

@@ -162,12 +162,11 @@ namespace Privevex.Noah.Modules
       {
          get
          {
-            // The lazy fill reads ClientSetupSize, while the constructor assigns UserSetupSize.
-            // The constructor value takes precedence whenever it is not null.
+            // The lazy fill reads UserSetupSize, as the constructor does.
             if (!_maxSetupBlobSize.HasValue
                 && this.proto.DatabaseBlobs != null)
             {
-               _maxSetupBlobSize = this.proto.DatabaseBlobs.ClientSetupSize;
+               _maxSetupBlobSize = this.proto.DatabaseBlobs.UserSetupSize;
             }
             return _maxSetupBlobSize;
          }

@@ -50,7 +50,7 @@ namespace Privevex.Noah.Modules
             }
             finally
             {
-                if (_log.IsDebugEnabled)  _log.Debug(_strPrintPath + ".Dispose() Stopping...");
+                if (_log.IsDebugEnabled)  _log.Debug(_Coupons + ".Dispose() Stopping...");
             }
         }
 

@@ -115,8 +115,9 @@ namespace Privevex.Noah.Modules
 
                 for (i = 0; i < nSize; i++)
                 {
-                    // Null entries in the parent collection are skipped.
-                    if (parent_[i] == null) continue;
+                    // Null entries in the parent collection, and sessions without an action
+                    // collection yet, are skipped.
+                    if (parent_[i] == null || parent_[i].Actions == null) continue;
 
                     nActionSize = parent_[i].Actions.Count;
 
@@ -341,7 +342,10 @@ namespace Privevex.Noah.Modules
 
                         // Raises a change notification for MasterStatus on the matching action
                         // only. The action is not reparsed.
-                        actions_.Get(args.ActionId, false).NotifyChanged("MasterStatus");
+                        if (actions_ != null)
+                        {
+                            actions_.Get(args.ActionId, false).NotifyChanged("MasterStatus");
+                        }
                         break;
                     }
                 case NCEventType.EVENT_TYPE_MASTER_VIEW_CHANGED:
@@ -352,7 +356,10 @@ namespace Privevex.Noah.Modules
                         }
 
                         // Raises a change notification for MasterView on the matching action only.
-                        actions_.Get(args.ActionId, false).NotifyChanged("MasterView");
+                        if (actions_ != null)
+                        {
+                            actions_.Get(args.ActionId, false).NotifyChanged("MasterView");
+                        }
                         break;
                     }
                 default:

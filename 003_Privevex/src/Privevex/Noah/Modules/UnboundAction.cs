@@ -179,13 +179,14 @@ namespace Privevex.Noah.Modules
                     newDeviceType = item._deviceType;
                     changes.Add("DeviceType");
                 }
-                // DataType is edited in place on the held instance rather than through its setter.
-                // Each differing part adds "DataType" again, so the list may hold it up to three
-                // times.
+                // DataType is edited in place on the held instance rather than through its setter,
+                // so the setter's editable check runs here. Each differing part adds "DataType"
+                // again, so the list may hold it up to three times.
                 if (!ReferenceEquals(_dataType, item._dataType)
                     && item.changedPropertyNames.TryGetValue("DataType", out found)
                     && item._dataType != null)
                 {
+                    CheckEditable();
                     if (_dataType.Code != item._dataType.Code)
                     {
                         newDataTypeCode = item._dataType.Code;
@@ -218,10 +219,14 @@ namespace Privevex.Noah.Modules
                     throw new InvalidOperationException(@"The given unbound action holds no changes to update.");
 
                 // Must be cleared before the combined call, or the internal Update would return
-                // without storing anything.
+                // without storing anything. Without a parent list the values are only kept
+                // locally, as in the setters.
                 _isUpdating = false;
-                Update(newDescription, newDeviceType, _moduleId, newPublicData, newPrivateData, newReferencedActions,
-                    newDataTypeCode, newDataFormatStd, newDataFormatExt, newHidden, newActionGroup);
+                if (_parent != null)
+                {
+                    Update(newDescription, newDeviceType, _moduleId, newPublicData, newPrivateData, newReferencedActions,
+                        newDataTypeCode, newDataFormatStd, newDataFormatExt, newHidden, newActionGroup);
+                }
             }
             catch (Exception ex)
             {

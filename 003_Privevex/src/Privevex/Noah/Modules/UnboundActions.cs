@@ -125,7 +125,11 @@ namespace Privevex.Noah.Modules
                 if (addedUnboundActionId == obtainedUnboundActionId)
                 {
                     UnboundAction unboundAction = new UnboundAction(noahBoundAction, this);
-                    base.Add(unboundAction);
+                    // Under the same sync root as the other changes of this list.
+                    lock (context.GetSyncRoot())
+                    {
+                        base.Add(unboundAction);
+                    }
                 }
                 else
                 {
@@ -282,6 +286,10 @@ namespace Privevex.Noah.Modules
                 lock (ModuleContextProvider.GetContext().GetSyncRoot())
                 {
                     UnboundAction a = Get(actionId, false);
+                    if (a == null)
+                    {
+                        throw new ArgumentException(string.Format("No unbound action {0} in this collection.", actionId), "actionId");
+                    }
                     int currentModuleId = ModuleContextProvider.GetContext().ModuleId;
                     int moduleId = a.ModuleId;
                     if (!a.IsCreatedByCurrentModule())
