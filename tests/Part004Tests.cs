@@ -39,6 +39,31 @@ namespace Tests.Part004
 		}
 
 		[Fact]
+		public void UnsetAndTextualFieldsDoNotStopTheMigration()
+		{
+			ClientMigrate c = OldPatient();
+			c.Address2 = null;
+			c.Title = "Dr";
+			Noah4Patient p = c.GetMigratedPatient();
+			Assert.Equal("Addr2=", p.Properties["Addr2"]);
+			Assert.Equal("Title=0", p.Properties["Title"]);
+		}
+
+		[Fact]
+		public void AlphaFieldsKeepTheirOwnText()
+		{
+			ClientMigrate c = OldPatient();
+			c.ClientNo = "K-1";
+			c.Alpha2 = "Gate 2";
+			c.Alpha10 = "Ten";
+			c.Alpha11 = "Eleven";
+			c.Alpha12 = "Twelve";
+			c.Alpha13 = "Blue";
+			Assert.Equal(new[] { "Gate 2", "Ten", "Eleven", "Twelve", "Blue" }, new[] { c.Alpha2, c.Alpha10, c.Alpha11, c.Alpha12, c.Alpha13 });
+			Assert.Equal(new[] { "Main St 1", "Ann", "3001", "", "K-1", "" }, new[] { c.Address1, c.FirstName, c.Zip, c.State, c.ClientNo, c.SSNumber });
+		}
+
+		[Fact]
 		public void ValueOfOneIsPassedOver()
 		{
 			ClientMigrate c = OldPatient();

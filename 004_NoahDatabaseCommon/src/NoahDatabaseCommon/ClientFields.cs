@@ -31,9 +31,10 @@ namespace NoahDatabaseCommon
 			// Create the XmlSerializer and a file stream
 			XmlSerializer xs = new XmlSerializer(typeof(ClientFieldMapping));        
 			StreamReader sr = new StreamReader(sb.ToString());
-			// Deserialize the contents of the file and free.
-			ClientFieldMapping map = (ClientFieldMapping)xs.Deserialize(sr);
-			sr.Close();
+			// Deserialize the contents of the file and free, also when it is malformed.
+			ClientFieldMapping map;
+			try { map = (ClientFieldMapping)xs.Deserialize(sr); }
+			finally { sr.Close(); }
 
 			// Only the first Converters element is read; a file without one fails here.
 			m_Converters = map.Items[0].Converter;

@@ -10,7 +10,7 @@ namespace NoahDatabaseCommon
 	public class ClientMigrate : INOAH3Patient, IPatientMigrate
 	{
 		ClientFieldMappingConvertersConverterField[] m_Strings = null;
-		string m_Spare1; string m_Address1; string m_Alpha2Extra; string m_Address2; string m_Alpha3Extra; string m_Address3; string m_Alpha4Extra; string m_Alpha5Part1; string m_Alpha5Part2; string m_Alpha6Part1; string m_Alpha6Part2; string m_EMail; string m_Alpha7Extra; string m_City; string m_Alpha8Extra; string m_Salutation; string m_Alpha9Extra; string m_FirstName; DateTime m_BirthDate; string m_LastName; string m_Zip; string m_State; int m_Title; DateTime m_CreateDate; string m_MiddleName; string m_ClientNo; int m_CountryCode; int m_Spare2; string m_SSNumber; string m_ClientGroup; string m_Alpha15Part1; string m_PhoneHome; string m_PhoneWork; string m_PhoneFax; int m_Spare3; string m_Spare4; string m_Spare5; string m_Alpha13Part1; int m_Alpha13Number = 0; string m_Alpha14Part1;
+		string m_Spare1; string m_Address1; string m_Alpha2Extra; string m_Address2; string m_Alpha3Extra; string m_Address3; string m_Alpha4Extra; string m_Alpha5Part1; string m_Alpha5Part2; string m_Alpha6Part1; string m_Alpha6Part2; string m_EMail; string m_Alpha7Extra; string m_City; string m_Alpha8Extra; string m_Salutation; string m_Alpha9Extra; string m_FirstName; DateTime m_BirthDate; string m_LastName; string m_Zip; string m_State; int m_Title; DateTime m_CreateDate; string m_MiddleName; string m_ClientNo; int m_CountryCode; int m_Spare2; string m_SSNumber; string m_ClientGroup; string m_Alpha15Part1; string m_PhoneHome; string m_PhoneWork; string m_PhoneFax; int m_Spare3; string m_Spare4; string m_Spare5; string m_Alpha13Part1; int m_Alpha13Number = 0; string m_Alpha14Part1; string m_Alpha10; string m_Alpha11; string m_Alpha12;
 
 		public ClientMigrate(ClientFieldMappingConvertersConverterField[] strings)
 		{
@@ -19,31 +19,23 @@ namespace NoahDatabaseCommon
 
 		public string			Alpha1 			{get {return m_MiddleName;}set {m_MiddleName=value;}}
 		/// <summary>
-		/// Setters write the same value to both backing fields, so reading back returns it twice,
-		/// e.g. setting "A" gives "AA".
+		/// Each alpha field keeps its own text: it reads back as written, and the named fields
+		/// (Address1, City, FirstName, Zip and the others) are left as they are.
 		/// </summary>
-		public string			Alpha2 			{get {return Concat(m_Address1, m_Alpha2Extra);}set {m_Address1=value;m_Alpha2Extra=value;}}
-		public string			Alpha3 			{get {return Concat(m_Address2, m_Alpha3Extra);}set {m_Address2=value;m_Alpha3Extra=value;}}
-		public string			Alpha4 			{get {return Concat(m_Address3, m_Alpha4Extra);}set {m_Address3=value;m_Alpha4Extra=value;}}
-		public string			Alpha5 			{get {return Concat(m_Alpha5Part1, m_Alpha5Part2);}set {m_Alpha5Part1=value;m_Alpha5Part2=value;}}
-		public string			Alpha6 			{get {return Concat(m_Alpha6Part1, m_Alpha6Part2);}set {m_Alpha6Part1=value;m_Alpha6Part2=value;}}
-		public string			Alpha7 			{get {return Concat(m_EMail, m_Alpha7Extra);}set {m_EMail=value;m_Alpha7Extra=value;}}
-		public string			Alpha8 			{get {return Concat(m_City, m_Alpha8Extra);}set {m_City=value;m_Alpha8Extra=value;}}
-		public string			Alpha9 			{get {return Concat(m_Salutation, m_Alpha9Extra);}set {m_Salutation=value;m_Alpha9Extra=value;}}
-		/// <summary>
-		/// Shares m_Zip with Alpha11 and Zip, so writing any of them changes the others' reads;
-		/// this setter bypasses the 10-character limit Zip applies.
-		/// </summary>
-		public string			Alpha10 		{get {return Concat(m_FirstName, m_Zip);}set {m_FirstName=value;m_Zip=value;}}
-		public string			Alpha11 		{get {return Concat(m_Zip, m_State);}set {m_Zip=value;m_State=value;}}
-		public string			Alpha12 		{get {return Concat(m_ClientNo, m_SSNumber);}set {m_ClientNo=value;m_SSNumber=value;}}
-		/// <summary>
-		/// The same text is parsed as a number, so a non-numeric value throws and leaves the first
-		/// part already assigned.
-		/// </summary>
-		public string			Alpha13 		{get {return Concat(m_Alpha13Part1, m_Alpha13Number.ToString());}set {m_Alpha13Part1=value;m_Alpha13Number=int.Parse(value);}}
-		public string			Alpha14 		{get {return Concat(m_Alpha14Part1, m_ClientGroup);}set {m_Alpha14Part1=value;m_ClientGroup=value;}}
-		public string			Alpha15 		{get {return Concat(m_Alpha15Part1, m_PhoneHome);}set {m_Alpha15Part1=value;m_PhoneHome=value;}}
+		public string			Alpha2 			{get {return m_Alpha2Extra;}set {m_Alpha2Extra=value;}}
+		public string			Alpha3 			{get {return m_Alpha3Extra;}set {m_Alpha3Extra=value;}}
+		public string			Alpha4 			{get {return m_Alpha4Extra;}set {m_Alpha4Extra=value;}}
+		public string			Alpha5 			{get {return Concat(m_Alpha5Part1, m_Alpha5Part2);}set {m_Alpha5Part1=value;m_Alpha5Part2=null;}}
+		public string			Alpha6 			{get {return Concat(m_Alpha6Part1, m_Alpha6Part2);}set {m_Alpha6Part1=value;m_Alpha6Part2=null;}}
+		public string			Alpha7 			{get {return m_Alpha7Extra;}set {m_Alpha7Extra=value;}}
+		public string			Alpha8 			{get {return m_Alpha8Extra;}set {m_Alpha8Extra=value;}}
+		public string			Alpha9 			{get {return m_Alpha9Extra;}set {m_Alpha9Extra=value;}}
+		public string			Alpha10 		{get {return m_Alpha10;}set {m_Alpha10=value;}}
+		public string			Alpha11 		{get {return m_Alpha11;}set {m_Alpha11=value;}}
+		public string			Alpha12 		{get {return m_Alpha12;}set {m_Alpha12=value;}}
+		public string			Alpha13 		{get {return m_Alpha13Part1;}set {m_Alpha13Part1=value;}}
+		public string			Alpha14 		{get {return m_Alpha14Part1;}set {m_Alpha14Part1=value;}}
+		public string			Alpha15 		{get {return m_Alpha15Part1;}set {m_Alpha15Part1=value;}}
 		public string			Address1 		{get {return m_Address1;}set {m_Address1=value;}}
 		public string			Address2 		{get {return m_Address2;}set {m_Address2=value;}}
 		public string			Address3 		{get {return m_Address3;}set {m_Address3=value;}}
@@ -58,9 +50,9 @@ namespace NoahDatabaseCommon
 		public string			FirstName		{get {return m_FirstName;}set {m_FirstName=value;}}
 		public string			LastName		{get {return m_LastName;}set {m_LastName=value;}}
 		/// <summary>
-		/// Title is stored as an int, so the text must parse; an empty value throws.
+		/// Title is stored as an int; an empty or textual value is stored as 0.
 		/// </summary>
-		public string			Title			{get {return m_Title.ToString();}set {m_Title=int.Parse(value);}}
+		public string			Title			{get {return m_Title.ToString();}set {int.TryParse(value, out m_Title);}}
 		public string			State			{get {return m_State;}set {m_State=value;}}
 		/// <summary>
 		/// Longer codes are cut to the first 10 characters; null passes through.
@@ -138,10 +130,9 @@ namespace NoahDatabaseCommon
 					{
 						if (info.Name == field.Source)
 						{
-							// Throws on a null property value, so every mapped source must be
-							// non-null before migration; for example, an unset address string
-							// fails here.
-							properyValue = (info.GetValue(this, null)).ToString();
+							// A null property value, such as an unset address string, gives an
+							// empty value.
+							properyValue = Convert.ToString(info.GetValue(this, null));
 							// A value of exactly "1" is treated as unset and the search moves on
 							// to later fields with the same Destination, falling back to null if
 							// none remain.
