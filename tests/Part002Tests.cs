@@ -118,6 +118,8 @@ namespace Tests.Part002
 			// The server group first: the loop opens its file again at once, as Cancel's reopening does.
 			ConfigurationSettings server = (ConfigurationSettings)SelectedObject("WebServiceSettings.xml", ConfigurationType.WSServerConfiguration);
 			Assert.Equal(Environment.MachineName, server.NoahSiteIdentification);
+			// The dialog keeps no handle on its file: it can be opened for writing at once.
+			File.Open(Shipped("WebServiceSettings.xml"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
 			Tuple<string, ConfigurationType, Type>[] groups =
 			{

@@ -138,12 +138,15 @@ namespace NoahWSISetup
 			object obj = null;
 			XmlSerializer serializer = GetSerializer(ref obj);
 
-			XmlTextReader reader = new XmlTextReader(new FileStream(filename, FileMode.Open, FileAccess.Read));
-			// With no resolver, external DTDs and entities referenced by the file are not fetched
-			// while reading.
-			reader.XmlResolver = null;
+			// Closing the reader closes the file, also when the file does not deserialize.
+			using (XmlTextReader reader = new XmlTextReader(new FileStream(filename, FileMode.Open, FileAccess.Read)))
+			{
+				// With no resolver, external DTDs and entities referenced by the file are not
+				// fetched while reading.
+				reader.XmlResolver = null;
 
-			return GetSerializerDeserialized(serializer, reader);
+				return GetSerializerDeserialized(serializer, reader);
+			}
 		}
 
 		/// <summary>
@@ -294,6 +297,10 @@ namespace NoahWSISetup
 			if (disposing && (components != null))
 			{
 				components.Dispose();
+			}
+			if (disposing)
+			{
+				WSServerToolCollectionEditor.WSServerToolPropertyValueChanged -= WSServerToolCollectionEditor_WSServerToolPropertyValueChanged;
 			}
 			base.Dispose(disposing);
 		}

@@ -22,11 +22,6 @@ namespace NoahWSISetup
         #region Private Members
 
         private static readonly string _CurrentVersion = "4.2.0";
-        /// <summary>
-        /// Must equal _CurrentVersion with the dots removed ("4.2.0" -&gt; 420), because the
-        /// installed version is reduced the same way before comparing.
-        /// </summary>
-        private static readonly int _CurrentVersionInt = 420;
         private static readonly string _InstallPath = "InstallPath";
         private static readonly string _VersionRegKey = @"SOFTWARE\PRIVEVEX\Installationinfo\Noah\v4";
         private static readonly string _VersionVal = "Version";
@@ -162,8 +157,8 @@ namespace NoahWSISetup
         #region Private Methods
 
         /// <summary>
-        /// Returns false when the registry key or Version value is absent, or when the joined parts
-        /// are not numeric.
+        /// Returns false when the registry key or Version value is absent, or when its parts are
+        /// not numeric.
         /// </summary>
         private bool CheckIfNoahVersionIsCorrect(string currentVersion)
         {
@@ -179,27 +174,28 @@ namespace NoahWSISetup
             RegistryKey noahRegKey = Registry.LocalMachine.OpenSubKey(_VersionRegKey, false);
             if (noahRegKey != null)
             {
-                int num;
+                Version installed;
                 string noahVersion = (string)noahRegKey.GetValue(_VersionVal);
+                noahRegKey.Close();
 
                 if (noahVersion == null) return installOk;
 
                 string[] versions = noahVersion.Split('.');
 
-                // The first three dot-separated parts are joined and any further parts are
-                // ignored: "4.2.0" -> 420, "4.10.1" -> 4101. Fewer than three parts throws
-                // IndexOutOfRangeException, which reaches the caller's catch.
-                if (!int.TryParse(versions[0] + versions[1] + versions[2], out num))
+                // The first three dot-separated parts are compared part by part with currentVersion
+                // and any further parts are ignored: "4.10.1" passes, "4.1.10" does not. Fewer
+                // than three parts throws IndexOutOfRangeException, which reaches the caller's catch.
+                if (!Version.TryParse(versions[0] + "." + versions[1] + "." + versions[2], out installed))
                 {
                     return installOk;
                 }
 
                 if (log.IsDebugEnabled)
                 {
-                    log.DebugFormat("Installed Noah version: {0}", num);
+                    log.DebugFormat("Installed Noah version: {0}", installed);
                 }
 
-                if (num >= _CurrentVersionInt)
+                if (installed >= new Version(currentVersion))
                 {
                     installOk = true;
                 }
@@ -398,6 +394,8 @@ namespace NoahWSISetup
 			// Ok saves before the dialog closes with DialogResult.OK, so only Cancel needs the
 			// follow-up question here.
 			DialogResult result = serverSettingsForm.ShowDialog(this);
+			// A dialog is not disposed when it closes.
+			serverSettingsForm.Dispose();
 
 			if (result == DialogResult.Cancel)
 			{
