@@ -685,21 +685,26 @@ namespace Privevex.Noah.EQATECLog {
 
 			// Logga serversidan av Featurer för lokal licens om det finns
 			Lock2Taken = false;
+			List<DataCollectorFeatureLog> QueuedLogs = null;
 			// Queued server features are sent after the global mutex is released. Each
-			// FeatureServerLog call takes that mutex itself, while LicenseLocker is held here.
+			// FeatureServerLog call takes that mutex itself, so the queue is taken under
+			// LicenseLocker and sent after it is released, as GenericServerLog does.
 			try { 
 				System.Threading.Monitor.Enter(ObjectLock = LicenseLocker, ref Lock2Taken);
 
 				if ( ServerFeatureLogs != null && ServerFeatureLogs.Count > 0 ) {
 
-					foreach ( DataCollectorFeatureLog fl in ServerFeatureLogs ) 
-						FeatureServerLog(NoahLicenseType, fl);
+					QueuedLogs = ServerFeatureLogs;
 
 					ServerFeatureLogs = new List<DataCollectorFeatureLog>();
 				}
 			} finally {
 				if ( Lock2Taken ) System.Threading.Monitor.Exit(ObjectLock);
 			}
+
+			if ( QueuedLogs != null )
+				foreach ( DataCollectorFeatureLog fl in QueuedLogs )
+					FeatureServerLog(NoahLicenseType, fl);
 		}
 
 		public static void GenericLog(long licenseType, DataCollectorFeatureLog fl, long? No = null) {
