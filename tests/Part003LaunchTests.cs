@@ -194,6 +194,8 @@ namespace Tests.Part003
 			Api.ModuleAlias = LauncherModule;
 
 			Assert.Equal(LauncherModule, Api.ModuleAlias);
+			// Under the alias the setups are the alias's: it has none.
+			Assert.Empty(Api.GetPatientsSetupEx());
 			// Cleared, the alias gives way to the module itself again.
 			Api.ModuleAlias = 0;
 			Assert.Single(Api.GetPatientsSetupEx());

@@ -24,7 +24,7 @@ namespace Privevex.Noah.Modules
 
                 // CurrentPatient is dereferenced here. If no patient is set, the
                 // NullReferenceException is logged and rethrown like any other failure.
-                returnSetup = (Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientsSetup(UserId, CurrentPatient.PatientId, NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG, true);
+                returnSetup = (Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientsSetup(UserId, CurrentPatient.PatientId, GetModuleId(), true);
 
                 return ConvertPatientSetup(returnSetup);
 			}
@@ -58,7 +58,7 @@ namespace Privevex.Noah.Modules
                 CheckConnection();
 
                 Privevex.Noah.ClientIF.PatientSetup[] returnSetup = (Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientSetupForCompanyModules(UserId,
-                                                                                                             NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG, true);
+                                                                                                             GetModuleId(), true);
 
                 return ConvertPatientSetup(returnSetup);
 
@@ -123,7 +123,7 @@ namespace Privevex.Noah.Modules
                 // two.
                 return ConvertPatientSetups((Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientsSetup(
                             UserId,
-                            CurrentPatient.PatientId, NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG, false));
+                            CurrentPatient.PatientId, GetModuleId(), false));
 
             }
             catch (Exception ex)
@@ -157,7 +157,7 @@ namespace Privevex.Noah.Modules
                 // argument is false instead of true.
                 return ConvertPatientSetups((Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientSetupForCompanyModules(
                             UserId,
-                            NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG, false));
+                            GetModuleId(), false));
 
             }
             catch (Exception ex)
