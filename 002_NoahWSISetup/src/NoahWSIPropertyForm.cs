@@ -160,20 +160,17 @@ namespace NoahWSISetup
 			switch (_ConfigType)
 			{
 				case ConfigurationType.WSServerConfiguration:
-					ConfigurationSettings ConfigurationSettingsObj = (ConfigurationSettings)propertyGrid1.SelectedObject;
-					obj = ConfigurationSettingsObj;
+					obj = (ConfigurationSettings)propertyGrid1.SelectedObject;
 					serializer = new XmlSerializer(typeof(ConfigurationSettings));
 					break;
 
 				case ConfigurationType.WSServerImportRelatedSettings:
-					ImportConfigurationSettings ImportConfigurationSettingsObj = (ImportConfigurationSettings)propertyGrid1.SelectedObject;
-					obj = ImportConfigurationSettingsObj;
+					obj = (ImportConfigurationSettings)propertyGrid1.SelectedObject;
 					serializer = new XmlSerializer(typeof(ImportConfigurationSettings));
 					break;
 
 				case ConfigurationType.WSServerExportRelatedSettings:
-					ExportConfigurationSettings ExportConfigurationSettingsObj = (ExportConfigurationSettings)propertyGrid1.SelectedObject;
-					obj = ExportConfigurationSettingsObj;
+					obj = (ExportConfigurationSettings)propertyGrid1.SelectedObject;
 					serializer = new XmlSerializer(typeof(ExportConfigurationSettings));
 					break;
 
@@ -182,20 +179,17 @@ namespace NoahWSISetup
 					break;
 
 				case ConfigurationType.WSEmailConfiguration:
-					EmailConfigurationSettings EmailConfigurationSettingsObj = (EmailConfigurationSettings)this.propertyGrid1.SelectedObject;
-					obj = EmailConfigurationSettingsObj;
+					obj = (EmailConfigurationSettings)this.propertyGrid1.SelectedObject;
 					serializer = new XmlSerializer(typeof(EmailConfigurationSettings));
 					break;
 
 				case ConfigurationType.WSDBConfiguration:
-					NoahWebIntrDbConfigurationSettings NoahWebIntrDbConfigurationSettingsObj = (NoahWebIntrDbConfigurationSettings)propertyGrid1.SelectedObject;
-					obj = NoahWebIntrDbConfigurationSettingsObj;
+					obj = (NoahWebIntrDbConfigurationSettings)propertyGrid1.SelectedObject;
 					serializer = new XmlSerializer(typeof(NoahWebIntrDbConfigurationSettings));
 					break;
 
 				case ConfigurationType.PatientRecord:
-					PatientRecordTransferSettings PatientRecordTransferSettingsObj = (PatientRecordTransferSettings)propertyGrid1.SelectedObject;
-					obj = PatientRecordTransferSettingsObj;
+					obj = (PatientRecordTransferSettings)propertyGrid1.SelectedObject;
 					serializer = new XmlSerializer(typeof(PatientRecordTransferSettings));
 					break;
 
@@ -212,7 +206,6 @@ namespace NoahWSISetup
 		/// </summary>
 		private object GetSerializerDeserialized(XmlSerializer serializer, XmlReader reader)
 		{
-			object obj = null;
 			switch (this._ConfigType)
 			{
 				case ConfigurationType.WSServerConfiguration:
@@ -241,7 +234,7 @@ namespace NoahWSISetup
 					break;
 			}
 
-			return obj;
+			return null;
 		}
 
 		/// <summary>
