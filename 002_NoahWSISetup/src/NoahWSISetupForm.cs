@@ -31,7 +31,6 @@ namespace NoahWSISetup
         private string _ServiceName = "NoahServer";
 
         private int _Timeout = 10000;
-        private int _TimeoutStop = 400000;
 
         private System.Windows.Forms.Button bntCancel;
         private System.Windows.Forms.Button bntInstall;
@@ -319,7 +318,6 @@ namespace NoahWSISetup
 			ServiceController controller = new ServiceController(_ServiceName);
 			try
 			{
-				TimeSpan tout = TimeSpan.FromMilliseconds(_Timeout);
 				ret = controller.Status;
 			}
 			catch (Exception ex)
@@ -431,7 +429,6 @@ namespace NoahWSISetup
 			ServiceController controller = new ServiceController(_ServiceName);
 			try
 			{
-				TimeSpan _TimeOut = TimeSpan.FromMilliseconds(_TimeoutStop);
 				controller.Stop();
 				// Blocks with no time limit until the service reports Stopped.
 				controller.WaitForStatus(ServiceControllerStatus.Stopped);
