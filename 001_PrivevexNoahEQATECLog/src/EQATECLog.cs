@@ -649,7 +649,6 @@ namespace Privevex.Noah.EQATECLog {
 			EQATECLog EQCLog = null;
 			
 			bool Lock1Taken, Lock2Taken;
-			object ObjectLock = null;
 			
 			try { 
 				if ( M.WaitOne(10000 /* 10 sek */) ) {
@@ -659,7 +658,7 @@ namespace Privevex.Noah.EQATECLog {
 
 					Lock1Taken = false;
 					try { 
-						System.Threading.Monitor.Enter(ObjectLock = LicenseLocker, ref Lock1Taken); 
+						System.Threading.Monitor.Enter(LicenseLocker, ref Lock1Taken); 
 						
 						// A quarterly log that came due while the licence number was unknown is
 						// sent here. EQCLog already carries the new licence number as its
@@ -672,7 +671,7 @@ namespace Privevex.Noah.EQATECLog {
 						NoahLicenseType = licenseType;
 
 					} finally { 
-						if ( Lock1Taken ) System.Threading.Monitor.Exit(ObjectLock); 
+						if ( Lock1Taken ) System.Threading.Monitor.Exit(LicenseLocker); 
 					}
 				}
 			} catch ( Exception e ) { 
@@ -690,7 +689,7 @@ namespace Privevex.Noah.EQATECLog {
 			// FeatureServerLog call takes that mutex itself, so the queue is taken under
 			// LicenseLocker and sent after it is released, as GenericServerLog does.
 			try { 
-				System.Threading.Monitor.Enter(ObjectLock = LicenseLocker, ref Lock2Taken);
+				System.Threading.Monitor.Enter(LicenseLocker, ref Lock2Taken);
 
 				if ( ServerFeatureLogs != null && ServerFeatureLogs.Count > 0 ) {
 
@@ -699,7 +698,7 @@ namespace Privevex.Noah.EQATECLog {
 					ServerFeatureLogs = new List<DataCollectorFeatureLog>();
 				}
 			} finally {
-				if ( Lock2Taken ) System.Threading.Monitor.Exit(ObjectLock);
+				if ( Lock2Taken ) System.Threading.Monitor.Exit(LicenseLocker);
 			}
 
 			if ( QueuedLogs != null )
@@ -919,9 +918,8 @@ namespace Privevex.Noah.EQATECLog {
 			if ( !LoggingEnabled ) return;
 
 			bool lockTaken = false;
-			object lockObject = null;
 			try {
-				System.Threading.Monitor.Enter(lockObject = LicenseLocker, ref lockTaken);
+				System.Threading.Monitor.Enter(LicenseLocker, ref lockTaken);
 				
 				// Om inte vi vet det aktuella lokala licenstypsnumret ska detta lagras till dess loggningen ska göras
 				if ( NoahLicenseType == 0 ) { 
@@ -930,7 +928,7 @@ namespace Privevex.Noah.EQATECLog {
 				}
 			
 			} finally {
-				if ( lockTaken ) System.Threading.Monitor.Exit(lockObject);
+				if ( lockTaken ) System.Threading.Monitor.Exit(LicenseLocker);
 			}
 
 			// Called after LicenseLocker is released, because FeatureServerLog takes the global
@@ -980,14 +978,13 @@ namespace Privevex.Noah.EQATECLog {
 			Mutex M = MutexSessionIndepend(false, MutexName, out OK);
 			EQATECLog EQCLog = null;
 			bool lockTaken = false;
-			object lockObject = null;
 
 			try { 
 				if ( M.WaitOne(10000 /* 10 sek */) ) {
 					LogItOk = true;
 					
 					try { 
-						System.Threading.Monitor.Enter(lockObject = LicenseLocker, ref lockTaken);
+						System.Threading.Monitor.Enter(LicenseLocker, ref lockTaken);
 
 						// Om inte vi vet det aktuella lokala licenstypsnumret ska logningen senareläggas av WSIMaxConcurrentUsers endast uppdateras med högreantal
 						if ( TimeToMakeWSILog() ) { 
@@ -1005,7 +1002,7 @@ namespace Privevex.Noah.EQATECLog {
 							}
 						}
 					} finally {  
-						if ( lockTaken ) System.Threading.Monitor.Exit(lockObject);
+						if ( lockTaken ) System.Threading.Monitor.Exit(LicenseLocker);
 					}
 				}
 			} catch ( Exception e ) { 
