@@ -10,7 +10,7 @@ namespace NoahDatabaseCommon
 	public class ClientMigrate : INOAH3Patient, IPatientMigrate
 	{
 		ClientFieldMappingConvertersConverterField[] m_Strings = null;
-		string m_Spare1; string m_Address1; string m_Alpha2Extra; string m_Address2; string m_Alpha3Extra; string m_Address3; string m_Alpha4Extra; string m_Alpha5Part1; string m_Alpha5Part2; string m_Alpha6Part1; string m_Alpha6Part2; string m_EMail; string m_Alpha7Extra; string m_City; string m_Alpha8Extra; string m_Salutation; string m_Alpha9Extra; string m_FirstName; DateTime m_BirthDate; string m_LastName; string m_Zip; string m_State; int m_Title; DateTime m_CreateDate; string m_MiddleName; string m_ClientNo; int m_CountryCode; int m_Spare2; string m_SSNumber; string m_ClientGroup; string m_Alpha15Part1; string m_PhoneHome; string m_PhoneWork; string m_PhoneFax; int m_Spare3; string m_Spare4; string m_Spare5; string m_Alpha13Part1; int m_Alpha13Number = 0; string m_Alpha14Part1; string m_Alpha10; string m_Alpha11; string m_Alpha12;
+		string m_Spare1; string m_Address1; string m_Alpha2; string m_Address2; string m_Alpha3; string m_Address3; string m_Alpha4; string m_Alpha5Part1; string m_Alpha5Part2; string m_Alpha6Part1; string m_Alpha6Part2; string m_EMail; string m_Alpha7; string m_City; string m_Alpha8; string m_Salutation; string m_Alpha9; string m_FirstName; DateTime m_BirthDate; string m_LastName; string m_Zip; string m_State; int m_Title; DateTime m_CreateDate; string m_MiddleName; string m_ClientNo; int m_CountryCode; int m_Spare2; string m_SSNumber; string m_ClientGroup; string m_Alpha15; string m_PhoneHome; string m_PhoneWork; string m_PhoneFax; int m_Spare3; string m_Spare4; string m_Spare5; string m_Alpha13; int m_Alpha13Number = 0; string m_Alpha14; string m_Alpha10; string m_Alpha11; string m_Alpha12;
 
 		public ClientMigrate(ClientFieldMappingConvertersConverterField[] strings)
 		{
@@ -22,20 +22,20 @@ namespace NoahDatabaseCommon
 		/// Each alpha field keeps its own text: it reads back as written, and the named fields
 		/// (Address1, City, FirstName, Zip and the others) are left as they are.
 		/// </summary>
-		public string			Alpha2 			{get {return m_Alpha2Extra;}set {m_Alpha2Extra=value;}}
-		public string			Alpha3 			{get {return m_Alpha3Extra;}set {m_Alpha3Extra=value;}}
-		public string			Alpha4 			{get {return m_Alpha4Extra;}set {m_Alpha4Extra=value;}}
+		public string			Alpha2 			{get {return m_Alpha2;}set {m_Alpha2=value;}}
+		public string			Alpha3 			{get {return m_Alpha3;}set {m_Alpha3=value;}}
+		public string			Alpha4 			{get {return m_Alpha4;}set {m_Alpha4=value;}}
 		public string			Alpha5 			{get {return Concat(m_Alpha5Part1, m_Alpha5Part2);}set {m_Alpha5Part1=value;m_Alpha5Part2=null;}}
 		public string			Alpha6 			{get {return Concat(m_Alpha6Part1, m_Alpha6Part2);}set {m_Alpha6Part1=value;m_Alpha6Part2=null;}}
-		public string			Alpha7 			{get {return m_Alpha7Extra;}set {m_Alpha7Extra=value;}}
-		public string			Alpha8 			{get {return m_Alpha8Extra;}set {m_Alpha8Extra=value;}}
-		public string			Alpha9 			{get {return m_Alpha9Extra;}set {m_Alpha9Extra=value;}}
+		public string			Alpha7 			{get {return m_Alpha7;}set {m_Alpha7=value;}}
+		public string			Alpha8 			{get {return m_Alpha8;}set {m_Alpha8=value;}}
+		public string			Alpha9 			{get {return m_Alpha9;}set {m_Alpha9=value;}}
 		public string			Alpha10 		{get {return m_Alpha10;}set {m_Alpha10=value;}}
 		public string			Alpha11 		{get {return m_Alpha11;}set {m_Alpha11=value;}}
 		public string			Alpha12 		{get {return m_Alpha12;}set {m_Alpha12=value;}}
-		public string			Alpha13 		{get {return m_Alpha13Part1;}set {m_Alpha13Part1=value;}}
-		public string			Alpha14 		{get {return m_Alpha14Part1;}set {m_Alpha14Part1=value;}}
-		public string			Alpha15 		{get {return m_Alpha15Part1;}set {m_Alpha15Part1=value;}}
+		public string			Alpha13 		{get {return m_Alpha13;}set {m_Alpha13=value;}}
+		public string			Alpha14 		{get {return m_Alpha14;}set {m_Alpha14=value;}}
+		public string			Alpha15 		{get {return m_Alpha15;}set {m_Alpha15=value;}}
 		public string			Address1 		{get {return m_Address1;}set {m_Address1=value;}}
 		public string			Address2 		{get {return m_Address2;}set {m_Address2=value;}}
 		public string			Address3 		{get {return m_Address3;}set {m_Address3=value;}}
