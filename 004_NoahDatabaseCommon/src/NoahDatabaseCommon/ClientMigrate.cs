@@ -1,4 +1,3 @@
-using CoreUtil;
 using System;
 using NoahSystemCS_SharedLib;
 using System.Text;
