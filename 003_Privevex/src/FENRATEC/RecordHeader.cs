@@ -7,9 +7,9 @@ namespace FENRATEC
 	/// </summary>
 	internal struct RecordHeader
 	{
-		public JBKICKKJPBAJPPCBOEEGHHGKOFGMBLHECLMM Kind1;
+		public HeaderKind Kind1;
 
-		public JBKICKKJPBAJPPCBOEEGHHGKOFGMBLHECLMM Kind2;
+		public HeaderKind Kind2;
 
 		public short Value1;
 
@@ -19,17 +19,17 @@ namespace FENRATEC
 
 		public short Value4;
 
-		public IDDHJCDMKDBOMCELLDEPIIDMHBEEEMNKOFFO Option1;
+		public HeaderOption Option1;
 
-		public IDDHJCDMKDBOMCELLDEPIIDMHBEEEMNKOFFO Option2;
+		public HeaderOption Option2;
 
-		public CKGDMMPEDHIOICJDPIMMLENCMHKJKFHOJBAC Setting1;
+		public HeaderSetting Setting1;
 
-		public CKGDMMPEDHIOICJDPIMMLENCMHKJKFHOJBAC Setting2;
+		public HeaderSetting Setting2;
 
-		public MBFLNFFMOGHFAGDDEPGEPJMBAHNFLMHAFMPA Selection1;
+		public HeaderSelection Selection1;
 
-		public MBFLNFFMOGHFAGDDEPGEPJMBAHNFLMHAFMPA Selection2;
+		public HeaderSelection Selection2;
 
 		public short Value5;
 
@@ -59,21 +59,21 @@ namespace FENRATEC
 
 		public short Value18;
 
-		public LPELCOHNAJFDKEJJOGFOHAHJAPKNODCFCGNJ Category1;
+		public HeaderCategory Category1;
 
-		public LPELCOHNAJFDKEJJOGFOHAHJAPKNODCFCGNJ Category2;
+		public HeaderCategory Category2;
 
-		public KCEGHNACLHMMCGEBFHJBMEPGNOHKLBCIIBKA Variant1;
+		public HeaderVariant Variant1;
 
-		public KCEGHNACLHMMCGEBFHJBMEPGNOHKLBCIIBKA Variant2;
+		public HeaderVariant Variant2;
 
-		public LHLAFDCMGEHAAKILFMPCBOHLINAHIOJAPPDM Mode1;
+		public HeaderMode Mode1;
 
-		public LHLAFDCMGEHAAKILFMPCBOHLINAHIOJAPPDM Mode2;
+		public HeaderMode Mode2;
 
-		public MAFCAFHIPHBBDHEOHNCBJFOGPAAJHNPJFCDF Format1;
+		public HeaderFormat Format1;
 
-		public MAFCAFHIPHBBDHEOHNCBJFOGPAAJHNPJFCDF Format2;
+		public HeaderFormat Format2;
 
 		/// <summary>
 		/// If the stream ends early, BinaryReader throws EndOfStreamException and the stream stays
@@ -85,18 +85,18 @@ namespace FENRATEC
 			RecordHeader.Initialize();
 			// The enum casts do no range check, so any 16-bit value read from the stream is stored
 			// as-is, even if it matches no named member.
-			this.Kind1 = (JBKICKKJPBAJPPCBOEEGHHGKOFGMBLHECLMM)RecordHeader.ReadShort(reader);
-			this.Kind2 = (JBKICKKJPBAJPPCBOEEGHHGKOFGMBLHECLMM)RecordHeader.ReadShort(reader);
+			this.Kind1 = (HeaderKind)RecordHeader.ReadShort(reader);
+			this.Kind2 = (HeaderKind)RecordHeader.ReadShort(reader);
 			this.Value1 = RecordHeader.ReadShort(reader);
 			this.Value2 = RecordHeader.ReadShort(reader);
 			this.Value3 = RecordHeader.ReadShort(reader);
 			this.Value4 = RecordHeader.ReadShort(reader);
-			this.Option1 = (IDDHJCDMKDBOMCELLDEPIIDMHBEEEMNKOFFO)RecordHeader.ReadShort(reader);
-			this.Option2 = (IDDHJCDMKDBOMCELLDEPIIDMHBEEEMNKOFFO)RecordHeader.ReadShort(reader);
-			this.Setting1 = (CKGDMMPEDHIOICJDPIMMLENCMHKJKFHOJBAC)RecordHeader.ReadShort(reader);
-			this.Setting2 = (CKGDMMPEDHIOICJDPIMMLENCMHKJKFHOJBAC)RecordHeader.ReadShort(reader);
-			this.Selection1 = (MBFLNFFMOGHFAGDDEPGEPJMBAHNFLMHAFMPA)RecordHeader.ReadShort(reader);
-			this.Selection2 = (MBFLNFFMOGHFAGDDEPGEPJMBAHNFLMHAFMPA)RecordHeader.ReadShort(reader);
+			this.Option1 = (HeaderOption)RecordHeader.ReadShort(reader);
+			this.Option2 = (HeaderOption)RecordHeader.ReadShort(reader);
+			this.Setting1 = (HeaderSetting)RecordHeader.ReadShort(reader);
+			this.Setting2 = (HeaderSetting)RecordHeader.ReadShort(reader);
+			this.Selection1 = (HeaderSelection)RecordHeader.ReadShort(reader);
+			this.Selection2 = (HeaderSelection)RecordHeader.ReadShort(reader);
 			this.Value5 = RecordHeader.ReadShort(reader);
 			this.Value6 = RecordHeader.ReadShort(reader);
 			this.Value7 = RecordHeader.ReadShort(reader);
@@ -111,14 +111,14 @@ namespace FENRATEC
 			this.Value16 = RecordHeader.ReadShort(reader);
 			this.Value17 = RecordHeader.ReadShort(reader);
 			this.Value18 = RecordHeader.ReadShort(reader);
-			this.Category1 = (LPELCOHNAJFDKEJJOGFOHAHJAPKNODCFCGNJ)RecordHeader.ReadShort(reader);
-			this.Category2 = (LPELCOHNAJFDKEJJOGFOHAHJAPKNODCFCGNJ)RecordHeader.ReadShort(reader);
-			this.Variant1 = (KCEGHNACLHMMCGEBFHJBMEPGNOHKLBCIIBKA)RecordHeader.ReadShort(reader);
-			this.Variant2 = (KCEGHNACLHMMCGEBFHJBMEPGNOHKLBCIIBKA)RecordHeader.ReadShort(reader);
-			this.Mode1 = (LHLAFDCMGEHAAKILFMPCBOHLINAHIOJAPPDM)RecordHeader.ReadShort(reader);
-			this.Mode2 = (LHLAFDCMGEHAAKILFMPCBOHLINAHIOJAPPDM)RecordHeader.ReadShort(reader);
-			this.Format1 = (MAFCAFHIPHBBDHEOHNCBJFOGPAAJHNPJFCDF)RecordHeader.ReadShort(reader);
-			this.Format2 = (MAFCAFHIPHBBDHEOHNCBJFOGPAAJHNPJFCDF)RecordHeader.ReadShort(reader);
+			this.Category1 = (HeaderCategory)RecordHeader.ReadShort(reader);
+			this.Category2 = (HeaderCategory)RecordHeader.ReadShort(reader);
+			this.Variant1 = (HeaderVariant)RecordHeader.ReadShort(reader);
+			this.Variant2 = (HeaderVariant)RecordHeader.ReadShort(reader);
+			this.Mode1 = (HeaderMode)RecordHeader.ReadShort(reader);
+			this.Mode2 = (HeaderMode)RecordHeader.ReadShort(reader);
+			this.Format1 = (HeaderFormat)RecordHeader.ReadShort(reader);
+			this.Format2 = (HeaderFormat)RecordHeader.ReadShort(reader);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

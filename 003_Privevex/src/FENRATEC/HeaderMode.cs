@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Mode1 and Mode2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum LHLAFDCMGEHAAKILFMPCBOHLINAHIOJAPPDM : short
+	internal enum HeaderMode : short
 	{
 	}
 }

@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Variant1 and Variant2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum KCEGHNACLHMMCGEBFHJBMEPGNOHKLBCIIBKA : short
+	internal enum HeaderVariant : short
 	{
 	}
 }

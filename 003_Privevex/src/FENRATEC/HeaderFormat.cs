@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Format1 and Format2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum MAFCAFHIPHBBDHEOHNCBJFOGPAAJHNPJFCDF : short
+	internal enum HeaderFormat : short
 	{
 	}
 }

@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Kind1 and Kind2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum JBKICKKJPBAJPPCBOEEGHHGKOFGMBLHECLMM : short
+	internal enum HeaderKind : short
 	{
 	}
 }

@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Category1 and Category2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum LPELCOHNAJFDKEJJOGFOHAHJAPKNODCFCGNJ : short
+	internal enum HeaderCategory : short
 	{
 	}
 }

@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Setting1 and Setting2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum CKGDMMPEDHIOICJDPIMMLENCMHKJKFHOJBAC : short
+	internal enum HeaderSetting : short
 	{
 	}
 }

@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Option1 and Option2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum IDDHJCDMKDBOMCELLDEPIIDMHBEEEMNKOFFO : short
+	internal enum HeaderOption : short
 	{
 	}
 }

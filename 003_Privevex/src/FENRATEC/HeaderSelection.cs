@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// Selection1 and Selection2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum MBFLNFFMOGHFAGDDEPGEPJMBAHNFLMHAFMPA : short
+	internal enum HeaderSelection : short
 	{
 	}
 }
