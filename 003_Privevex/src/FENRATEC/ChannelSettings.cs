@@ -19,7 +19,7 @@ namespace FENRATEC
             this.Value5 = ChannelSettings.ReadInt16(reader);
             // The raw word is read unsigned and then cast to short, so 0xFFFF becomes -1 before it
             // turns into the enum. Values outside the enum are kept as they are.
-            this.Mode = (IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK)(short)ChannelSettings.ReadUInt16(reader);
+            this.Mode = (EntryKind)(short)ChannelSettings.ReadUInt16(reader);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,6 +50,6 @@ namespace FENRATEC
 
         public short Value5;
 
-        public IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK Mode;
+        public EntryKind Mode;
     }
 }

@@ -13,7 +13,7 @@ namespace FENRATEC
 
 		public short Value4;
 
-		public IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK Kind;
+		public EntryKind Kind;
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal RecordEntry(global::System.IO.BinaryReader reader)
@@ -25,7 +25,7 @@ namespace FENRATEC
 			this.Value4 = RecordEntry.ReadShort(reader);
 			// The kind is read unsigned and reinterpreted as signed before the enum cast, so raw
 			// 0xFFFF becomes -1. No range check is made.
-			this.Kind = (IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK)(short)RecordEntry.ReadUShort(reader);
+			this.Kind = (EntryKind)(short)RecordEntry.ReadUShort(reader);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

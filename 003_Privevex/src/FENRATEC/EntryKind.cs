@@ -4,7 +4,7 @@ namespace FENRATEC
 	/// The mode of ChannelSettings and ChannelSettingsB and the kind of RecordEntry. A signed 16-bit code stored as read; the files name none of its
 	/// members, so none is declared.
 	/// </summary>
-	internal enum IKMGFEGLMKONIEHAJNFFANDDJICAOPBEKGHK : short
+	internal enum EntryKind : short
 	{
 	}
 }
