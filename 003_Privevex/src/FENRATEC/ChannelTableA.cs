@@ -12,12 +12,12 @@ namespace FENRATEC
             // unchanged.
             ChannelTableA.RunCheck();
             this.Header = new RecordHeader(reader);
-            this.Entries = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[24];
+            this.Entries = new ChannelTableEntry[24];
             // Entries follow the header back to back with no count field, so the stream must hold
             // exactly 24 of them.
             for (int i = 0; i < 24; i++)
             {
-                this.Entries[i] = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN(reader);
+                this.Entries[i] = new ChannelTableEntry(reader);
             }
         }
 
@@ -29,6 +29,6 @@ namespace FENRATEC
 
         public RecordHeader Header;
 
-        public EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[] Entries;
+        public ChannelTableEntry[] Entries;
     }
 }

@@ -11,12 +11,12 @@ namespace FENRATEC
             // Runs before any byte is read, so a failing check leaves the stream where it was.
             ChannelTableExtended.RunCheck();
             this.Header = new RecordHeader(reader);
-            this.Entries = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[192];
+            this.Entries = new ChannelTableEntry[192];
             // This layout holds 192 entries, eight times the 24 of the other tables, and the count
             // is fixed rather than read from the stream.
             for (int i = 0; i < 192; i++)
             {
-                this.Entries[i] = new EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN(reader);
+                this.Entries[i] = new ChannelTableEntry(reader);
             }
         }
 
@@ -28,6 +28,6 @@ namespace FENRATEC
 
         public RecordHeader Header;
 
-        public EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN[] Entries;
+        public ChannelTableEntry[] Entries;
     }
 }

@@ -9,9 +9,9 @@ namespace FENRATEC
 	/// not tie the two. So none is invented: reading one throws
 	/// NotSupportedException before any byte is consumed.
 	/// </summary>
-	internal struct EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN
+	internal struct ChannelTableEntry
 	{
-		internal EMHNGALDLJPNJFPDHFLLLIGDJCNEOJPHIPMN(BinaryReader reader)
+		internal ChannelTableEntry(BinaryReader reader)
 		{
 			throw new NotSupportedException();
 		}
