@@ -10,7 +10,7 @@ namespace FENRATEC
     internal struct EntryRecord
     {
         public RecordHeader Header;
-        public JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ[] Items;
+        public EntryRecordItem[] Items;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal EntryRecord(BinaryReader reader)
@@ -18,10 +18,10 @@ namespace FENRATEC
             // Runs before any bytes are consumed, so it cannot shift the read position.
             InvokeRuntimeHook();
             this.Header = new RecordHeader(reader);
-            this.Items = new JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ[1];
+            this.Items = new EntryRecordItem[1];
             for (int i = 0; i < 1; i++)
             {
-                this.Items[i] = new JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ(reader);
+                this.Items[i] = new EntryRecordItem(reader);
             }
         }
 

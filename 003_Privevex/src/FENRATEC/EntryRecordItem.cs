@@ -8,9 +8,9 @@ namespace FENRATEC
 	/// or fields, and no readable struct is tied to it), so none is invented: reading one throws
 	/// NotSupportedException before any byte is consumed.
 	/// </summary>
-	internal struct JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ
+	internal struct EntryRecordItem
 	{
-		internal JPHKEEKLMNGDKGBHMAOFKIBNCKIMJGMAMKFJ(BinaryReader reader)
+		internal EntryRecordItem(BinaryReader reader)
 		{
 			throw new NotSupportedException();
 		}
