@@ -10,18 +10,18 @@ namespace FENRATEC
     /// </summary>
     internal struct DataRecord
     {
-        public LOHCKBPDCNJNOPNIJFOFAIODKGABNNLLOOOL[] Section1;
-        public LHFALHBICPNFBHIJDNNCJOGPMNEHOAMHAMLH[] Section2;
-        public BNKHJIMDNHDPJOKPAJPHIMHFGLNDBOPPGGFP[] Section3;
-        public HNAAKOHDEPBHNOEHOFJKLALIEIPGPKHEFIKG[] Section4;
-        public LKPLFDBBFDCIEBBKFCIENMKOBBPLIIPFOHII[] Section5;
-        public LDJNLHLNIKFKDLADLLJABEPBECNJIPCOGJHO[] Section6;
-        public KEMGHFBDPBJDCENIJMFLCKOJCLCPCOBHMJEL[] Section7;
-        public HBPKLKFEKEPBCKIEPMNHPLCJDJCOKBDBHNDP[] Section8;
-        public FAAEKGAJGBNEBJAPPCIILOHNFAECJHHPFHND[] Section9;
-        public KDIPIJNNFEGGAKLPEMNBEBHHANLMCPGAIJNH[] Section10;
-        public EMGCLIDLBGJPGNADOBJNNPAGKGODLAIOCKJN[] Section11;
-        public EELDPFADPCENCAGHLOCEOGGAFLPNACGBDOMB[] Section12;
+        public Section1Entry[] Section1;
+        public Section2Entry[] Section2;
+        public Section3Entry[] Section3;
+        public Section4Entry[] Section4;
+        public Section5Entry[] Section5;
+        public Section6Entry[] Section6;
+        public Section7Entry[] Section7;
+        public Section8Entry[] Section8;
+        public Section9Entry[] Section9;
+        public Section10Entry[] Section10;
+        public Section11Entry[] Section11;
+        public Section12Entry[] Section12;
         public EntryRecord[] Section13;
 
         /// <summary>
@@ -35,71 +35,71 @@ namespace FENRATEC
 
             // A buffer too short for any entry throws EndOfStreamException from the reader,
             // leaving this struct partly filled and discarded by the caller.
-            this.Section1 = new LOHCKBPDCNJNOPNIJFOFAIODKGABNNLLOOOL[6];
+            this.Section1 = new Section1Entry[6];
             for (int i = 0; i < 6; i++)
             {
-                this.Section1[i] = new LOHCKBPDCNJNOPNIJFOFAIODKGABNNLLOOOL(reader);
+                this.Section1[i] = new Section1Entry(reader);
             }
 
-            this.Section2 = new LHFALHBICPNFBHIJDNNCJOGPMNEHOAMHAMLH[6];
+            this.Section2 = new Section2Entry[6];
             for (int i = 0; i < 6; i++)
             {
-                this.Section2[i] = new LHFALHBICPNFBHIJDNNCJOGPMNEHOAMHAMLH(reader);
+                this.Section2[i] = new Section2Entry(reader);
             }
 
-            this.Section3 = new BNKHJIMDNHDPJOKPAJPHIMHFGLNDBOPPGGFP[6];
+            this.Section3 = new Section3Entry[6];
             for (int i = 0; i < 6; i++)
             {
-                this.Section3[i] = new BNKHJIMDNHDPJOKPAJPHIMHFGLNDBOPPGGFP(reader);
+                this.Section3[i] = new Section3Entry(reader);
             }
 
             // Single-entry sections are still arrays so all sections share the same indexed shape.
-            this.Section4 = new HNAAKOHDEPBHNOEHOFJKLALIEIPGPKHEFIKG[1];
-            this.Section4[0] = new HNAAKOHDEPBHNOEHOFJKLALIEIPGPKHEFIKG(reader);
+            this.Section4 = new Section4Entry[1];
+            this.Section4[0] = new Section4Entry(reader);
 
-            this.Section5 = new LKPLFDBBFDCIEBBKFCIENMKOBBPLIIPFOHII[1];
-            this.Section5[0] = new LKPLFDBBFDCIEBBKFCIENMKOBBPLIIPFOHII(reader);
+            this.Section5 = new Section5Entry[1];
+            this.Section5[0] = new Section5Entry(reader);
 
-            this.Section6 = new LDJNLHLNIKFKDLADLLJABEPBECNJIPCOGJHO[2];
+            this.Section6 = new Section6Entry[2];
             for (int i = 0; i < 2; i++)
             {
-                this.Section6[i] = new LDJNLHLNIKFKDLADLLJABEPBECNJIPCOGJHO(reader);
+                this.Section6[i] = new Section6Entry(reader);
             }
 
-            this.Section7 = new KEMGHFBDPBJDCENIJMFLCKOJCLCPCOBHMJEL[2];
+            this.Section7 = new Section7Entry[2];
             for (int i = 0; i < 2; i++)
             {
-                this.Section7[i] = new KEMGHFBDPBJDCENIJMFLCKOJCLCPCOBHMJEL(reader);
+                this.Section7[i] = new Section7Entry(reader);
             }
 
-            this.Section8 = new HBPKLKFEKEPBCKIEPMNHPLCJDJCOKBDBHNDP[2];
+            this.Section8 = new Section8Entry[2];
             for (int i = 0; i < 2; i++)
             {
-                this.Section8[i] = new HBPKLKFEKEPBCKIEPMNHPLCJDJCOKBDBHNDP(reader);
+                this.Section8[i] = new Section8Entry(reader);
             }
 
-            this.Section9 = new FAAEKGAJGBNEBJAPPCIILOHNFAECJHHPFHND[2];
+            this.Section9 = new Section9Entry[2];
             for (int i = 0; i < 2; i++)
             {
-                this.Section9[i] = new FAAEKGAJGBNEBJAPPCIILOHNFAECJHHPFHND(reader);
+                this.Section9[i] = new Section9Entry(reader);
             }
 
-            this.Section10 = new KDIPIJNNFEGGAKLPEMNBEBHHANLMCPGAIJNH[12];
+            this.Section10 = new Section10Entry[12];
             for (int i = 0; i < 12; i++)
             {
-                this.Section10[i] = new KDIPIJNNFEGGAKLPEMNBEBHHANLMCPGAIJNH(reader);
+                this.Section10[i] = new Section10Entry(reader);
             }
 
-            this.Section11 = new EMGCLIDLBGJPGNADOBJNNPAGKGODLAIOCKJN[12];
+            this.Section11 = new Section11Entry[12];
             for (int i = 0; i < 12; i++)
             {
-                this.Section11[i] = new EMGCLIDLBGJPGNADOBJNNPAGKGODLAIOCKJN(reader);
+                this.Section11[i] = new Section11Entry(reader);
             }
 
-            this.Section12 = new EELDPFADPCENCAGHLOCEOGGAFLPNACGBDOMB[12];
+            this.Section12 = new Section12Entry[12];
             for (int i = 0; i < 12; i++)
             {
-                this.Section12[i] = new EELDPFADPCENCAGHLOCEOGGAFLPNACGBDOMB(reader);
+                this.Section12[i] = new Section12Entry(reader);
             }
 
             // Twelve entry records, each one header plus one item, end the record; trailing bytes

@@ -4,13 +4,13 @@ using System.IO;
 namespace FENRATEC
 {
 	/// <summary>
-	/// Entry of section 7 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
+	/// Entry of section 2 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
 	/// or fields, and no readable struct is tied to it), so none is invented: reading one throws
 	/// NotSupportedException before any byte is consumed.
 	/// </summary>
-	internal struct KEMGHFBDPBJDCENIJMFLCKOJCLCPCOBHMJEL
+	internal struct Section2Entry
 	{
-		internal KEMGHFBDPBJDCENIJMFLCKOJCLCPCOBHMJEL(BinaryReader reader)
+		internal Section2Entry(BinaryReader reader)
 		{
 			throw new NotSupportedException();
 		}

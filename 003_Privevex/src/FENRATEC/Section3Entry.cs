@@ -4,13 +4,13 @@ using System.IO;
 namespace FENRATEC
 {
 	/// <summary>
-	/// Entry of section 9 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
+	/// Entry of section 3 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
 	/// or fields, and no readable struct is tied to it), so none is invented: reading one throws
 	/// NotSupportedException before any byte is consumed.
 	/// </summary>
-	internal struct FAAEKGAJGBNEBJAPPCIILOHNFAECJHHPFHND
+	internal struct Section3Entry
 	{
-		internal FAAEKGAJGBNEBJAPPCIILOHNFAECJHHPFHND(BinaryReader reader)
+		internal Section3Entry(BinaryReader reader)
 		{
 			throw new NotSupportedException();
 		}

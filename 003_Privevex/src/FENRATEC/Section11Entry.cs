@@ -4,13 +4,13 @@ using System.IO;
 namespace FENRATEC
 {
 	/// <summary>
-	/// Entry of section 3 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
+	/// Entry of section 11 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
 	/// or fields, and no readable struct is tied to it), so none is invented: reading one throws
 	/// NotSupportedException before any byte is consumed.
 	/// </summary>
-	internal struct BNKHJIMDNHDPJOKPAJPHIMHFGLNDBOPPGGFP
+	internal struct Section11Entry
 	{
-		internal BNKHJIMDNHDPJOKPAJPHIMHFGLNDBOPPGGFP(BinaryReader reader)
+		internal Section11Entry(BinaryReader reader)
 		{
 			throw new NotSupportedException();
 		}

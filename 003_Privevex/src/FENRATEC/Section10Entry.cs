@@ -4,13 +4,13 @@ using System.IO;
 namespace FENRATEC
 {
 	/// <summary>
-	/// Entry of section 1 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
+	/// Entry of section 10 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
 	/// or fields, and no readable struct is tied to it), so none is invented: reading one throws
 	/// NotSupportedException before any byte is consumed.
 	/// </summary>
-	internal struct LOHCKBPDCNJNOPNIJFOFAIODKGABNNLLOOOL
+	internal struct Section10Entry
 	{
-		internal LOHCKBPDCNJNOPNIJFOFAIODKGABNNLLOOOL(BinaryReader reader)
+		internal Section10Entry(BinaryReader reader)
 		{
 			throw new NotSupportedException();
 		}
