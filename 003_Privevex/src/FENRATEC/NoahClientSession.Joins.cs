@@ -53,7 +53,7 @@ namespace FENRATEC
 		internal void SetCallbackHandler(NCEventHandler callback, Privevex.Noah.Modules.ICallbackHandler cbh)
 		{
 			eventCallback = callback;
-			msCallBack = cbh == null ? null : new AIKKMNGJFMLAGHBOEHNGDFEJJFDCMPNPOOEI(cbh);
+			msCallBack = cbh == null ? null : new MSCallBack(cbh);
 		}
 	}
 }

@@ -366,7 +366,7 @@ namespace FENRATEC
 				// first Open.
 				logCallback = new EventLogger();
 
-				msCallBack = new AIKKMNGJFMLAGHBOEHNGDFEJJFDCMPNPOOEI(cbh);
+				msCallBack = new MSCallBack(cbh);
 
 				// Open only connects when not already connected. A second Open just updates the
 				// module id and marks the session open.

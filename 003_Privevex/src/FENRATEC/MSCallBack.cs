@@ -4,11 +4,11 @@ namespace FENRATEC
 	/// Hands the module's callback handler to the server as the connection's callback object. The
 	/// server's callback interface declares no member that this code calls, so nothing is forwarded.
 	/// </summary>
-	internal class AIKKMNGJFMLAGHBOEHNGDFEJJFDCMPNPOOEI : Privevex.Noah.ClientIF.IMSCallBack
+	internal class MSCallBack : Privevex.Noah.ClientIF.IMSCallBack
 	{
 		readonly Privevex.Noah.Modules.ICallbackHandler handler;
 
-		internal AIKKMNGJFMLAGHBOEHNGDFEJJFDCMPNPOOEI(Privevex.Noah.Modules.ICallbackHandler handler)
+		internal MSCallBack(Privevex.Noah.Modules.ICallbackHandler handler)
 		{
 			this.handler = handler;
 		}
