@@ -90,7 +90,7 @@ namespace FENRATEC
 					// most one event callback runs at a time across the process. The handler is
 					// read from the session returned by that accessor, not from this logger's own
 					// session.
-					lock (((NoahClientSession)OCAICIGOGOHMFCJCPPGEHCMIACJIEDCJJIBM.GOBFBGPEHAJMJPKAKNILOBCDGFMAMBOPDMFG()).GetSyncRoot())
+					lock (Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().GetSyncRoot())
 					{
 						using (log4net.ThreadContext.Stacks[OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36716)].Push(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36726)))
 						{
@@ -100,7 +100,7 @@ namespace FENRATEC
 							// A false return from the handler is only logged as a warning. The
 							// event is not retried and no exception is raised. A null handler here
 							// would throw, which is logged as fatal and rethrown to the caller.
-							if (!((NCEventHandler)((NoahClientSession)OCAICIGOGOHMFCJCPPGEHCMIACJIEDCJJIBM.GOBFBGPEHAJMJPKAKNILOBCDGFMAMBOPDMFG()).eventCallback)(args))
+							if (!((NCEventHandler)Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().eventCallback)(args))
 							{
 								string message = string.Format(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36798), args.EventType);
 								if (log.IsWarnEnabled)
@@ -150,7 +150,7 @@ namespace FENRATEC
 						throw new InvalidOperationException(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35436));
 
 					object setting = ((Privevex.Noah.ClientIF.IClientCore)GetNoahClient()).GetGlobalClientSettings(
-						((NoahClientSession)OCAICIGOGOHMFCJCPPGEHCMIACJIEDCJJIBM.GOBFBGPEHAJMJPKAKNILOBCDGFMAMBOPDMFG()).InstanceId,
+						Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().InstanceId,
 						OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35404));
 					if (setting != null)
 						editOldActions = (bool)setting;
@@ -295,7 +295,7 @@ namespace FENRATEC
 				if (log.IsDebugEnabled)
 					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35864));
 
-				((Privevex.Noah.ClientIF.NoahClientConnect)noahConnect).Disconnect(((NoahClientSession)OCAICIGOGOHMFCJCPPGEHCMIACJIEDCJJIBM.GOBFBGPEHAJMJPKAKNILOBCDGFMAMBOPDMFG()).InstanceId);
+				((Privevex.Noah.ClientIF.NoahClientConnect)noahConnect).Disconnect(Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().InstanceId);
 				// These flags are reset only after the client call returns. If it throws, the
 				// session still reports itself connected and open.
 				connected = false;
