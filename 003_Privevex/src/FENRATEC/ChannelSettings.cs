@@ -25,7 +25,7 @@ namespace FENRATEC
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void RunCheck()
         {
-            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+            ProtectionRuntime.StartHook.Run();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

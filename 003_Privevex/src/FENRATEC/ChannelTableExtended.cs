@@ -23,7 +23,7 @@ namespace FENRATEC
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void RunCheck()
         {
-            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+            ProtectionRuntime.StartHook.Run();
         }
 
         public RecordHeader Header;

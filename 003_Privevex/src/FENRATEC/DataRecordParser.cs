@@ -74,7 +74,7 @@ namespace FENRATEC
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void InvokeRuntimeHook()
         {
-            LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC.ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ.FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC();
+            ProtectionRuntime.StartHook.Run();
         }
     }
 }

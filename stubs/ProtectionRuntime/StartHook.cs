@@ -1,10 +1,10 @@
 // Stand-in for the runtime-start hook of the protection runtime, which is not part of this code.
 // It does nothing: no check runs, so it never throws and never touches a reader or stream.
-namespace LKMJCALAIHLDFAKKONKPOLKMCJLNPEMAFFIC
+namespace ProtectionRuntime
 {
-	internal static class ENHFBPMCIEDGKKINDENIMFGMOAAEPHHNOPAJ
+	internal static class StartHook
 	{
-		internal static void FCKCFAJDJEMKBNGNGMHEIMKLKAABJMJCGFPC()
+		internal static void Run()
 		{
 		}
 	}
