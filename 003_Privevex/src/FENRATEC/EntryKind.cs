@@ -1,8 +1,8 @@
 namespace FENRATEC
 {
 	/// <summary>
-	/// The mode of ChannelSettings and ChannelSettingsB and the kind of RecordEntry. A signed 16-bit code stored as read; the files name none of its
-	/// members, so none is declared.
+	/// The mode of ChannelSettings and ChannelSettingsB and the kind of RecordEntry:
+	/// a signed 16-bit code, stored as read. Its values have no names.
 	/// </summary>
 	internal enum EntryKind : short
 	{

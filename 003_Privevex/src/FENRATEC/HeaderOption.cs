@@ -1,8 +1,8 @@
 namespace FENRATEC
 {
 	/// <summary>
-	/// Option1 and Option2 of RecordHeader. A signed 16-bit code stored as read; the files name none of its
-	/// members, so none is declared.
+	/// Option1 and Option2 of RecordHeader: a signed 16-bit code, stored as read.
+	/// Its values have no names.
 	/// </summary>
 	internal enum HeaderOption : short
 	{

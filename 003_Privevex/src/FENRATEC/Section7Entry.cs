@@ -4,9 +4,9 @@ using System.IO;
 namespace FENRATEC
 {
 	/// <summary>
-	/// Entry of section 7 of DataRecord. Nothing in the files fixes its byte layout (no comment gives its size
-	/// or fields, and no readable struct is tied to it), so none is invented: reading one throws
-	/// NotSupportedException before any byte is consumed.
+	/// Entry of section 7 of DataRecord.
+	/// Its byte layout is not known, so reading one throws NotSupportedException before any byte
+	/// is consumed.
 	/// </summary>
 	internal struct Section7Entry
 	{
