@@ -49,19 +49,9 @@ namespace FENRATEC
 		/// </summary>
 		public void Post(INCEventArgs eventArgs)
 		{
-			object syncObject = null;
-			bool lockTaken = false;
-			try
+			lock (this.queueLock)
 			{
-				Monitor.Enter(syncObject = this.queueLock, ref lockTaken);
 				this.eventQueue.Enqueue(eventArgs);
-			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(syncObject);
-				}
 			}
 			// The AutoResetEvent stays set until the worker next waits, so a post made while it is
 			// publishing is not lost.
@@ -74,11 +64,8 @@ namespace FENRATEC
 			for (;;)
 			{
 				eventArgs = null;
-				object syncObject = null;
-				bool lockTaken = false;
-				try
+				lock (this.queueLock)
 				{
-					Monitor.Enter(syncObject = this.queueLock, ref lockTaken);
 					if (1 <= this.eventQueue.Count)
 					{
 						eventArgs = this.eventQueue.Dequeue();
@@ -86,13 +73,6 @@ namespace FENRATEC
 						{
 							return;
 						}
-					}
-				}
-				finally
-				{
-					if (lockTaken)
-					{
-						Monitor.Exit(syncObject);
 					}
 				}
 				// The queue is checked before every wait, so one signal can cover several queued
