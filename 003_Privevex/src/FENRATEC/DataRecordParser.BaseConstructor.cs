@@ -3,7 +3,7 @@ namespace FENRATEC
 	internal partial class DataRecordParser
 	{
 		/// <summary>Stands for the base constructor call, which the compiler already makes; does nothing.</summary>
-		static void qo(object self)
+		static void BaseConstructor(object self)
 		{
 		}
 	}

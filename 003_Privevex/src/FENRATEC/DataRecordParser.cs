@@ -56,7 +56,7 @@ namespace FENRATEC
         public DataRecordParser()
         {
             InvokeRuntimeHook();
-            qo(this);
+            BaseConstructor(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -15,7 +15,7 @@ namespace FENRATEC
 		}
 
 		/// <summary>Stands for the base constructor call, which the compiler already makes; does nothing.</summary>
-		static void vj(object self)
+		static void BaseConstructor(object self)
 		{
 		}
 
