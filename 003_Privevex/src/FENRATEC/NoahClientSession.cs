@@ -149,7 +149,7 @@ namespace FENRATEC
 					if (GetNoahClient() == null)
 						throw new InvalidOperationException(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35436));
 
-					object setting = ((Privevex.Noah.ClientIF.IClientCore)GetNoahClient()).GetGlobalClientSettings(
+					object setting = GetNoahClient().GetGlobalClientSettings(
 						Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().InstanceId,
 						OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35404));
 					if (setting != null)
