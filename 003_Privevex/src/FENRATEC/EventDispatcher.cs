@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Privevex.Noah.ClientIF;
 using Privevex.Noah.Modules;
-using OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM;
+using CommonUtil;
 
 namespace FENRATEC
 {
@@ -25,12 +25,12 @@ namespace FENRATEC
 			{
 				if (this.log.IsDebugEnabled)
 				{
-					this.log.Debug(this.logBeginPrefix + DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(13948));
+					this.log.Debug(this.logBeginPrefix + Translation.MapString(13948));
 				}
 				this.publisher = publisher;
 				Thread thread = new Thread(new ThreadStart(this.ProcessQueue));
 				thread.IsBackground = true;
-				thread.Name = string.Format(DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(13998), Thread.CurrentThread.ManagedThreadId);
+				thread.Name = string.Format(Translation.MapString(13998), Thread.CurrentThread.ManagedThreadId);
 				this.workerThread = thread;
 				thread.Start();
 			}
@@ -38,7 +38,7 @@ namespace FENRATEC
 			{
 				if (this.log.IsDebugEnabled)
 				{
-					this.log.Debug(this.logEndPrefix + DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(14040));
+					this.log.Debug(this.logEndPrefix + Translation.MapString(14040));
 				}
 			}
 		}
@@ -94,7 +94,7 @@ namespace FENRATEC
 			{
 				if (this.log.IsDebugEnabled)
 				{
-					this.log.Debug(this.logBeginPrefix + DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(14090));
+					this.log.Debug(this.logBeginPrefix + Translation.MapString(14090));
 				}
 				// Events queued before the stop marker are still published before Join returns.
 				// The signal is closed only once the worker can no longer wait on it.
@@ -106,14 +106,14 @@ namespace FENRATEC
 			{
 				if (this.log.IsDebugEnabled)
 				{
-					this.log.Debug(this.logEndPrefix + DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(14112));
+					this.log.Debug(this.logEndPrefix + Translation.MapString(14112));
 				}
 			}
 		}
 
-		private readonly string logBeginPrefix = DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(13808);
+		private readonly string logBeginPrefix = Translation.MapString(13808);
 
-		private readonly string logEndPrefix = DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(13878);
+		private readonly string logEndPrefix = Translation.MapString(13878);
 
 		private readonly ILog log;
 

@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 
 using log4net;
-using OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM;
+using CommonUtil;
 
 namespace FENRATEC
 {
@@ -15,7 +15,7 @@ namespace FENRATEC
 			{
 				if (EventInvoker.log.IsDebugEnabled)
 				{
-					EventInvoker.log.Debug(DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(14134));
+					EventInvoker.log.Debug(Translation.MapString(14134));
 				}
 				// Each subscriber is called on its own, so one failing handler does not stop the
 				// rest from running.
@@ -34,7 +34,7 @@ namespace FENRATEC
 			{
 				if (EventInvoker.log.IsDebugEnabled)
 				{
-					EventInvoker.log.DebugFormat(DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(14164), handler.Method.Name);
+					EventInvoker.log.DebugFormat(Translation.MapString(14164), handler.Method.Name);
 				}
 				handler.DynamicInvoke(args);
 			}

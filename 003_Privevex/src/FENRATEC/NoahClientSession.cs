@@ -33,14 +33,14 @@ namespace FENRATEC
 			public EventLogger()
 			{
 				ProtectionRuntime.StartHook.Run();
-				enterPrefix = OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36346);
-				leavePrefix = OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36414);
+				enterPrefix = Translation.MapString(36346);
+				leavePrefix = Translation.MapString(36414);
 				AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(this);
 
 				try
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36482));
+						log.Debug(enterPrefix + Translation.MapString(36482));
 				}
 				catch (Exception ex)
 				{
@@ -50,7 +50,7 @@ namespace FENRATEC
 				finally
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36526));
+						log.Debug(leavePrefix + Translation.MapString(36526));
 				}
 			}
 
@@ -63,14 +63,14 @@ namespace FENRATEC
 				try
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36570));
+						log.Debug(enterPrefix + Translation.MapString(36570));
 
 					return null;
 				}
 				finally
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36628));
+						log.Debug(leavePrefix + Translation.MapString(36628));
 				}
 			}
 
@@ -84,7 +84,7 @@ namespace FENRATEC
 				try
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36686));
+						log.Debug(Translation.MapString(36686));
 
 					// Events are handled under the static sync root shared by every session, so at
 					// most one event callback runs at a time across the process. The handler is
@@ -92,17 +92,17 @@ namespace FENRATEC
 					// session.
 					lock (Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().GetSyncRoot())
 					{
-						using (log4net.ThreadContext.Stacks[OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36716)].Push(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36726)))
+						using (log4net.ThreadContext.Stacks[Translation.MapString(36716)].Push(Translation.MapString(36726)))
 						{
 							if (log.IsInfoEnabled)
-								log.InfoFormat(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36752), args.EventType);
+								log.InfoFormat(Translation.MapString(36752), args.EventType);
 
 							// A false return from the handler is only logged as a warning. The
 							// event is not retried and no exception is raised. A null handler here
 							// would throw, which is logged as fatal and rethrown to the caller.
 							if (!((NCEventHandler)Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().eventCallback)(args))
 							{
-								string message = string.Format(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36798), args.EventType);
+								string message = string.Format(Translation.MapString(36798), args.EventType);
 								if (log.IsWarnEnabled)
 									log.Warn(message);
 							}
@@ -118,7 +118,7 @@ namespace FENRATEC
 				finally
 				{
 					if (log.IsInfoEnabled)
-						log.InfoFormat(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36860), args.EventType);
+						log.InfoFormat(Translation.MapString(36860), args.EventType);
 				}
 			}
 		}
@@ -136,7 +136,7 @@ namespace FENRATEC
 				try
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35364));
+						log.Debug(enterPrefix + Translation.MapString(35364));
 
 					// Once a value is cached, by the client or by the setter, it is returned
 					// without a client call, even after reconnecting, because Connect and Close
@@ -147,11 +147,11 @@ namespace FENRATEC
 					// The setting needs a live client, so reading this before Open has connected
 					// throws unless a value was cached earlier.
 					if (GetNoahClient() == null)
-						throw new InvalidOperationException(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35436));
+						throw new InvalidOperationException(Translation.MapString(35436));
 
 					object setting = GetNoahClient().GetGlobalClientSettings(
 						Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().InstanceId,
-						OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35404));
+						Translation.MapString(35404));
 					if (setting != null)
 						editOldActions = (bool)setting;
 
@@ -163,7 +163,7 @@ namespace FENRATEC
 				finally
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35516));
+						log.Debug(leavePrefix + Translation.MapString(35516));
 				}
 			}
 
@@ -172,14 +172,14 @@ namespace FENRATEC
 				try
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35556));
+						log.Debug(enterPrefix + Translation.MapString(35556));
 
 					editOldActions = value;
 				}
 				finally
 				{
 					if (log.IsDebugEnabled)
-						log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35596));
+						log.Debug(leavePrefix + Translation.MapString(35596));
 				}
 			}
 		}
@@ -189,7 +189,7 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35636));
+					log.Debug(enterPrefix + Translation.MapString(35636));
 
 				// Lazily built from the global properties and cached. Connect, Close and Dispose
 				// clear the cache so a new connection builds it again.
@@ -203,7 +203,7 @@ namespace FENRATEC
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35676));
+					log.Debug(leavePrefix + Translation.MapString(35676));
 			}
 		}
 
@@ -212,13 +212,13 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35716));
+					log.Debug(enterPrefix + Translation.MapString(35716));
 				noahProperties = np;
 			}
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35756));
+					log.Debug(leavePrefix + Translation.MapString(35756));
 			}
 		}
 
@@ -240,8 +240,8 @@ namespace FENRATEC
 		public NoahClientSession()
 		{
 			ProtectionRuntime.StartHook.Run();
-			enterPrefix = OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36250);
-			leavePrefix = OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36298);
+			enterPrefix = Translation.MapString(36250);
+			leavePrefix = Translation.MapString(36298);
 			BaseConstructor(this);
 		}
 
@@ -258,7 +258,7 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35796));
+					log.Debug(enterPrefix + Translation.MapString(35796));
 
 				// The client reference and the cached properties are dropped before disconnecting,
 				// so they are cleared even if the disconnect throws. Any exception here is logged
@@ -279,7 +279,7 @@ namespace FENRATEC
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35830));
+					log.Debug(leavePrefix + Translation.MapString(35830));
 			}
 		}
 
@@ -293,7 +293,7 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35864));
+					log.Debug(enterPrefix + Translation.MapString(35864));
 
 				((Privevex.Noah.ClientIF.NoahClientConnect)noahConnect).Disconnect(Privevex.Noah.Modules.ModuleContextProvider.GetCurrent().InstanceId);
 				// These flags are reset only after the client call returns. If it throws, the
@@ -304,7 +304,7 @@ namespace FENRATEC
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35916));
+					log.Debug(leavePrefix + Translation.MapString(35916));
 			}
 		}
 
@@ -313,7 +313,7 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(35968));
+					log.Debug(enterPrefix + Translation.MapString(35968));
 
 				noahConnect = new Privevex.Noah.ClientIF.NoahClientConnect();
 
@@ -328,7 +328,7 @@ namespace FENRATEC
 							out instanceId));
 
 				if (GetNoahClient() == null)
-					throw new InvalidOperationException(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36002));
+					throw new InvalidOperationException(Translation.MapString(36002));
 
 				// Old properties belong to the previous connection, so the cache is cleared only
 				// after the new client is known to be non-null.
@@ -345,7 +345,7 @@ namespace FENRATEC
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36064));
+					log.Debug(leavePrefix + Translation.MapString(36064));
 			}
 		}
 
@@ -354,10 +354,10 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36098));
+					log.Debug(enterPrefix + Translation.MapString(36098));
 
 				if (log.IsInfoEnabled)
-					log.InfoFormat(OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36126), modId);
+					log.InfoFormat(Translation.MapString(36126), modId);
 
 				ModuleId = modId;
 
@@ -381,7 +381,7 @@ namespace FENRATEC
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36178));
+					log.Debug(leavePrefix + Translation.MapString(36178));
 			}
 		}
 
@@ -390,7 +390,7 @@ namespace FENRATEC
 			try
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(enterPrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36206));
+					log.Debug(enterPrefix + Translation.MapString(36206));
 
 				Close();
 
@@ -399,7 +399,7 @@ namespace FENRATEC
 			finally
 			{
 				if (log.IsDebugEnabled)
-					log.Debug(leavePrefix + OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(36228));
+					log.Debug(leavePrefix + Translation.MapString(36228));
 			}
 		}
 	}

@@ -5,7 +5,7 @@ namespace Privevex.Noah.Modules
 		/// <summary>A hidden string: the opaque token of the one accessor.</summary>
 		internal static string GetString(int id)
 		{
-			return OLEBDAOHIOFJKFHFAOIKHCOOBLDAJGHOKPEM.DIFHNHCNBFGPFPFFJMFHEIAGNMJFEAKCKLGF.GLNHMJFBLNOHICAMEBKHBONINMAAMNECGLNC(id);
+			return CommonUtil.Translation.MapString(id);
 		}
 	}
 }
