@@ -83,7 +83,7 @@ namespace FENRATEC
 				}
 				else
 				{
-					this.publisher.DEMOLLNMHLEHCOGKHAMPBBMFNADILCBFMICF(eventArgs);
+					this.publisher.NoahEvent(eventArgs);
 				}
 			}
 		}

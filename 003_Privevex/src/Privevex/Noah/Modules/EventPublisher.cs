@@ -100,8 +100,6 @@ namespace Privevex.Noah.Modules
             }
         }
 
-        internal void DEMOLLNMHLEHCOGKHAMPBBMFNADILCBFMICF(INCEventArgs e) { NoahEvent(e); }
-
         /// <summary>
         /// The argument must be an INCEventArgs; any other object fails at the first cast, before
         /// any mapping happens.
