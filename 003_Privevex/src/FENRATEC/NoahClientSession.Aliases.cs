@@ -9,7 +9,7 @@ namespace FENRATEC
 		internal partial class EventLogger
 		{
 			/// <summary>Stands for the base constructor call, which the compiler already makes; does nothing.</summary>
-			static void AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object self)
+			static void BaseConstructor(object self)
 			{
 			}
 		}

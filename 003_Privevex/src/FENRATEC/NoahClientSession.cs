@@ -35,7 +35,7 @@ namespace FENRATEC
 				ProtectionRuntime.StartHook.Run();
 				enterPrefix = Translation.MapString(36346);
 				leavePrefix = Translation.MapString(36414);
-				AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(this);
+				BaseConstructor(this);
 
 				try
 				{

@@ -6,7 +6,7 @@ namespace Privevex.Noah.Modules
 		internal ModuleCategories()
 		{
 			// Internal constructor: only code in this assembly can create the collection.
-			AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)this);
+			BaseConstructor(this);
 		}
 	}
 }

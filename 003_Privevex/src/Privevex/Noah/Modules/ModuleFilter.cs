@@ -107,7 +107,7 @@ namespace Privevex.Noah.Modules
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public ModuleFilter()
 		{
-			st((object)this);
+			BaseConstructor(this);
 		}
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		static ModuleFilter()

@@ -60,7 +60,7 @@ namespace Privevex.Noah.Modules
 		public Modules()
 		{
 			_syncRoot = new object();
-			sw((object)this);
+			BaseConstructor(this);
 		}
 	}
 }

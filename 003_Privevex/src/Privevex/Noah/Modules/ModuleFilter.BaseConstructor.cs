@@ -1,0 +1,12 @@
+namespace Privevex.Noah.Modules
+{
+	public partial class ModuleFilter
+	{
+		/// <summary>
+		/// Stands for the base constructor call, which the compiler already makes; does nothing.
+		/// </summary>
+		private static void BaseConstructor(object filter)
+		{
+		}
+	}
+}
