@@ -71,9 +71,9 @@ namespace Privevex.Noah.Modules
 
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "Connect");
+                    Trace.Debug(EntryLogPrefix + "Connect");
                 }
 
                 if (callback == null)
@@ -98,16 +98,16 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception exp)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(NOAHStrings.DA0130, exp);
+                Trace.Fatal(NOAHStrings.DA0130, exp);
                 // The plain throw rethrows the exception with its original stack trace after the
                 // failure has been logged.
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "Connect");
+                    Trace.Debug(ExitLogPrefix + "Connect");
                 }
             }
 
@@ -123,9 +123,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(LHKLLHFGLJPFJNNDIFONBFLHANJPLMDHBKMP + "GetNOAHProperties");
+                    Trace.Debug(EntryLogPrefix + "GetNOAHProperties");
                 }
 
                 return ClientConnection.Instance.GetNoahProperties();
@@ -133,14 +133,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception exp)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(exp);
+                Trace.Error(exp);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(GECAJDIOOAJEBFGDOFKINJAJHMPPNDHPBDJG + "GetNOAHProperties");
+                    Trace.Debug(ExitLogPrefix + "GetNOAHProperties");
                 }
             }
         }
@@ -152,7 +152,7 @@ namespace Privevex.Noah.Modules
             // without touching the client.
             if (GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Warn("Module is already connected");
+                Trace.Warn("Module is already connected");
                 throw new InvalidOperationException("Module is already connected");
             }
 
@@ -165,9 +165,9 @@ namespace Privevex.Noah.Modules
 
                 ClientIF.NCRCode nRet = ClientConnection.Instance.ClientCore.ConnectModule(ClientConnection.Instance.SessionId, moduleId, connectAsPrintHandler, switchPatientWithoutDisconnect, out launchData, out KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO);
 
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsInfoEnabled)
+                if (Trace.IsInfoEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.InfoFormat("ConnectModule returned {0}", nRet);
+                    Trace.InfoFormat("ConnectModule returned {0}", nRet);
                 }
 
                 // The default value of NCRCode counts as success; any other code is a failure and
@@ -273,22 +273,22 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "GetLaunchInfo");
+                    Trace.Debug(EntryLogPrefix + "GetLaunchInfo");
                 }
                 return DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD;
             }
             catch (Exception exp)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(exp);
+                Trace.Error(exp);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "GetLaunchInfo");
+                    Trace.Debug(ExitLogPrefix + "GetLaunchInfo");
                 }
             }
 
@@ -302,9 +302,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "Disconnect");
+                    Trace.Debug(EntryLogPrefix + "Disconnect");
                 }
 
                 // Disconnect goes through Dispose, so disconnecting and disposing release the same
@@ -313,14 +313,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception exp)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(exp);
+                Trace.Error(exp);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "Disconnect");
+                    Trace.Debug(ExitLogPrefix + "Disconnect");
                 }
             }
         }
@@ -335,9 +335,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "CloseAndLaunchWithAction");
+                    Trace.Debug(EntryLogPrefix + "CloseAndLaunchWithAction");
                 }
                 // The breadcrumb is added before disconnecting, so it is recorded even if the
                 // disconnect or relaunch throws.
@@ -363,14 +363,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception exp)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(exp);
+                Trace.Error(exp);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "CloseAndLaunchWithAction");
+                    Trace.Debug(ExitLogPrefix + "CloseAndLaunchWithAction");
                 }
             }
         }
@@ -392,9 +392,9 @@ namespace Privevex.Noah.Modules
 
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "UnboundActions");
+                    Trace.Debug(EntryLogPrefix + "UnboundActions");
                 }
 
                 AddBreadCrumbItem();
@@ -420,14 +420,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception exp)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(exp);
+                Trace.Fatal(exp);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "UnboundActions");
+                    Trace.Debug(ExitLogPrefix + "UnboundActions");
                 }
             }
         }
@@ -439,9 +439,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                    if (Trace.IsDebugEnabled)
                     {
-                        DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "UnboundActionCollection");
+                        Trace.Debug(EntryLogPrefix + "UnboundActionCollection");
                     }
 
                     AddBreadCrumbItem();
@@ -451,14 +451,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (Exception exp)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(exp);
+                    Trace.Error(exp);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                    if (Trace.IsDebugEnabled)
                     {
-                        DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "UnboundActionCollection");
+                        Trace.Debug(ExitLogPrefix + "UnboundActionCollection");
                     }
                 }
             }
@@ -491,7 +491,7 @@ namespace Privevex.Noah.Modules
                     // The code's name is written into the message so the log shows which value
                     // could not be mapped.
                     errLog = string.Concat(nRet, " is unknown value");
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Warn(errLog);
+                    Trace.Warn(errLog);
                     throw new ArgumentException(errLog);
             }
             return res;

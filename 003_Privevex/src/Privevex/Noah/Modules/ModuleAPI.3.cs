@@ -26,7 +26,7 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "が呼び出されました"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + "が呼び出されました"); }
 
                 EnsureConnected();
 
@@ -41,13 +41,13 @@ namespace Privevex.Noah.Modules
             {
                 // The exception is logged as Fatal, and throw; rethrows it with its original stack
                 // trace.
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(aexpt);
+                Trace.Fatal(aexpt);
                 throw;
             }
             finally
             {
                 // The exit message is logged on both success and failure.
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "終了します"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + "終了します"); }
             }
         }
 
@@ -90,11 +90,11 @@ namespace Privevex.Noah.Modules
                     process.StartInfo.UseShellExecute = false;
                     process.StartInfo.FileName = ((Module)module).ClassId;
                     process.StartInfo.Arguments = Util.MakeCmdLineModuleAPI(cmdLine);
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments); }
+                    if (Trace.IsDebugEnabled) { Trace.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments); }
                     // The result is only logged. The launch is not waited on, so the module's own
                     // failures are not seen here.
                     bool started = process.Start();
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("Process.Start={0}", started); }
+                    if (Trace.IsDebugEnabled) { Trace.DebugFormat("Process.Start={0}", started); }
                     process.Dispose();
 
                     break;
@@ -119,9 +119,9 @@ namespace Privevex.Noah.Modules
                 mode + " " +
                 ((Module)module).GetNoahVersion() + " " +
                 ((Module)module).GetLauncherArgument();
-            DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments);
+            Trace.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments);
             bool started = process.Start();
-            DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("Process.Start={0}", started);
+            Trace.DebugFormat("Process.Start={0}", started);
             process.Dispose();
         }
 
@@ -135,7 +135,7 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "が呼び出されました"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + "が呼び出されました"); }
 
                 EnsureConnected();
 
@@ -145,12 +145,12 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception aexpt)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(aexpt);
+                Trace.Fatal(aexpt);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "終了します"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + "終了します"); }
             }
         }
 
@@ -164,7 +164,7 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "が呼び出されました"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + "が呼び出されました"); }
 
                 EnsureConnected();
 
@@ -173,12 +173,12 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception aexpt)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(aexpt);
+                Trace.Fatal(aexpt);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "終了します"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + "終了します"); }
             }
         }
 
@@ -190,19 +190,19 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "が呼び出されました"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + "が呼び出されました"); }
 
                 // Enabling eTONA only makes sure the connection exists. It does nothing else.
                 EnsureConnected();
             }
             catch (Exception aexpt)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(aexpt);
+                Trace.Fatal(aexpt);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "が呼び出しから抜けました"); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + "が呼び出しから抜けました"); }
             }
         }
 
@@ -216,7 +216,7 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "が呼び出されました"); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + "が呼び出されました"); }
 
                     EnsureConnected();
 
@@ -224,12 +224,12 @@ namespace Privevex.Noah.Modules
                 }
                 catch (Exception aexpt)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(aexpt);
+                    Trace.Fatal(aexpt);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "が呼び出しから抜けました"); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + "が呼び出しから抜けました"); }
                 }
             }
         }
@@ -246,7 +246,7 @@ namespace Privevex.Noah.Modules
 
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "が呼び出されました"); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + "が呼び出されました"); }
                     EnsureConnected();
 
                     actions = new Actions();
@@ -274,12 +274,12 @@ namespace Privevex.Noah.Modules
                 }
                 catch (Exception aexpt)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Fatal(aexpt);
+                    Trace.Fatal(aexpt);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "が呼び出しから抜けました"); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + "が呼び出しから抜けました"); }
                 }
             }
         }

@@ -20,9 +20,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(19868)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(19868)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // The check, the construction and the assignment of the cached Patient all
@@ -39,13 +39,13 @@ namespace Privevex.Noah.Modules
                             // object throws InvalidCastException, which is logged and rethrown
                             // below.
                             LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ = new Patient((Privevex.Noah.ClientIF.IPatient)AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
-                            if (jf((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                            if (jf((object)Trace))
                             {
-                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(19908), (object)kf((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(19942), kg((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(19984), kh((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(20032), ki((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(20082), kj((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)Trace, (object)Translation.MapString(19908), (object)kf((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)Trace, (object)Translation.MapString(19942), kg((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)Trace, (object)Translation.MapString(19984), kh((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)Trace, (object)Translation.MapString(20032), ki((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)Trace, (object)Translation.MapString(20082), kj((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
                             }
                         }
                         // The return happens inside the lock, so the cached field is read before
@@ -55,7 +55,7 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     // A bare throw keeps the original stack trace after the exception has been
                     // handed on for logging.
                     throw;
@@ -64,9 +64,9 @@ namespace Privevex.Noah.Modules
                 {
                     // The finally block runs on a normal return and on an exception alike, so this
                     // step is always paired with the one at the start of the getter.
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20128)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20128)));
                     }
                 }
             }
@@ -93,9 +93,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20168)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20168)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // CurrentPatient is read twice here, and each read goes through that getter's
@@ -112,14 +112,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20208)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20208)));
                     }
                 }
             }
@@ -135,9 +135,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20248)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20248)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // The User is cached in the same way as the Patient: it is built only while
@@ -147,24 +147,24 @@ namespace Privevex.Noah.Modules
                     {
                         // The cast requires the source object to implement IUser.
                         MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO = new User((Privevex.Noah.ClientIF.IUser)md(jq(iw()), jr(iw())));
-                        if (jf((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                        if (jf((object)Trace))
                         {
-                            lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(20282), kl((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
-                            lh((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)Translation.MapString(20322), km((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
+                            lh((object)Trace, (object)Translation.MapString(20282), kl((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
+                            lh((object)Trace, (object)Translation.MapString(20322), km((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
                         }
                     }
                     return MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO;
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20354)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20354)));
                     }
                 }
             }
@@ -186,9 +186,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20388)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20388)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // The value is fetched again on every read. Nothing is cached, so a change in
@@ -197,14 +197,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20442)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20442)));
                     }
                 }
             }
@@ -220,9 +220,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20496)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20496)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // This getter always returns false, whatever the host state is. The preceding
@@ -231,14 +231,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20536)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20536)));
                     }
                 }
             }
@@ -254,9 +254,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20576)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20576)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // The language id is not cached. Each read queries the source anew with the
@@ -265,14 +265,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20608)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20608)));
                     }
                 }
             }
@@ -288,9 +288,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20640)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20640)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // The region id is read on every call, in the same way as the language id.
@@ -298,14 +298,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20668)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20668)));
                     }
                 }
             }
@@ -321,9 +321,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20696)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20696)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // Takes the upper 16 bits of the value as the manufacturer id, since the shift
@@ -346,14 +346,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20732)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20732)));
                     }
                 }
             }
@@ -369,9 +369,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ, (object)Translation.MapString(20768)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20768)));
                     }
                     MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
                     // This returns the same collection that the Manufacturer getter scans, cast to
@@ -380,14 +380,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, (object)exception);
+                    ls((object)Trace, (object)exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF))
+                    if (jd((object)Trace))
                     {
-                        lr((object)DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB, (object)Translation.MapString(20806)));
+                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20806)));
                     }
                 }
             }

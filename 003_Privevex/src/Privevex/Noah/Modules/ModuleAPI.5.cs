@@ -28,18 +28,18 @@ namespace Privevex.Noah.Modules
                 // finally runs on both paths.
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(20844)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(20844)); }
                     CheckDisposed();
                     return AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP;
                 }
                 catch (Exception e)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                    Trace.Error(e);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(20878)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(20878)); }
                 }
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -47,7 +47,7 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(20912)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(20912)); }
                     CheckDisposed();
 
                     // Zero means no alias. The alias field is cleared and the Module object is
@@ -103,12 +103,12 @@ namespace Privevex.Noah.Modules
                 }
                 catch (Exception e)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                    Trace.Error(e);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21120)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21120)); }
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21154)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21154)); }
                     CheckDisposed();
                     // If ModuleRegistration returns another type, the cast throws
                     // InvalidCastException, which is logged and rethrown like any other error.
@@ -176,12 +176,12 @@ namespace Privevex.Noah.Modules
                 }
                 catch (Exception e)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                    Trace.Error(e);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21198)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21198)); }
                 }
             }
         }
@@ -196,18 +196,18 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21242)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21242)); }
                     CheckDisposed();
                     return (Modules)ModuleRegistration.Modules;
                 }
                 catch (Exception e)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                    Trace.Error(e);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21268)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21268)); }
                 }
             }
         }
@@ -222,18 +222,18 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21294)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21294)); }
                     CheckDisposed();
                     return (ActionConverters)ModuleRegistration.ActionConverters;
                 }
                 catch (Exception e)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                    Trace.Error(e);
                     throw;
                 }
                 finally
                 {
-                    if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21338)); }
+                    if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21338)); }
                 }
             }
         }
@@ -248,7 +248,7 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21382)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21382)); }
                 CheckDisposed();
                 // CurrentPatient must be set because its ID is read here. The module ID sent is
                 // the alias when one is set.
@@ -256,12 +256,12 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception e)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                Trace.Error(e);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21426)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21426)); }
             }
         }
 
@@ -275,7 +275,7 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21470)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21470)); }
                 CheckDisposed();
                 // The arguments match PutInfoByPatientID, so a delete targets the same patient,
                 // module and manufacturer that a put would.
@@ -284,12 +284,12 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception e)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                Trace.Error(e);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21520)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21520)); }
             }
         }
 
@@ -301,18 +301,18 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21570)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21570)); }
                 CheckDisposed();
                 return ApiClient.StartNoahGUI(ClientBase, GetModuleId());
             }
             catch (Exception e)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                Trace.Error(e);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21602)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21602)); }
             }
         }
 
@@ -327,7 +327,7 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21634)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21634)); }
                 CheckDisposed();
                 // Because patientId is an out parameter, it is assigned on both the true and the
                 // false path.
@@ -343,12 +343,12 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception e)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                Trace.Error(e);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21674)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21674)); }
             }
         }
 
@@ -365,18 +365,18 @@ namespace Privevex.Noah.Modules
             // sends the manufacturer code. An int[] or string[] binds here.
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21714)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21714)); }
                 CheckDisposed();
                 return ((IClientCore)ClientBase).GetPatientIDsByInfo(GetModuleId(), patientInfo, out patientIds);
             }
             catch (Exception e)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                Trace.Error(e);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21770)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21770)); }
             }
         }
 
@@ -390,19 +390,19 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + AccessComponentMessages.GetString(21826)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21826)); }
                 // No result is returned, so the caller learns the outcome only from patientIds.
                 CheckDisposed();
                 ((IClientCore)ClientBase).GetPatientFromIdentification(GetModuleId(), patientInfo, (int)Manufacturer.Code, out patientIds);
             }
             catch (Exception e)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(e);
+                Trace.Error(e);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled) { DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + AccessComponentMessages.GetString(21882)); }
+                if (Trace.IsDebugEnabled) { Trace.Debug(ExitLogPrefix + AccessComponentMessages.GetString(21882)); }
             }
         }
 

@@ -15,7 +15,7 @@ namespace Privevex.Noah.Modules
 			{
                 if (log4net.l.log.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 // Every public call checks the connection first, so a lost session fails here
@@ -30,15 +30,15 @@ namespace Privevex.Noah.Modules
 			}
             catch (Exception ex)
 			{
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 // A bare throw keeps the original stack trace after the error is logged.
                 throw;
             }
 			finally
 			{
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
 			}
         }
@@ -52,7 +52,7 @@ namespace Privevex.Noah.Modules
 
                 if (log4net.l.log.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 CheckConnection();
@@ -65,14 +65,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception ex)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Privevex.Noah.Modules
             {
                 if (log4net.l.log.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 CheckConnection();
@@ -128,14 +128,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception ex)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace Privevex.Noah.Modules
 
                 if (log4net.l.log.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 CheckConnection();
@@ -162,14 +162,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception ex)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
             }
         }
@@ -180,9 +180,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 CheckConnection();
@@ -193,14 +193,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception ex)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
             }
         }
@@ -215,9 +215,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 CheckConnection();
@@ -228,15 +228,15 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception ex)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 log4net.l.log.Error("Manufacturer Name:{0}", ex);
                 throw;
             }
             finally
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
             }
         }
@@ -252,9 +252,9 @@ namespace Privevex.Noah.Modules
         {
             try 
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 CheckConnection();
@@ -274,9 +274,9 @@ namespace Privevex.Noah.Modules
             }
             finally
 			{
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
 			}
         }
@@ -306,9 +306,9 @@ namespace Privevex.Noah.Modules
         {
             try 
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 // A null array returns before CheckConnection, so nothing is sent to the server.
@@ -336,9 +336,9 @@ namespace Privevex.Noah.Modules
             }
             finally
 			{
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
 			}
         }
@@ -386,9 +386,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 // API削除のタイミングで実行
@@ -402,14 +402,14 @@ namespace Privevex.Noah.Modules
             }
             catch (Exception ex)
             {
-                DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                Trace.Error(ex);
                 throw;
             }
             finally
 			{
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
 			}
         }
@@ -419,9 +419,9 @@ namespace Privevex.Noah.Modules
         {
             try
             {
-                if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if (Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ + "API");
+                    Trace.Debug(EntryLogPrefix + "API");
                 }
 
                 // API削除のタイミングで実行
@@ -451,7 +451,7 @@ namespace Privevex.Noah.Modules
                                 }
                                 catch (Exception ex)
                                 {
-                                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                                    Trace.Error(ex);
                                     throw;
                                 }
                                 finally
@@ -485,14 +485,14 @@ namespace Privevex.Noah.Modules
                     // and finally blocks below skip logging once shutdown has begun.
                     if (!Environment.HasShutdownStarted)
                     {
-                        if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                        if (Trace.IsDebugEnabled)
                         {
-                            DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                            Trace.Debug(ExitLogPrefix + "API");
                         }
                     }
-                    else if (DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                    else if (Trace.IsDebugEnabled)
                     {
-                        DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.DebugFormat("API", new object[0]);
+                        Trace.DebugFormat("API", new object[0]);
                     }
 
                     BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC = true;
@@ -506,15 +506,15 @@ namespace Privevex.Noah.Modules
             {
                 if( !Environment.HasShutdownStarted )
 				{
-                	DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Error(ex);
+                	Trace.Error(ex);
 				}
                 throw;
             }
             finally
 			{
-                if ( !Environment.HasShutdownStarted && DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.IsDebugEnabled)
+                if ( !Environment.HasShutdownStarted && Trace.IsDebugEnabled)
                 {
-                    DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF.Debug(FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB + "API");
+                    Trace.Debug(ExitLogPrefix + "API");
                 }
 			}
         }

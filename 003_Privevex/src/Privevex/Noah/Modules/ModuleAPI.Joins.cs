@@ -18,20 +18,7 @@ namespace Privevex.Noah.Modules
     {
         #region Fields and their other names
 
-        /// <summary>The class logger (Trace), used from static and instance members.</summary>
-        private static ILog DDAJBADPKCPFBOJFKPJMAMBBLEHGGDCFGKEF { get { return Trace; } }
-
         private static ILog log { get { return Trace; } }
-
-        /// <summary>Entry and exit log prefixes.</summary>
-        private string FEAAODJKJONJAPHHFBGPLFHNBEFOMNNHADJJ { get { return PluginAssembliesSectionName; } }
-
-        private string FLNNEAINEIPHLHNMFPBMOIGIHELCJIJKOBNB { get { return ModuleAPIEventPublisherPropertyName; } }
-
-        /// <summary>The same prefixes for static members, which cannot read the instance fields.</summary>
-        private static readonly string LHKLLHFGLJPFJNNDIFONBFLHANJPLMDHBKMP = "PluginAssemblies";
-
-        private static readonly string GECAJDIOOAJEBFGDOFKINJAJHMPPNDHPBDJG = "EventPublisher";
 
         private object FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO { get { return m_SyncLock; } }
 

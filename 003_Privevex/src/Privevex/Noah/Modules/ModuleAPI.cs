@@ -16,8 +16,8 @@ namespace Privevex.Noah.Modules
 	public sealed partial class ModuleAPI : MarshalByRefObject, IDisposable
 	{
         #region Fields
-        private readonly String PluginAssembliesSectionName = "PluginAssemblies";
-        private readonly String ModuleAPIEventPublisherPropertyName = "EventPublisher";
+        private static readonly String EntryLogPrefix = "PluginAssemblies";
+        private static readonly String ExitLogPrefix = "EventPublisher";
 
         private static readonly string TraceDir = @"PRIVEVEX\MCL";
         private static readonly string TraceFile = "_Trace.log";
@@ -89,7 +89,7 @@ namespace Privevex.Noah.Modules
                 try
                 {
                     if (Trace.IsDebugEnabled)
-                        Trace.Debug(PluginAssembliesSectionName + " EventPublisher");
+                        Trace.Debug(EntryLogPrefix + " EventPublisher");
 
                     // The publisher and its subscriber are created together on first read and then
                     // reused; m_SyncLock makes concurrent first reads create one pair.
@@ -112,7 +112,7 @@ namespace Privevex.Noah.Modules
                 finally
                 {
                     if (Trace.IsDebugEnabled)
-                        Trace.Debug(ModuleAPIEventPublisherPropertyName + " EventPublisher");
+                        Trace.Debug(ExitLogPrefix + " EventPublisher");
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace Privevex.Noah.Modules
             try
             {
                 if (Trace.IsDebugEnabled)
-                    Trace.Debug(PluginAssembliesSectionName + "Start Parameter Bearing Constructor");
+                    Trace.Debug(EntryLogPrefix + "Start Parameter Bearing Constructor");
 
                 if (Trace.IsInfoEnabled)
                 {
@@ -216,7 +216,7 @@ namespace Privevex.Noah.Modules
             finally
             {
                 if (Trace.IsDebugEnabled)
-                    Trace.Debug(ModuleAPIEventPublisherPropertyName + "End Parameter Bearing Constructor");
+                    Trace.Debug(ExitLogPrefix + "End Parameter Bearing Constructor");
             }
         }
 
