@@ -23,14 +23,14 @@ namespace Privevex.Noah.Modules
             // InvalidOperationException instead of being turned into a ConnectRes, so callers of
             // this void overload cannot miss a failed connection. It is cleared again afterwards,
             // so it holds only for this call.
-            LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = true;
+            _throwOnConnectFailure = true;
             try
             {
                 this.Connect(moduleId, callback, false, false);
             }
             finally
             {
-                LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = false;
+                _throwOnConnectFailure = false;
             }
         }
 
@@ -43,14 +43,14 @@ namespace Privevex.Noah.Modules
         {
             // Same as above: setting the flag before delegating makes any non-success code throw,
             // since this overload has no return value to report it.
-            LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = true;
+            _throwOnConnectFailure = true;
             try
             {
                 this.Connect(moduleId, callback, ConnectAsPrintHandler, false);
             }
             finally
             {
-                LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = false;
+                _throwOnConnectFailure = false;
             }
         }
 
@@ -91,10 +91,10 @@ namespace Privevex.Noah.Modules
 
                 // The launch info is filled after connecting because the action lookups below need
                 // the session that ConnectModule establishes.
-                DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.LaunchData = launchData;
-                DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.Action = getActionId(FDKJMPEECOLIJAKKMKNBKNNBJDFHHLDJJJLB);
+                m_launchInfo.LaunchData = launchData;
+                m_launchInfo.Action = getActionId(m_actionId);
                 // This lookup gives null if the id is set but no unbound action matches.
-                DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.UnboundAction = getUnboundActionById(MINGEOEFKLMOIDHAIGLPHOPFJBAPBNLCENPO);
+                m_launchInfo.UnboundAction = getUnboundActionById(m_unboundActionId);
             }
             catch (Exception exp)
             {
@@ -150,7 +150,7 @@ namespace Privevex.Noah.Modules
         {
             // This check runs before the lock. A second Connect after a successful one throws here
             // without touching the client.
-            if (GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC)
+            if (_initialized)
             {
                 Trace.Warn("Module is already connected");
                 throw new InvalidOperationException("Module is already connected");
@@ -163,7 +163,7 @@ namespace Privevex.Noah.Modules
             {
                 RegisterCallback(moduleId, callback);
 
-                ClientIF.NCRCode nRet = ClientConnection.Instance.ClientCore.ConnectModule(ClientConnection.Instance.SessionId, moduleId, connectAsPrintHandler, switchPatientWithoutDisconnect, out launchData, out KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO);
+                ClientIF.NCRCode nRet = ClientConnection.Instance.ClientCore.ConnectModule(ClientConnection.Instance.SessionId, moduleId, connectAsPrintHandler, switchPatientWithoutDisconnect, out launchData, out _userKey);
 
                 if (Trace.IsInfoEnabled)
                 {
@@ -181,7 +181,7 @@ namespace Privevex.Noah.Modules
 
                     // Whether a failure throws or is returned depends on this flag, which the short
                     // overloads set for their own call only.
-                    if (LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN)
+                    if (_throwOnConnectFailure)
                     {
                         throw new InvalidOperationException("Connect failed: " + nRet);
                     }
@@ -195,8 +195,8 @@ namespace Privevex.Noah.Modules
                     // The connected state is set only on success and before the unbound actions
                     // are built and events connected. A failure in either of those two calls still
                     // leaves the module marked as connected.
-                    GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC = true;
-                    MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO.BuildUnboundActions();
+                    _initialized = true;
+                    moduleEventHandler.BuildUnboundActions();
                     ConnectEvents(moduleId);
                     resultOfExecution = ConnectRes.Ok;
                 }
@@ -277,7 +277,7 @@ namespace Privevex.Noah.Modules
                 {
                     Trace.Debug(EntryLogPrefix + "GetLaunchInfo");
                 }
-                return DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD;
+                return m_launchInfo;
             }
             catch (Exception exp)
             {
@@ -398,7 +398,7 @@ namespace Privevex.Noah.Modules
                 }
 
                 AddBreadCrumbItem();
-                UnboundActions unboundActions = MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO.GetUnboundActions();
+                UnboundActions unboundActions = moduleEventHandler.GetUnboundActions();
 
                 // Both bounds are inclusive. For example, an event at exactly endDate is included.
                 // If startDate is later than endDate the result is empty.
@@ -447,7 +447,7 @@ namespace Privevex.Noah.Modules
                     AddBreadCrumbItem();
                     // Returns the live collection, not a copy, unlike UnboundActions(DateTime,
                     // DateTime).
-                    return MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO.UnboundActions;
+                    return moduleEventHandler.UnboundActions;
                 }
                 catch (Exception exp)
                 {

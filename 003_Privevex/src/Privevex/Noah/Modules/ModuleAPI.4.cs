@@ -24,33 +24,33 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(19868)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // The check, the construction and the assignment of the cached Patient all
                     // happen under one lock. Two threads reading at once therefore cannot each
                     // build their own Patient and overwrite each other.
-                    lock (FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO)
+                    lock (m_SyncLock)
                     {
                         // The Patient is built at most once and then reused. If the source yields
                         // null, the cache stays null and the next read tries again. The source is
                         // queried twice, once for the test and once for the construction.
-                        if (LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ == null && AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())) != null)
+                        if (m_patient == null && AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())) != null)
                         {
                             // The cast requires the source object to implement IPatient. Any other
                             // object throws InvalidCastException, which is logged and rethrown
                             // below.
-                            LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ = new Patient((Privevex.Noah.ClientIF.IPatient)AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
+                            m_patient = new Patient((Privevex.Noah.ClientIF.IPatient)AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
                             if (jf((object)Trace))
                             {
-                                lh((object)Trace, (object)Translation.MapString(19908), (object)kf((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)Trace, (object)Translation.MapString(19942), kg((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)Trace, (object)Translation.MapString(19984), kh((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)Trace, (object)Translation.MapString(20032), ki((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
-                                lh((object)Trace, (object)Translation.MapString(20082), kj((object)LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ));
+                                lh((object)Trace, (object)Translation.MapString(19908), (object)kf((object)m_patient));
+                                lh((object)Trace, (object)Translation.MapString(19942), kg((object)m_patient));
+                                lh((object)Trace, (object)Translation.MapString(19984), kh((object)m_patient));
+                                lh((object)Trace, (object)Translation.MapString(20032), ki((object)m_patient));
+                                lh((object)Trace, (object)Translation.MapString(20082), kj((object)m_patient));
                             }
                         }
                         // The return happens inside the lock, so the cached field is read before
                         // another thread can replace it through the setter.
-                        return LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ;
+                        return m_patient;
                     }
                 }
                 catch (System.Exception exception)
@@ -76,9 +76,9 @@ namespace Privevex.Noah.Modules
             {
                 // The setter takes the same lock as the getter, so an assignment cannot interleave
                 // with the lazy construction.
-                lock (FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO)
+                lock (m_SyncLock)
                 {
-                    LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ = value;
+                    m_patient = value;
                 }
             }
         }
@@ -97,7 +97,7 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20168)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // CurrentPatient is read twice here, and each read goes through that getter's
                     // full path, including its lazy construction. Without a patient there is no
                     // session, and null is returned.
@@ -139,21 +139,21 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20248)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // The User is cached in the same way as the Patient: it is built only while
                     // the field is null and the source returns something, and the source is
                     // queried twice.
-                    if (MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO == null && md(jq(iw()), jr(iw())) != null)
+                    if (_user == null && md(jq(iw()), jr(iw())) != null)
                     {
                         // The cast requires the source object to implement IUser.
-                        MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO = new User((Privevex.Noah.ClientIF.IUser)md(jq(iw()), jr(iw())));
+                        _user = new User((Privevex.Noah.ClientIF.IUser)md(jq(iw()), jr(iw())));
                         if (jf((object)Trace))
                         {
-                            lh((object)Trace, (object)Translation.MapString(20282), kl((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
-                            lh((object)Trace, (object)Translation.MapString(20322), km((object)MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO));
+                            lh((object)Trace, (object)Translation.MapString(20282), kl((object)_user));
+                            lh((object)Trace, (object)Translation.MapString(20322), km((object)_user));
                         }
                     }
-                    return MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO;
+                    return _user;
                 }
                 catch (System.Exception exception)
                 {
@@ -172,7 +172,7 @@ namespace Privevex.Noah.Modules
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             private set
             {
-                MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO = value;
+                _user = value;
             }
         }
 
@@ -190,7 +190,7 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20388)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // The value is fetched again on every read. Nothing is cached, so a change in
                     // the source shows up immediately.
                     return kn(iw());
@@ -224,7 +224,7 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20496)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // This getter always returns false, whatever the host state is. The preceding
                     // call still runs, so any exception it throws still surfaces.
                     return false;
@@ -258,7 +258,7 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20576)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // The language id is not cached. Each read queries the source anew with the
                     // same pair of arguments used for the patient and the user.
                     return me(jq(iw()), jr(iw()));
@@ -292,7 +292,7 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20640)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // The region id is read on every call, in the same way as the language id.
                     return mf(jq(iw()), jr(iw()));
                 }
@@ -325,11 +325,11 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20696)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // Takes the upper 16 bits of the value as the manufacturer id, since the shift
                     // runs before the mask. For example, 0x00050003 gives 5. The mask keeps the
                     // result in 0..65535 even when the source value is negative.
-                    int manufacturerId = BHFDCDGCPPDCCHBJKKKIANPDHCBJCFHLKJBN() >> 16 & 0xFFFF;
+                    int manufacturerId = GetModuleId() >> 16 & 0xFFFF;
                     // This is a linear scan that returns the first manufacturer whose id matches.
                     // If several entries share the id, only the earliest one is ever returned.
                     foreach (Manufacturer manufacturer in (NoahObjectCollection<Manufacturer>)ko(ix()))
@@ -373,7 +373,7 @@ namespace Privevex.Noah.Modules
                     {
                         lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20768)));
                     }
-                    MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF();
+                    EnsureConnected();
                     // This returns the same collection that the Manufacturer getter scans, cast to
                     // Manufacturers. A different runtime type would throw InvalidCastException.
                     return (Manufacturers)ko(ix());

@@ -30,7 +30,7 @@ namespace Privevex.Noah.Modules
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(20844)); }
                     CheckDisposed();
-                    return AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP;
+                    return _moduleAlias;
                 }
                 catch (Exception e)
                 {
@@ -54,8 +54,8 @@ namespace Privevex.Noah.Modules
                     // looked up again from the stored module ID, and none of the checks below run.
                     if (value == 0)
                     {
-                        this.AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP = value;
-                        SetModule(NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG);
+                        this._moduleAlias = value;
+                        SetModule(_connectedModuleId);
                         return;
                     }
 
@@ -72,8 +72,8 @@ namespace Privevex.Noah.Modules
                         {
                             moduleExist = true;
                             // The candidate must have the same manufacturer ID as the Module
-                            // currently held in OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE.
-                            if (m.Manufacturer.ID == OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE.Manufacturer.ID)
+                            // currently held in _module.
+                            if (m.Manufacturer.ID == _module.Manufacturer.ID)
                             {
                                 aliasModuleExist = true;
                             }
@@ -96,10 +96,10 @@ namespace Privevex.Noah.Modules
                         throw new InvalidOperationException(AccessComponentMessages.GetString(21054));
                     }
 
-                    this.AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP = value;
+                    this._moduleAlias = value;
                     // Only the Module object is resolved for the alias; the module ID is kept, so
                     // clearing the alias returns to this module.
-                    this.OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE = GetModule(AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP);
+                    this._module = GetModule(_moduleAlias);
                 }
                 catch (Exception e)
                 {
@@ -118,8 +118,8 @@ namespace Privevex.Noah.Modules
         {
             // The ID is stored before the lookup, so if no module has this ID the Module field
             // becomes null while the ID stays set.
-            this.NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG = a;
-            this.OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE = GetModule(a);
+            this._connectedModuleId = a;
+            this._module = GetModule(a);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -128,13 +128,13 @@ namespace Privevex.Noah.Modules
             // A nonzero alias takes precedence over the module ID, so every server call in this
             // class acts under the alias. For example, with module 12 and alias 0 this returns 12,
             // and after the alias is set to 40 it returns 40.
-            if (AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP == 0)
+            if (_moduleAlias == 0)
             {
-                return NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG;
+                return _connectedModuleId;
             }
             else
             {
-                return AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP;
+                return _moduleAlias;
             }
         }
 

@@ -395,7 +395,7 @@ namespace Privevex.Noah.Modules
                 Dispose(true);
                 // These two lines are reached only when Dispose(true) returns normally. If it
                 // throws, the flag stays as it was and the finalizer is not suppressed.
-                LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN = false;
+                _throwOnConnectFailure = false;
                 GC.SuppressFinalize(this);
                 // Once disposed, unloading the app domain has nothing left to dispose.
                 AppDomain.CurrentDomain.DomainUnload -= new EventHandler(ModuleAPI_DomainUnload);
@@ -425,8 +425,8 @@ namespace Privevex.Noah.Modules
                 }
 
                 // API削除のタイミングで実行
-                GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC = false;
-                if (!BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC)
+                _initialized = false;
+                if (!_disposed)
                 {
                     if (enabled)
                     {
@@ -446,7 +446,7 @@ namespace Privevex.Noah.Modules
                                 {
                                     if (ModuleConnection != null)
                                     {
-                                        ModuleConnection.RemoveUser(UserId, KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO);
+                                        ModuleConnection.RemoveUser(UserId, _userKey);
                                     }
                                 }
                                 catch (Exception ex)
@@ -464,11 +464,11 @@ namespace Privevex.Noah.Modules
                             }
 
                             // Warning Delegate
-                            if (DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD != null)
+                            if (m_launchInfo != null)
                             {
-                                DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.m_Warning = null;
-                                DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.m_WarningEx = null;
-                                DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD.m_WarningExEx = null; 
+                                m_launchInfo.m_Warning = null;
+                                m_launchInfo.m_WarningEx = null;
+                                m_launchInfo.m_WarningExEx = null; 
                             }
                         }
                         finally
@@ -495,7 +495,7 @@ namespace Privevex.Noah.Modules
                         Trace.DebugFormat("API", new object[0]);
                     }
 
-                    BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC = true;
+                    _disposed = true;
                 }
 
                 // A full forced collection runs on every call, including calls made after the

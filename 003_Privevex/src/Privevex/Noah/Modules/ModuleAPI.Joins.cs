@@ -20,42 +20,23 @@ namespace Privevex.Noah.Modules
 
         private static ILog log { get { return Trace; } }
 
-        private object FEEMPNJEOABBMLBCPAIHDJDNGMEPCHGCMNPO { get { return m_SyncLock; } }
-
-        private Patient LLGEPJAHHJMJJCLIPEEMKOOCOCANHJGANDBJ { get { return m_patient; } set { m_patient = value; } }
-
-        private User MPCMHPMILHDKPBLJCJINKNAJKMMIIEBBCDLO { get { return _user; } set { _user = value; } }
-
-        private Module OHMFJNKMCHMEJMKIAMLDPFGCEEGNKMBFDPPE { get { return _module; } set { _module = value; } }
-
-        private int? FDKJMPEECOLIJAKKMKNBKNNBJDFHHLDJJJLB { get { return m_actionId; } }
-
-        private int? MINGEOEFKLMOIDHAIGLPHOPFJBAPBNLCENPO { get { return m_unboundActionId; } }
-
-        private LaunchInfo DABNOPKDJHIIAFIEHLFLMLNDNPCMKMHOEPHD { get { return m_launchInfo; } }
-
-        /// <summary>True once Connect succeeded, until Dispose.</summary>
-        private bool GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC { get { return _initialized; } set { _initialized = value; } }
-
         /// <summary>Set by the short Connect overloads: a failed connect throws instead of returning a ConnectRes.</summary>
-        private bool LPKBGFJHAPDAEFNBJKOKINMCIDLPKNMNENLN;
+        private bool _throwOnConnectFailure;
 
         /// <summary>The key ConnectModule gave for this module; RemoveUser hands it back.</summary>
-        private int KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO;
+        private int _userKey;
 
         /// <summary>Keeps the unbound actions and handles their server events.</summary>
-        private readonly ModuleAPIImpl MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO = new ModuleAPIImpl();
-
-        private ModuleAPIImpl moduleEventHandler { get { return MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO; } }
+        private readonly ModuleAPIImpl moduleEventHandler = new ModuleAPIImpl();
 
         /// <summary>The module alias; 0 when none is set.</summary>
-        private int AIEFPDEEJNFPEKBLJNKOJHMIPFOAFBNGBCHP;
+        private int _moduleAlias;
 
         /// <summary>The connected module's id.</summary>
-        private int NJICEFBEOJOEJEEPGFCOPBJOHEFEMLDGCNOG;
+        private int _connectedModuleId;
 
         /// <summary>True once disposed.</summary>
-        private bool BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC;
+        private bool _disposed;
 
         /// <summary>The client connection this module registered its callbacks on; null before Connect and after Dispose.</summary>
         private ModuleContext clientConnection;
@@ -126,11 +107,11 @@ namespace Privevex.Noah.Modules
         /// </summary>
         private void EnsureConnected()
         {
-            if (BFIFMKJIGLNAHLLIFHGEBFFBHIAIGKHHDEIC)
+            if (_disposed)
             {
                 throw new ObjectDisposedException(GetType().Name);
             }
-            if (!GADKHMLKKPGHFHBFGMGKAGOGNNOHBDJMAGCC)
+            if (!_initialized)
             {
                 throw new InvalidOperationException("Module is not connected");
             }
@@ -139,8 +120,6 @@ namespace Privevex.Noah.Modules
         private void CheckConnection() { EnsureConnected(); }
 
         private void CheckDisposed() { EnsureConnected(); }
-
-        private void MBCEAELOJIDOBGIACHGMDDPKKAOFPFLDFMMF() { EnsureConnected(); }
 
         /// <summary>Records in the log which API call ran.</summary>
         private void AddBreadCrumbItem([CallerMemberName] string caller = null)
@@ -194,7 +173,7 @@ namespace Privevex.Noah.Modules
 
         private UnboundAction[] GetAllActions()
         {
-            return MMBJKKGOOHEABMLKJLDAJCLFKBNFKCFPJEBO.GetUnboundActions().ToArray();
+            return moduleEventHandler.GetUnboundActions().ToArray();
         }
 
         #endregion
@@ -281,8 +260,6 @@ namespace Privevex.Noah.Modules
 
         private static object km(object user) { return ((User)user).Id; }
 
-        private int BHFDCDGCPPDCCHBJKKKIANPDHCBJCFHLKJBN() { return GetModuleId(); }
-
         private object ix() { return ModuleRegistration; }
 
         private static object ko(object registration) { return ((ModuleRegistration)registration).Manufacturers; }
@@ -339,7 +316,7 @@ namespace Privevex.Noah.Modules
 
         private static object GetServerContext(object server) { return jr(server); }
 
-        private object GetSessionToken() { return KEDODNIELKCNEMHEHNMAPBMONGPABDJHFANO; }
+        private object GetSessionToken() { return _userKey; }
 
         private static object GetUserKey(object host, object context) { return host; }
 
