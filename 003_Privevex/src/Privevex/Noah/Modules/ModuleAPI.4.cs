@@ -20,9 +20,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(19868)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(19868));
                     }
                     EnsureConnected();
                     // The check, the construction and the assignment of the cached Patient all
@@ -33,19 +33,19 @@ namespace Privevex.Noah.Modules
                         // The Patient is built at most once and then reused. If the source yields
                         // null, the cache stays null and the next read tries again. The source is
                         // queried twice, once for the test and once for the construction.
-                        if (m_patient == null && AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())) != null)
+                        if (m_patient == null && ModuleConnection.CurrentPatient(UserId) != null)
                         {
                             // The cast requires the source object to implement IPatient. Any other
                             // object throws InvalidCastException, which is logged and rethrown
                             // below.
-                            m_patient = new Patient((Privevex.Noah.ClientIF.IPatient)AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
-                            if (jf((object)Trace))
+                            m_patient = new Patient((Privevex.Noah.ClientIF.IPatient)ModuleConnection.CurrentPatient(UserId));
+                            if (Trace.IsInfoEnabled)
                             {
-                                lh((object)Trace, (object)Translation.MapString(19908), (object)kf((object)m_patient));
-                                lh((object)Trace, (object)Translation.MapString(19942), kg((object)m_patient));
-                                lh((object)Trace, (object)Translation.MapString(19984), kh((object)m_patient));
-                                lh((object)Trace, (object)Translation.MapString(20032), ki((object)m_patient));
-                                lh((object)Trace, (object)Translation.MapString(20082), kj((object)m_patient));
+                                Trace.InfoFormat(Translation.MapString(19908), m_patient.ID);
+                                Trace.InfoFormat(Translation.MapString(19942), m_patient.PatientId);
+                                Trace.InfoFormat(Translation.MapString(19984), m_patient.Sessions);
+                                Trace.InfoFormat(Translation.MapString(20032), m_patient.CurrentSession);
+                                Trace.InfoFormat(Translation.MapString(20082), m_patient.Id);
                             }
                         }
                         // The return happens inside the lock, so the cached field is read before
@@ -55,7 +55,7 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     // A bare throw keeps the original stack trace after the exception has been
                     // handed on for logging.
                     throw;
@@ -64,9 +64,9 @@ namespace Privevex.Noah.Modules
                 {
                     // The finally block runs on a normal return and on an exception alike, so this
                     // step is always paired with the one at the start of the getter.
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20128)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20128));
                     }
                 }
             }
@@ -93,9 +93,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20168)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20168));
                     }
                     EnsureConnected();
                     // CurrentPatient is read twice here, and each read goes through that getter's
@@ -106,20 +106,18 @@ namespace Privevex.Noah.Modules
                         return null;
                     }
 
-                    // The cast requires the returned object to be a Session. Anything else throws,
-                    // and the exception is logged and rethrown.
-                    return (Session)kk((object)CurrentPatient);
+                    return CurrentPatient.CurrentSession;
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20208)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20208));
                     }
                 }
             }
@@ -135,36 +133,36 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20248)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20248));
                     }
                     EnsureConnected();
                     // The User is cached in the same way as the Patient: it is built only while
                     // the field is null and the source returns something, and the source is
                     // queried twice.
-                    if (_user == null && md(jq(iw()), jr(iw())) != null)
+                    if (_user == null && ModuleConnection.CurrentUser(UserId) != null)
                     {
                         // The cast requires the source object to implement IUser.
-                        _user = new User((Privevex.Noah.ClientIF.IUser)md(jq(iw()), jr(iw())));
-                        if (jf((object)Trace))
+                        _user = new User((Privevex.Noah.ClientIF.IUser)ModuleConnection.CurrentUser(UserId));
+                        if (Trace.IsInfoEnabled)
                         {
-                            lh((object)Trace, (object)Translation.MapString(20282), kl((object)_user));
-                            lh((object)Trace, (object)Translation.MapString(20322), km((object)_user));
+                            Trace.InfoFormat(Translation.MapString(20282), _user.Id);
+                            Trace.InfoFormat(Translation.MapString(20322), _user.Id);
                         }
                     }
                     return _user;
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20354)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20354));
                     }
                 }
             }
@@ -186,25 +184,25 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20388)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20388));
                     }
                     EnsureConnected();
                     // The value is fetched again on every read. Nothing is cached, so a change in
                     // the source shows up immediately.
-                    return kn(iw());
+                    return ClientConnection.Instance.EditOldActions;
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20442)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20442));
                     }
                 }
             }
@@ -220,9 +218,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20496)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20496));
                     }
                     EnsureConnected();
                     // This getter always returns false, whatever the host state is. The preceding
@@ -231,14 +229,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20536)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20536));
                     }
                 }
             }
@@ -254,25 +252,25 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20576)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20576));
                     }
                     EnsureConnected();
                     // The language id is not cached. Each read queries the source anew with the
                     // same pair of arguments used for the patient and the user.
-                    return me(jq(iw()), jr(iw()));
+                    return ModuleConnection.LanguageId(UserId);
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20608)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20608));
                     }
                 }
             }
@@ -288,24 +286,24 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20640)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20640));
                     }
                     EnsureConnected();
                     // The region id is read on every call, in the same way as the language id.
-                    return mf(jq(iw()), jr(iw()));
+                    return ModuleConnection.RegionId(UserId);
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20668)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20668));
                     }
                 }
             }
@@ -321,9 +319,9 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20696)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20696));
                     }
                     EnsureConnected();
                     // Takes the upper 16 bits of the value as the manufacturer id, since the shift
@@ -332,9 +330,9 @@ namespace Privevex.Noah.Modules
                     int manufacturerId = GetModuleId() >> 16 & 0xFFFF;
                     // This is a linear scan that returns the first manufacturer whose id matches.
                     // If several entries share the id, only the earliest one is ever returned.
-                    foreach (Manufacturer manufacturer in (NoahObjectCollection<Manufacturer>)ko(ix()))
+                    foreach (Manufacturer manufacturer in ModuleRegistration.Manufacturers)
                     {
-                        if (kp((object)manufacturer) == manufacturerId)
+                        if (manufacturer.ID == manufacturerId)
                         {
                             return manufacturer;
                         }
@@ -346,14 +344,14 @@ namespace Privevex.Noah.Modules
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20732)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20732));
                     }
                 }
             }
@@ -369,25 +367,24 @@ namespace Privevex.Noah.Modules
             {
                 try
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)EntryLogPrefix, (object)Translation.MapString(20768)));
+                        Trace.Debug(EntryLogPrefix + Translation.MapString(20768));
                     }
                     EnsureConnected();
-                    // This returns the same collection that the Manufacturer getter scans, cast to
-                    // Manufacturers. A different runtime type would throw InvalidCastException.
-                    return (Manufacturers)ko(ix());
+                    // This returns the same collection that the Manufacturer getter scans.
+                    return ModuleRegistration.Manufacturers;
                 }
                 catch (System.Exception exception)
                 {
-                    ls((object)Trace, (object)exception);
+                    Trace.Error(exception);
                     throw;
                 }
                 finally
                 {
-                    if (jd((object)Trace))
+                    if (Trace.IsDebugEnabled)
                     {
-                        lr((object)Trace, AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL((object)ExitLogPrefix, (object)Translation.MapString(20806)));
+                        Trace.Debug(ExitLogPrefix + Translation.MapString(20806));
                     }
                 }
             }
@@ -403,13 +400,13 @@ namespace Privevex.Noah.Modules
         {
             // The context object carries the values that the predicates below read. All of its
             // fields must be set before Find and Any are called.
-            i context = new i();
+            AliasMatch context = new AliasMatch();
             context.requestedAliasId = requestedAliasId;
-            context.ag = this;
+            context.api = this;
             // The instance id is read once and reused for the alias lookup and both replaceable-id
             // queries, so all three see the same value.
-            context.instanceId = jr(iw());
-            System.Collections.Generic.List<Privevex.Noah.ClientIF.IModuleAlias> aliases = ((Privevex.Noah.ClientIF.ISettings)jq(iw())).GetModuleAliases(context.instanceId);
+            context.instanceId = UserId;
+            System.Collections.Generic.List<Privevex.Noah.ClientIF.IModuleAlias> aliases = ClientConnection.Instance.GetNoahClient().GetModuleAliases(context.instanceId);
             // A null alias list is treated as "cannot replace" and is not an error.
             if (aliases == null)
             {
@@ -417,7 +414,7 @@ namespace Privevex.Noah.Modules
             }
 
             // Find returns the first alias that matches, or null if none does.
-            Privevex.Noah.ClientIF.IModuleAlias alias = aliases.Find(context.ah);
+            Privevex.Noah.ClientIF.IModuleAlias alias = aliases.Find(context.IsRequestedAlias);
             // A missing alias, or one with no replaceable-id list, means the alias cannot replace
             // the current module.
             if (alias == null || alias.CanReplaceManModIds(context.instanceId) == null)
@@ -427,7 +424,7 @@ namespace Privevex.Noah.Modules
 
             // The id list is fetched a second time here. An empty list makes Any return false, so
             // an alias without ids never replaces anything.
-            return System.Linq.Enumerable.Any(alias.CanReplaceManModIds(context.instanceId), context.ai);
+            return System.Linq.Enumerable.Any(alias.CanReplaceManModIds(context.instanceId), context.IsCurrentModule);
         }
     }
 }

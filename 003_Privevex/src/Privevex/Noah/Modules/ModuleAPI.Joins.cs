@@ -10,13 +10,11 @@ using log4net;
 namespace Privevex.Noah.Modules
 {
     /// <summary>
-    /// The names under which the other parts of ModuleAPI reach its fields, its connection and its
-    /// helpers: each one is an alias of the readable member or a one-line wrapper of the call it
-    /// stands for.
+    /// The fields of ModuleAPI that its other parts share, its connection and its private helpers.
     /// </summary>
     public sealed partial class ModuleAPI
     {
-        #region Fields and their other names
+        #region Fields
 
         private static ILog log { get { return Trace; } }
 
@@ -188,22 +186,22 @@ namespace Privevex.Noah.Modules
         /// <summary>
         /// The values the predicates of CanReplaceManufacturer read.
         /// </summary>
-        private sealed class i
+        private sealed class AliasMatch
         {
             internal int requestedAliasId;
-            internal ModuleAPI ag;
+            internal ModuleAPI api;
             internal int instanceId;
 
             /// <summary>True for the alias whose own module is the requested one.</summary>
-            internal bool ah(IModuleAlias alias)
+            internal bool IsRequestedAlias(IModuleAlias alias)
             {
                 return Key(alias.ManModIds(instanceId)) == requestedAliasId;
             }
 
             /// <summary>True for a replaceable module that is the current one.</summary>
-            internal bool ai(IManufacModulIds ids)
+            internal bool IsCurrentModule(IManufacModulIds ids)
             {
-                return Key(ids) == ag.GetModuleId();
+                return Key(ids) == api.GetModuleId();
             }
 
             private int Key(IManufacModulIds ids)
@@ -214,61 +212,7 @@ namespace Privevex.Noah.Modules
 
         #endregion
 
-        #region Wrappers of ModuleAPI.4
-
-        private static bool jd(object logger) { return ((ILog)logger).IsDebugEnabled; }
-
-        private static bool jf(object logger) { return ((ILog)logger).IsInfoEnabled; }
-
-        private static void lr(object logger, object message) { ((ILog)logger).Debug(message); }
-
-        private static void lh(object logger, object format, object arg) { ((ILog)logger).InfoFormat((string)format, arg); }
-
-        private static void ls(object logger, object exception) { ((ILog)logger).Error(exception); }
-
-        private static object AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object a, object b) { return string.Concat(a, b); }
-
-        private static object AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object client, int instanceId) { return ((IClientCore)client).CurrentPatient(instanceId); }
-
-        private static object md(object client, int instanceId) { return ((IClientCore)client).CurrentUser(instanceId); }
-
-        private static int me(object client, int instanceId) { return ((IClientCore)client).LanguageId(instanceId); }
-
-        private static int mf(object client, int instanceId) { return ((IClientCore)client).RegionId(instanceId); }
-
-        private static object iw() { return ClientConnection.Instance; }
-
-        private static object jq(object context) { return ((ModuleContext)context).GetNoahClient(); }
-
-        private static int jr(object context) { return ((ModuleContext)context).InstanceId; }
-
-        private static bool kn(object context) { return ((ModuleContext)context).EditOldActions; }
-
-        private static int kf(object patient) { return ((Patient)patient).ID; }
-
-        private static object kg(object patient) { return ((Patient)patient).PatientId; }
-
-        private static object kh(object patient) { return ((Patient)patient).Sessions; }
-
-        private static object ki(object patient) { return ((Patient)patient).CurrentSession; }
-
-        private static object kj(object patient) { return ((Patient)patient).Id; }
-
-        private static object kk(object patient) { return ((Patient)patient).CurrentSession; }
-
-        private static object kl(object user) { return ((User)user).Id; }
-
-        private static object km(object user) { return ((User)user).Id; }
-
-        private object ix() { return ModuleRegistration; }
-
-        private static object ko(object registration) { return ((ModuleRegistration)registration).Manufacturers; }
-
-        private static int kp(object manufacturer) { return ((Manufacturer)manufacturer).ID; }
-
-        #endregion
-
-        #region Wrappers of ModuleAPI.5
+        #region Server calls
 
         private static class ApiClient
         {
@@ -290,11 +234,11 @@ namespace Privevex.Noah.Modules
 
         #endregion
 
-        #region Helpers of HandleEvent (ModuleAPI.7)
+        #region Helpers of HandleEvent
 
         private static NCEventType GetEventType(INCEventArgs args) { return args.EventType; }
 
-        private static bool IsDebugEnabled(object logger) { return jd(logger); }
+        private static bool IsDebugEnabled(object logger) { return ((ILog)logger).IsDebugEnabled; }
 
         private static void LogDebugFormat(object logger, string format, params object[] args) { ((ILog)logger).DebugFormat(format, args); }
 
@@ -310,11 +254,11 @@ namespace Privevex.Noah.Modules
 
         private static object GetPatientId(Patient patient) { return patient.ID; }
 
-        private static object GetServer() { return iw(); }
+        private static object GetServer() { return ClientConnection.Instance; }
 
-        private static object GetServerHost(object server) { return jq(server); }
+        private static object GetServerHost(object server) { return ((ModuleContext)server).GetNoahClient(); }
 
-        private static object GetServerContext(object server) { return jr(server); }
+        private static object GetServerContext(object server) { return ((ModuleContext)server).InstanceId; }
 
         private object GetSessionToken() { return _userKey; }
 
@@ -323,10 +267,10 @@ namespace Privevex.Noah.Modules
         private static object GetPatientKey(object host, object context) { return host; }
 
         /// <summary>The server's current user of the connection.</summary>
-        private static object CreateUserData(object key, object context, object token) { return md(key, (int)context); }
+        private static object CreateUserData(object key, object context, object token) { return ((IClientCore)key).CurrentUser((int)context); }
 
         /// <summary>The server's current patient of the connection.</summary>
-        private static object CreatePatientData(object key, object context, object token) { return AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(key, (int)context); }
+        private static object CreatePatientData(object key, object context, object token) { return ((IClientCore)key).CurrentPatient((int)context); }
 
         /// <summary>
         /// Reads the user again from userData, or from the server when it is null. When the server
@@ -334,13 +278,13 @@ namespace Privevex.Noah.Modules
         /// </summary>
         private void RefreshUser(User user, object userData, bool force)
         {
-            IUser source = (IUser)(userData ?? md(jq(iw()), jr(iw())));
+            IUser source = (IUser)(userData ?? ModuleConnection.CurrentUser(UserId));
             if (source == null)
             {
                 CurrentUser = null;
                 return;
             }
-            user.Id = source.ID(jr(iw()));
+            user.Id = source.ID(UserId);
         }
 
         /// <summary>
@@ -349,7 +293,7 @@ namespace Privevex.Noah.Modules
         /// </summary>
         private void RefreshPatient(Patient patient, object patientData, bool force)
         {
-            IPatient source = (IPatient)(patientData ?? AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw())));
+            IPatient source = (IPatient)(patientData ?? ModuleConnection.CurrentPatient(UserId));
             if (source == null)
             {
                 CurrentPatient = null;
@@ -361,7 +305,7 @@ namespace Privevex.Noah.Modules
         /// <summary>The module's data on the server: the current patient with its sessions and actions.</summary>
         private object GetModuleData()
         {
-            return AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(jq(iw()), jr(iw()));
+            return ModuleConnection.CurrentPatient(UserId);
         }
 
         private void ReloadModuleData(object data)
