@@ -12,9 +12,9 @@ namespace Privevex.Noah.Modules
     public sealed class Session : NoahObjectBase, IChain, IComparable<Session>
     {
         readonly string m_strLogPrefixStart =
-            "LMLENCKANCLAEMABINNJKHKJBFJKBAOCDMBB In AbstractSession::GotEvent. {0} event for {1} action of {2} session";
+            "In AbstractSession::GotEvent. {0} event for {1} action of {2} session";
         readonly string m_strLogPrefixExit =
-            "HFFLFCPIHNBADCMGAGMNFLEFGAMANLOGHMGF In AbstractSession::GotEvent. {0} event for {1} action of {2} session";
+            "In AbstractSession::GotEvent. {0} event for {1} action of {2} session";
 
         static readonly ILog m_oLog = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
