@@ -1,4 +1,4 @@
-// Namespaces the files import without using a type from them (ModuleAPI.3.cs, ModuleAPI.8.cs).
+// Namespaces the files import without using a type from them (ModuleAPI.Launching.cs, ModuleAPI.NoahAttachment.cs).
 namespace IMC.ClientIF
 {
 }
