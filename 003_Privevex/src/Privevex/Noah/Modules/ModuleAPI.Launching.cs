@@ -52,11 +52,11 @@ namespace Privevex.Noah.Modules
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void LaunchModule(Int32? actionId, object mode, object module)
+        private static void LaunchModule(Int32? actionId, string mode, Module module)
         {
             // NOAH3 and NOAH4 start the shared launcher. NOAH5 runs the module's ClassId directly
             // as the executable. Any other version throws InvalidOperationException.
-            switch (((Module)module).GetNoahVersion())
+            switch (module.GetNoahVersion())
             {
                 case NoahVersionType.NOAH3:
                     LaunchViaLauncher(actionId, mode, module);
@@ -66,18 +66,16 @@ namespace Privevex.Noah.Modules
                     return;
                 case NoahVersionType.NOAH5:
                     CmdLineModuleAPI cmdLine = null;
-                    // The cast to String makes == compare text; on two objects it would compare
-                    // references and could miss an equal string built at runtime. In Controller
-                    // mode the action id goes in the second constructor argument.
-                    if ("Controller" == (String)mode)
+                    // In Controller mode the action id goes in the second constructor argument.
+                    if ("Controller" == mode)
                     {
-                        cmdLine = actionId == null ? new CmdLineModuleAPI(((Module)module).ModuleId, null, null, null, null, null) : new CmdLineModuleAPI(((Module)module).ModuleId, actionId, null, null, null, null);
+                        cmdLine = actionId == null ? new CmdLineModuleAPI(module.ModuleId, null, null, null, null, null) : new CmdLineModuleAPI(module.ModuleId, actionId, null, null, null, null);
                     }
                     // In Action mode the id goes in the third constructor argument. With a null id
                     // both modes build the same command line.
-                    if ("Action" == (String)mode)
+                    if ("Action" == mode)
                     {
-                        cmdLine = actionId == null ? new CmdLineModuleAPI(((Module)module).ModuleId, null, null, null, null, null) : new CmdLineModuleAPI(((Module)module).ModuleId, null, actionId, null, null, null);
+                        cmdLine = actionId == null ? new CmdLineModuleAPI(module.ModuleId, null, null, null, null, null) : new CmdLineModuleAPI(module.ModuleId, null, actionId, null, null, null);
                     }
 
                     // Any mode other than Controller or Action leaves cmdLine null and fails here
@@ -88,7 +86,7 @@ namespace Privevex.Noah.Modules
                     // Without the shell, FileName must name an executable, not a file opened by
                     // association.
                     process.StartInfo.UseShellExecute = false;
-                    process.StartInfo.FileName = ((Module)module).ClassId;
+                    process.StartInfo.FileName = module.ClassId;
                     process.StartInfo.Arguments = Util.MakeCmdLineModuleAPI(cmdLine);
                     if (Trace.IsDebugEnabled) { Trace.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments); }
                     // The result is only logged. The launch is not waited on, so the module's own
@@ -103,7 +101,7 @@ namespace Privevex.Noah.Modules
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void LaunchViaLauncher(Int32? actionId, object mode, object module)
+        private static void LaunchViaLauncher(Int32? actionId, string mode, Module module)
         {
             Process process = new Process();
             process.StartInfo.UseShellExecute = false;
@@ -112,13 +110,13 @@ namespace Privevex.Noah.Modules
             // "". Example: ClassId My"App, Name null, ModuleId 12, actionId 5, mode Action gives
             // "My\"App" "" 12 5 Action NOAH4 followed by the launcher argument. A null actionId
             // adds nothing between its spaces.
-            process.StartInfo.Arguments = "\"" + (((Module)module).ClassId ?? String.Empty).Replace("\"", "\\\"") + "\" " +
-                "\"" + (((Module)module).Name ?? String.Empty).Replace("\"", "\\\"") + "\" " +
-                ((Module)module).ModuleId + " " +
+            process.StartInfo.Arguments = "\"" + (module.ClassId ?? String.Empty).Replace("\"", "\\\"") + "\" " +
+                "\"" + (module.Name ?? String.Empty).Replace("\"", "\\\"") + "\" " +
+                module.ModuleId + " " +
                 actionId + " " +
                 mode + " " +
-                ((Module)module).GetNoahVersion() + " " +
-                ((Module)module).GetLauncherArgument();
+                module.GetNoahVersion() + " " +
+                module.GetLauncherArgument();
             Trace.DebugFormat("コマンドライン：{0}", process.StartInfo.Arguments);
             bool started = process.Start();
             Trace.DebugFormat("Process.Start={0}", started);
