@@ -31,8 +31,8 @@ namespace ModuleExample {
 						return 1;
 					PrintContext(api);
 					ShowEvents(api, server);
-					DataJobs(api);
-					LaunchJobs(api);
+					EditActions(api);
+					ModulesSetupsAndLaunches(api);
 					api.Disconnect();
 					Console.WriteLine("Disconnected");
 				}
@@ -91,7 +91,7 @@ namespace ModuleExample {
 		}
 
 		/// <summary>Sessions and actions, action categories, unbound actions.</summary>
-		static void DataJobs(ModuleAPI api) {
+		static void EditActions(ModuleAPI api) {
 			Patient patient = api.CurrentPatient;
 			foreach ( Session session in patient.Sessions )
 				foreach ( Privevex.Noah.Modules.Action action in session.Actions )
@@ -113,7 +113,7 @@ namespace ModuleExample {
 		}
 
 		/// <summary>Launches, patient identification, setups, module registry.</summary>
-		static void LaunchJobs(ModuleAPI api) {
+		static void ModulesSetupsAndLaunches(ModuleAPI api) {
 			foreach ( Module module in api.Modules )
 				Console.WriteLine("Module {0} '{1}': category {2}, {3}", module.ModuleId, module.Name, module.Category.Code, module.GetNoahVersion());
 			Console.WriteLine("{0} module categories, {1} action converter(s)", api.ModuleCategories.Count, api.ActionConverters.Count);
