@@ -196,7 +196,7 @@ namespace Privevex.Noah.Modules
                     // are built and events connected. A failure in either of those two calls still
                     // leaves the module marked as connected.
                     _initialized = true;
-                    moduleEventHandler.BuildUnboundActions();
+                    moduleEventHandler.AddUnBoundAction();
                     ConnectEvents(moduleId);
                     resultOfExecution = ConnectRes.Ok;
                 }
@@ -398,7 +398,7 @@ namespace Privevex.Noah.Modules
                 }
 
                 AddBreadCrumbItem();
-                UnboundActions unboundActions = moduleEventHandler.GetUnboundActions();
+                UnboundActions unboundActions = moduleEventHandler.UnBoundActionMap;
 
                 // Both bounds are inclusive. For example, an event at exactly endDate is included.
                 // If startDate is later than endDate the result is empty.
@@ -447,7 +447,7 @@ namespace Privevex.Noah.Modules
                     AddBreadCrumbItem();
                     // Returns the live collection, not a copy, unlike UnboundActions(DateTime,
                     // DateTime).
-                    return moduleEventHandler.UnboundActions;
+                    return moduleEventHandler.UnBoundActionMap;
                 }
                 catch (Exception exp)
                 {

@@ -171,7 +171,7 @@ namespace Privevex.Noah.Modules
 
         private UnboundAction[] GetAllActions()
         {
-            return moduleEventHandler.GetUnboundActions().ToArray();
+            return moduleEventHandler.UnBoundActionMap.ToArray();
         }
 
         #endregion

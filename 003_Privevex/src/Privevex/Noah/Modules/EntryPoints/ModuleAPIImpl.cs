@@ -29,13 +29,6 @@ namespace Privevex.Noah.Modules.EntryPoints
             }
         }
 
-        /// <summary>Builds the list of unbound actions from the server (= AddUnBoundAction).</summary>
-        public void BuildUnboundActions() { AddUnBoundAction(); }
-
-        public UnboundActions GetUnboundActions() { return UnBoundActionMap; }
-
-        public UnboundActions UnboundActions { get { return UnBoundActionMap; } }
-
         /// <summary>
         /// Removes references to an UnboundAction from all UnboundActions.
         /// </summary>
