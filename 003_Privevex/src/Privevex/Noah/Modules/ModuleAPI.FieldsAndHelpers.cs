@@ -115,10 +115,6 @@ namespace Privevex.Noah.Modules
             }
         }
 
-        private void CheckConnection() { EnsureConnected(); }
-
-        private void CheckDisposed() { EnsureConnected(); }
-
         /// <summary>Records in the log which API call ran.</summary>
         private void AddBreadCrumbItem([CallerMemberName] string caller = null)
         {

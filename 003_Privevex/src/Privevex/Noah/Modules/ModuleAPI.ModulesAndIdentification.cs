@@ -22,14 +22,14 @@ namespace Privevex.Noah.Modules
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                // Every public member follows this pattern. Entry is logged before CheckDisposed,
+                // Every public member follows this pattern. Entry is logged before EnsureConnected,
                 // so calls on a disposed object still leave a log line. Any exception is logged
                 // and rethrown with a bare throw, which keeps its stack trace, and the exit log in
                 // finally runs on both paths.
                 try
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(20844)); }
-                    CheckDisposed();
+                    EnsureConnected();
                     return _moduleAlias;
                 }
                 catch (Exception e)
@@ -48,7 +48,7 @@ namespace Privevex.Noah.Modules
                 try
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(20912)); }
-                    CheckDisposed();
+                    EnsureConnected();
 
                     // Zero means no alias. The alias field is cleared and the Module object is
                     // looked up again from the stored module ID, and none of the checks below run.
@@ -169,7 +169,7 @@ namespace Privevex.Noah.Modules
                 try
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21154)); }
-                    CheckDisposed();
+                    EnsureConnected();
                     // If ModuleRegistration returns another type, the cast throws
                     // InvalidCastException, which is logged and rethrown like any other error.
                     return (ModuleCategories)ModuleRegistration.ModuleCategories;
@@ -197,7 +197,7 @@ namespace Privevex.Noah.Modules
                 try
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21242)); }
-                    CheckDisposed();
+                    EnsureConnected();
                     return (Modules)ModuleRegistration.Modules;
                 }
                 catch (Exception e)
@@ -223,7 +223,7 @@ namespace Privevex.Noah.Modules
                 try
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21294)); }
-                    CheckDisposed();
+                    EnsureConnected();
                     return (ActionConverters)ModuleRegistration.ActionConverters;
                 }
                 catch (Exception e)
@@ -249,7 +249,7 @@ namespace Privevex.Noah.Modules
             try
             {
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21382)); }
-                CheckDisposed();
+                EnsureConnected();
                 // CurrentPatient must be set because its ID is read here. The module ID sent is
                 // the alias when one is set.
                 ApiClient.UpdateModuleContext(ClientBase, GetModuleId(), CurrentPatient.ID, (int)Manufacturer.Code, identification);
@@ -276,7 +276,7 @@ namespace Privevex.Noah.Modules
             try
             {
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21470)); }
-                CheckDisposed();
+                EnsureConnected();
                 // The arguments match PutInfoByPatientID, so a delete targets the same patient,
                 // module and manufacturer that a put would.
                 ApiClient.DeleteModuleContext(ClientBase, GetModuleId(), CurrentPatient.ID, (int)Manufacturer.Code, identification);
@@ -302,7 +302,7 @@ namespace Privevex.Noah.Modules
             try
             {
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21570)); }
-                CheckDisposed();
+                EnsureConnected();
                 return ApiClient.StartNoahGUI(ClientBase, GetModuleId());
             }
             catch (Exception e)
@@ -328,7 +328,7 @@ namespace Privevex.Noah.Modules
             try
             {
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21634)); }
-                CheckDisposed();
+                EnsureConnected();
                 // Because patientId is an out parameter, it is assigned on both the true and the
                 // false path.
                 bool b = ((IClientCore)ClientBase).SetPatientIDByInfo(GetModuleId(), patientInfo, out patientId);
@@ -366,7 +366,7 @@ namespace Privevex.Noah.Modules
             try
             {
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21714)); }
-                CheckDisposed();
+                EnsureConnected();
                 return ((IClientCore)ClientBase).GetPatientIDsByInfo(GetModuleId(), patientInfo, out patientIds);
             }
             catch (Exception e)
@@ -392,7 +392,7 @@ namespace Privevex.Noah.Modules
             {
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21826)); }
                 // No result is returned, so the caller learns the outcome only from patientIds.
-                CheckDisposed();
+                EnsureConnected();
                 ((IClientCore)ClientBase).GetPatientFromIdentification(GetModuleId(), patientInfo, (int)Manufacturer.Code, out patientIds);
             }
             catch (Exception e)

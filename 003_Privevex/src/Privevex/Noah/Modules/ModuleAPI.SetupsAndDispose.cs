@@ -20,7 +20,7 @@ namespace Privevex.Noah.Modules
 
                 // Every public call checks the connection first, so a lost session fails here
                 // before any server request is made.
-                CheckConnection();
+                EnsureConnected();
 
                 // CurrentPatient is dereferenced here. If no patient is set, the
                 // NullReferenceException is logged and rethrown like any other failure.
@@ -55,7 +55,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 Privevex.Noah.ClientIF.PatientSetup[] returnSetup = (Privevex.Noah.ClientIF.PatientSetup[])ModuleConnection.GetPatientSetupForCompanyModules(UserId,
                                                                                                              GetModuleId(), true);
@@ -116,7 +116,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 // The Ex variant makes the same call as GetPatientsSetup but passes false instead
                 // of true as the last argument. That argument is the only difference between the
@@ -151,7 +151,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 // This is the same as GetPatientSetupForCompanyModules except that the last
                 // argument is false instead of true.
@@ -185,7 +185,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 // This is still sent with the current user id, so it needs a valid session and may
                 // throw instead of returning false.
@@ -220,7 +220,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 // The server result is cast directly to string[]. A result of another type fails
                 // with an InvalidCastException, which is logged and rethrown.
@@ -257,7 +257,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 // The cast expects an array of the client interface type. Conversion to the public
                 // ManufacturerSetup type happens afterward.
@@ -311,7 +311,7 @@ namespace Privevex.Noah.Modules
                     Trace.Debug(EntryLogPrefix + "API");
                 }
 
-                // A null array returns before CheckConnection, so nothing is sent to the server.
+                // A null array returns before EnsureConnected, so nothing is sent to the server.
                 // An empty array is not caught here and still makes the put call with zero
                 // entries.
                 if (SetupData == null)
@@ -319,7 +319,7 @@ namespace Privevex.Noah.Modules
                     return ;
                 }
 
-                CheckConnection();
+                EnsureConnected();
 
                 Privevex.Noah.ClientIF.IManufacturerSetup[] Data = CreateManufacturerSetups(SetupData);
 
