@@ -27,7 +27,7 @@ namespace Privevex.Noah.ClientIF
 		sealed class Client
 		{
 			internal NCEventDelegate Callback;
-			internal IMSCallBack CallBack;
+			internal IMSCallBack MsCallBack;
 			/// <summary>Connected modules by the user key ConnectModule gave out.</summary>
 			internal readonly Dictionary<int, int> Modules = new Dictionary<int, int>();
 		}
@@ -99,7 +99,7 @@ namespace Privevex.Noah.ClientIF
 			lock (Sync)
 			{
 				instanceId = ++lastInstanceId;
-				clients[instanceId] = new Client { Callback = callback, CallBack = msCallBack };
+				clients[instanceId] = new Client { Callback = callback, MsCallBack = msCallBack };
 			}
 			return this;
 		}
