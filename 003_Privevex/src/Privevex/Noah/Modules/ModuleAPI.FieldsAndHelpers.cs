@@ -154,7 +154,7 @@ namespace Privevex.Noah.Modules
 
         #region Actions and unbound actions
 
-        private object GetActionCategoriesValue()
+        private ActionCategories GetActionCategoriesValue()
         {
             return new ActionCategories(NoahConstDef.ConstData.GetDataTypes());
         }
@@ -162,7 +162,7 @@ namespace Privevex.Noah.Modules
         /// <summary>The data type codes of the action categories.</summary>
         private short[] GetCurrentActionCategories()
         {
-            return ((ActionCategories)GetActionCategoriesValue()).Select(dataType => dataType.Code).Distinct().ToArray();
+            return GetActionCategoriesValue().Select(dataType => dataType.Code).Distinct().ToArray();
         }
 
         private UnboundAction[] GetAllActions()

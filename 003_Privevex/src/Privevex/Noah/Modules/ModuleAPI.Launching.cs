@@ -218,7 +218,7 @@ namespace Privevex.Noah.Modules
 
                     EnsureConnected();
 
-                    return (ActionCategories)GetActionCategoriesValue();
+                    return GetActionCategoriesValue();
                 }
                 catch (Exception aexpt)
                 {

@@ -170,9 +170,7 @@ namespace Privevex.Noah.Modules
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21154)); }
                     EnsureConnected();
-                    // If ModuleRegistration returns another type, the cast throws
-                    // InvalidCastException, which is logged and rethrown like any other error.
-                    return (ModuleCategories)ModuleRegistration.ModuleCategories;
+                    return ModuleRegistration.ModuleCategories;
                 }
                 catch (Exception e)
                 {
@@ -198,7 +196,7 @@ namespace Privevex.Noah.Modules
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21242)); }
                     EnsureConnected();
-                    return (Modules)ModuleRegistration.Modules;
+                    return ModuleRegistration.Modules;
                 }
                 catch (Exception e)
                 {
@@ -224,7 +222,7 @@ namespace Privevex.Noah.Modules
                 {
                     if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21294)); }
                     EnsureConnected();
-                    return (ActionConverters)ModuleRegistration.ActionConverters;
+                    return ModuleRegistration.ActionConverters;
                 }
                 catch (Exception e)
                 {
