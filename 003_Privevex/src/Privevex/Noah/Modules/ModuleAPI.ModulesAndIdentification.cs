@@ -250,7 +250,7 @@ namespace Privevex.Noah.Modules
                 EnsureConnected();
                 // CurrentPatient must be set because its ID is read here. The module ID sent is
                 // the alias when one is set.
-                ApiClient.UpdateModuleContext(ClientBase, GetModuleId(), CurrentPatient.ID, (int)Manufacturer.Code, identification);
+                ApiClient.UpdateModuleContext(ClientBase, GetModuleId(), CurrentPatient.ID, Manufacturer.Code, identification);
             }
             catch (Exception e)
             {
@@ -277,7 +277,7 @@ namespace Privevex.Noah.Modules
                 EnsureConnected();
                 // The arguments match PutInfoByPatientID, so a delete targets the same patient,
                 // module and manufacturer that a put would.
-                ApiClient.DeleteModuleContext(ClientBase, GetModuleId(), CurrentPatient.ID, (int)Manufacturer.Code, identification);
+                ApiClient.DeleteModuleContext(ClientBase, GetModuleId(), CurrentPatient.ID, Manufacturer.Code, identification);
                 return;
             }
             catch (Exception e)
@@ -391,7 +391,7 @@ namespace Privevex.Noah.Modules
                 if (Trace.IsDebugEnabled) { Trace.Debug(EntryLogPrefix + AccessComponentMessages.GetString(21826)); }
                 // No result is returned, so the caller learns the outcome only from patientIds.
                 EnsureConnected();
-                ((IClientCore)ClientBase).GetPatientFromIdentification(GetModuleId(), patientInfo, (int)Manufacturer.Code, out patientIds);
+                ((IClientCore)ClientBase).GetPatientFromIdentification(GetModuleId(), patientInfo, Manufacturer.Code, out patientIds);
             }
             catch (Exception e)
             {
