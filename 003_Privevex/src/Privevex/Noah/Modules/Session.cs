@@ -18,7 +18,7 @@ namespace Privevex.Noah.Modules
 
         static readonly ILog m_oLog = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
-        ISession job_ = null;
+        ISession serverSession_ = null;
 
         public int Id
         {
@@ -33,11 +33,11 @@ namespace Privevex.Noah.Modules
         /// <summary>
         /// Mirrors a server session; its Actions are filled by the caller.
         /// </summary>
-        internal Session(ISession job, Sessions parent)
+        internal Session(ISession serverSession, Sessions parent)
         {
-            job_ = job;
+            serverSession_ = serverSession;
             parent_ = parent;
-            Id = job.ID(ClientContext.GetCurrent().InstanceId);
+            Id = serverSession.ID(ClientContext.GetCurrent().InstanceId);
         }
 
         /// <summary>
@@ -66,9 +66,9 @@ namespace Privevex.Noah.Modules
             {
                 if (m_dicLoadedProperties.ContainsKey("CreateDate") == false)
                 {
-                    // Without a job the date is MinValue. It is still marked as loaded, so a job
-                    // assigned later is not asked for the date.
-                    createDate_ = (job_ != null ? job_.CreateDate(ClientContext.GetCurrent().InstanceId) : DateTime.MinValue);
+                    // Without a server session the date is MinValue. It is still marked as loaded, so
+                    // a server session assigned later is not asked for the date.
+                    createDate_ = (serverSession_ != null ? serverSession_.CreateDate(ClientContext.GetCurrent().InstanceId) : DateTime.MinValue);
                     m_dicLoadedProperties["CreateDate"] = true;
                 }
 
@@ -210,7 +210,7 @@ namespace Privevex.Noah.Modules
                             actions_ = new Actions(this);
                         }
 
-                        actions_.AddLocal(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
+                        actions_.AddLocal(new Action(serverSession_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
                         break;
                     }
                 case NCEventType.EVENT_TYPE_ACTION_UPDATED:
@@ -231,7 +231,7 @@ namespace Privevex.Noah.Modules
                         // order.
                         for (i = 0; i < actionIds.Length; i++)
                         {
-                            actions_.AddLocal(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, actionIds[i]), actions_));
+                            actions_.AddLocal(new Action(serverSession_.GetAction(ClientContext.GetCurrent().InstanceId, actionIds[i]), actions_));
                         }
                         break;
                     }
@@ -301,7 +301,7 @@ namespace Privevex.Noah.Modules
 
                         // An arriving item value loads the action from the host and adds it, the
                         // same as EVENT_TYPE_ACTION_ADDED.
-                        actions_.AddLocal(new Action(job_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
+                        actions_.AddLocal(new Action(serverSession_.GetAction(ClientContext.GetCurrent().InstanceId, args.ActionId), actions_));
                         break;
                     }
                 case NCEventType.EVENT_TYPE_REMOVED:
